@@ -1,0 +1,8 @@
+namespace SelviVan.Render;
+
+/// <summary>
+/// Tuỳ chọn render.
+/// </summary>
+public sealed record RenderOptions(bool Enabled)
+{
+}

@@ -1,0 +1,4 @@
+namespace IxtaVel.App.ViewModels;
+
+/// <summary>Một hàng trong panel «Tiến trình».</summary>
+public sealed record ProgressRow(string Gio, string Chang, string ThongDiep);
