@@ -13,7 +13,7 @@ namespace Resources;
 /// must shift by the same amount.
 /// </summary>
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-internal class StringTable
+internal partial class StringTable
 {
   /// <summary>
   /// Must be assigned before any accessor runs. The last slice ends at 8197 + 8 = 8205, so the
