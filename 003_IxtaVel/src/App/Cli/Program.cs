@@ -278,7 +278,7 @@ internal class Program
             var context = EngineContext.Current;
             // First throws InvalidOperationException when no channel has this name; Program
             // reports this as a plain error with exit code 1.
-            var channel = ChannelStore.List(context).First(c => c.Ten == args[1]);
+            var channel = ChannelStore.List(context).First(c => c.Name == args[1]);
             ActiveChannel.Set(context, channel);
             var episodeDir = channel.EpisodeDir(args[2]);
             Directory.CreateDirectory(episodeDir);

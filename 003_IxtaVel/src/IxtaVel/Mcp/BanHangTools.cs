@@ -62,7 +62,7 @@ public static class BanHangTools
             var ctx = EngineContext.Current;
             // This repeats the same licence gate as RoleBriefAsync, but asks the role for canh
             // rather than an episode id, and tap and kenh are not read here.
-            if (!ctx.IsCustomer) return RoleBrief.DevTemplate(buoc, canh);
+            if (!ctx.IsCustomer) return RoleBrief.DevTemplate(RenderLocator.FindOrThrow(tap ?? kenh), buoc);
 
             var session = LicenseSession.Current;
             await session.RefreshAsync(ct);

@@ -288,7 +288,7 @@ public static class IxtaVelTools
                 choices = new
                 {
                     backgrounds = store.Choices.Backgrounds.Select(x => new { key = x.Key, name = x.Name }).ToList(),
-                    mascot = store.Choices.SameAction(file).Select(x => new { file = x.File, bieuCam = x.BieuCam}).ToList(),
+                    mascot = store.Choices.SameAction(file).Select(x => new { file = x.File, bieuCam = x.Expression}).ToList(),
                     cast = ((JsonArray)(scene["chars"] as JsonArray ?? new JsonArray())).Select(name =>
                     {
                         string personage = PlanDoc.Str(name, "type");
