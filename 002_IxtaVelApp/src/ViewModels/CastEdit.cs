@@ -1,7 +1,7 @@
 using SelviVan.Ops;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MemoryAccess;
+using IxtaVel.App.Resources;
 
 namespace IxtaVel.App.ViewModels;
 
@@ -46,24 +46,24 @@ public sealed partial class CastEdit(
     {
         // A cleared (null) selection sends nothing; only a chosen key is applied.
         if (ready && value is not null)
-            owner.Do(Op.Of(AppText.Hy(), new SceneEnter<string, string, string>(owner.SceneId, Id, value.Key)));
+            owner.Do(Op.Of(AppText.Hy(), new { owner.SceneId, Cast = Id, Enter = value.Key }));
     }
 
     partial void OnExitChanged(Choice? value)
     {
         if (ready && value is not null)
-            owner.Do(Op.Of(AppText.HZ(), new SceneKind<string, string, string>(owner.SceneId, Id, value.Key)));
+            owner.Do(Op.Of(AppText.HZ(), new { owner.SceneId, Cast = Id, Exit = value.Key }));
     }
 
     partial void OnPictureChanged(Choice? value)
     {
         if (ready && value is not null)
-            owner.Do(Op.Of(AppText.Hz(), new SceneFile<string, string, string>(owner.SceneId, Id, value.Key)));
+            owner.Do(Op.Of(AppText.Hz(), new { owner.SceneId, Cast = Id, File = value.Key }));
     }
 
     /// <summary>
     /// Removal is sent even before Ready is called.
     /// </summary>
     [RelayCommand]
-    private void Remove() => owner.Do(Op.Of(AppText.HY(), new SceneCast<string, string>(owner.SceneId, Id)));
+    private void Remove() => owner.Do(Op.Of(AppText.HY(), new { owner.SceneId, Cast = Id }));
 }

@@ -4,7 +4,6 @@ using SelviVan.Plan;
 using SelviVan.Store;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MemoryAccess;
 using System.IO;
 using System.Text.Json.Nodes;
 

@@ -61,7 +61,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Progress can arrive from background threads, so these bound properties are set only
         // through the UI dispatcher.
         UpdateFraction = fraction;
-        UpdateDetail = Resources.StringTable.lM() + detail;
+        UpdateDetail = global::Resources.StringTable.lM() + detail;
     }));
 
     private void QueueRenderJobUpdate(RenderJob job) => uiDispatcher.BeginInvoke(new Action(() => UpdateRenderStatus(job)));
@@ -74,21 +74,21 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // the UI context before scenes reload.
         var r = await Task.Run(() => store.Undo());
         ReloadScenes();
-        Say(Resources.StringTable.MN() + r.Text, false);
+        Say(global::Resources.StringTable.MN() + r.Text, false);
     }
 
     private async Task ApplyPlanReportAsync(PlanStore store)
     {
         var r = await Task.Run(() => store.Redo());
         ReloadScenes();
-        Say(Resources.StringTable.Mm() + r.Text, false);
+        Say(global::Resources.StringTable.Mm() + r.Text, false);
     }
 
     internal static JsonObject CloneWithoutKey(JsonObject source)
     {
         // A deep clone lets the key be removed without changing the caller's object.
         var copy = source.DeepClone().AsObject();
-        copy.Remove(Resources.StringTable.GQ());
+        copy.Remove(global::Resources.StringTable.GQ());
         return copy;
     }
 

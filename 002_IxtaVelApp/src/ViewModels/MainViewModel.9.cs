@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using SelviVan.Inbox;
 using SelviVan.Engine;
 using CommunityToolkit.Mvvm.Input;
-using MemoryAccess;
 using System.IO;
 using System.Text.Json.Nodes;
 using System.Windows;
@@ -56,7 +55,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             {
                 if (PlanDoc.Str(cues[i], StringTable.hq()) != StringTable.hr()
                     && cuts.Any(t => PlanDoc.Near(cues[i], t)))
-                    ops.Add(Op.Of(StringTable.Mz(), new SceneIndex<string, int>(PlanDoc.SceneId(scene), i)));
+                    ops.Add(Op.Of(StringTable.Mz(), new { SceneId = PlanDoc.SceneId(scene), I = i }));
             }
         }
 

@@ -1,7 +1,7 @@
 using SelviVan.Ops;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using MemoryAccess;
+using IxtaVel.App.Resources;
 
 namespace IxtaVel.App.ViewModels;
 
@@ -25,9 +25,9 @@ public sealed partial class SfxEdit(SceneDetail owner, int index, string text, d
     public void Commit()
     {
         if (ready)
-            owner.Do(Op.Of(AppText.hA(), new SceneVolume<string, int, double>(owner.SceneId, index, Math.Round(Math.Clamp(Volume, 0.01, 1), 2))));
+            owner.Do(Op.Of(AppText.hA(), new { owner.SceneId, I = index, Volume = Math.Round(Math.Clamp(Volume, 0.01, 1), 2) }));
     }
 
     [RelayCommand]
-    private void Remove() => owner.Do(Op.Of(AppText.ha(), new SceneIndex<string, int>(owner.SceneId, index)));
+    private void Remove() => owner.Do(Op.Of(AppText.ha(), new { owner.SceneId, I = index }));
 }

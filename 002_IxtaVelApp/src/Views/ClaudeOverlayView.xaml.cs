@@ -6,10 +6,9 @@ namespace IxtaVel.App.Views;
 /// Hosts the overlay HTML in a WebView2. The page is replaced only when the view model's HTML text
 /// changes, and navigation away from the allowed prefixes is cancelled.
 /// </summary>
-public class ClaudeOverlayView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+public partial class ClaudeOverlayView : System.Windows.Controls.UserControl {
 	private IxtaVel.App.ViewModels.ClaudeViewModel viewModel;
-	private bool webViewReady, _contentLoaded; private string shownHtml;
-	internal Microsoft.Web.WebView2.Wpf.WebView2 webView;
+	private bool webViewReady; private string shownHtml;
 
 	public ClaudeOverlayView() {
 		InitializeComponent();
@@ -51,8 +50,4 @@ public class ClaudeOverlayView : System.Windows.Controls.UserControl, System.Win
 		// page's state and cause a visible flash.
 		if (webViewReady && viewModel is not null && viewModel.Overlay != default && viewModel.OverlayHtml != shownHtml) { shownHtml = viewModel.OverlayHtml; webView.CoreWebView2.NavigateToString(viewModel.OverlayHtml); }
 	}
-	[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.12.0")]
-	public void InitializeComponent() { if (_contentLoaded) return; _contentLoaded = true; System.Windows.Application.LoadComponent(this, new System.Uri(AppText.DE(), System.UriKind.Relative)); }
-	[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.12.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-	void System.Windows.Markup.IComponentConnector.Connect(int connectionId, System.Object target) { if (connectionId == 1) { webView = (Microsoft.Web.WebView2.Wpf.WebView2)target; } else { _contentLoaded = true; } }
 }

@@ -6,8 +6,7 @@ namespace IxtaVel.App.Views;
 /// Runs a web terminal served from a local folder. Output is batched every 30 ms, and typing,
 /// resize, paste, copy and link messages are relayed back to the view model.
 /// </summary>
-public class ClaudeTerminal : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
-	internal Microsoft.Web.WebView2.Wpf.WebView2 webView;
+public partial class ClaudeTerminal : System.Windows.Controls.UserControl {
 
 	private const string TerminalHost = "ixtavel-term.local";
 	private readonly System.Text.StringBuilder pendingOutput = new();
@@ -18,7 +17,7 @@ public class ClaudeTerminal : System.Windows.Controls.UserControl, System.Window
 	/// </summary>
 	private readonly System.Windows.Threading.DispatcherTimer flushTimer = new() { Interval = System.TimeSpan.FromMilliseconds(30) };
 	private IxtaVel.App.ViewModels.ClaudeViewModel viewModel;
-	private bool terminalReady, _contentLoaded;
+	private bool terminalReady;
 
 	public ClaudeTerminal() {
 		InitializeComponent();
@@ -109,10 +108,6 @@ public class ClaudeTerminal : System.Windows.Controls.UserControl, System.Window
 	}
 	public static System.Drawing.Color ToDrawing(System.Windows.Media.Color color) => System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
 	public void FocusTerminal() { webView.Focus(); Post(new System.Text.Json.Nodes.JsonObject { [AppText.Df()] = AppText.Dm() }); }
-	[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.12.0")]
-	public void InitializeComponent() { if (_contentLoaded) return; _contentLoaded = true; System.Windows.Application.LoadComponent(this, new System.Uri(AppText.DN(), System.UriKind.Relative)); }
-	[System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.12.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-	void System.Windows.Markup.IComponentConnector.Connect(int connectionId, System.Object target) { if (connectionId == 1) { webView = (Microsoft.Web.WebView2.Wpf.WebView2)target; } else { _contentLoaded = true; } }
 	/// <summary>
 	/// The reset event may be raised off the UI thread. CoreWebView2 must be used on the
 	/// dispatcher.

@@ -3,7 +3,7 @@ namespace IxtaVel.App.Views;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Resources;
+using global::Resources;
 
 /// <summary>
 /// 标签头下方的动画指示条（附加属性 IsEnabled）。

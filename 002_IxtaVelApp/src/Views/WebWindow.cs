@@ -12,7 +12,7 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Serilog;
 using Wpf.Ui.Controls;
-using Resources;
+using global::Resources;
 
 /// <summary>
 /// WebView2 窗体：承载帮助页与调谐编辑器页面。
@@ -110,8 +110,8 @@ public sealed class WebWindow : FluentWindow {
     /// <summary>打开调谐编辑器：保存覆盖后调用 saved 并关闭窗口。</summary>
     public static void ShowRigEditor(Window owner, Channel channel, string sha1, string src, Action saved) {
         EngineContext eng = EngineContext.Current;
-        ChannelRuntime runtime = ChannelRuntime.Ensure(eng, channel);
-        EngineServer server = EngineHost.Server(runtime);
+        string runtime = ChannelRuntime.Ensure(eng, channel);
+        LocalEngineServer server = EngineHost.Server(runtime);
         // The URL is taken from the engine server's review address, with one fixed segment
         // replaced and the escaped source appended as a query value.
         string url = server.ReviewUrl.Replace(StringTable.dw(), StringTable.dX(), StringComparison.Ordinal) + StringTable.dx() + Uri.EscapeDataString(src);
