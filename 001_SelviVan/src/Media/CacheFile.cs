@@ -9,6 +9,10 @@ namespace SelviVan.Media;
 
 public static class CacheFile
 {
+    // Search-pattern tail after a name prefix: takes in the finals, their side files and the
+    // `.part` siblings PartOf names.
+    public const string PartGlob = ".*";
+
     // Sibling path that `EnsureAsync` downloads to before moving it into place.
     public static string PartOf(string final) => Path.Combine(Path.GetDirectoryName(final) ?? "", Path.GetFileNameWithoutExtension(final) + ".part" + Path.GetExtension(final));
 

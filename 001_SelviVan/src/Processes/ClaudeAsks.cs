@@ -270,6 +270,9 @@ public static partial class ClaudeAsks
 /// <summary>One detected question screen and the buttons that answer it.</summary>
 public sealed record AskScreen(string Id, string Hint, IReadOnlyList<AskButton> Buttons, bool Known, string Excerpt)
 {
+    /// <summary>Id of the notice shown while Claude compacts its conversation; it stays up after the screen moves on.</summary>
+    public const string CompactingId = "compacting";
+
     /// <summary>The card's text: the hint, prefixed with the question lead except on the idle card.</summary>
     public string Strip => Id == ClaudeAsks.IdleId ? Hint : ClaudeAsks.Lead + Hint;
 }

@@ -15,6 +15,9 @@ public static class NodeTool
     private static readonly string _node = FindNodeExe();
 
     public static string NodeExe => _node;
+
+    /// <summary>Where the render site serves a channel's pose pictures from; a pose file name follows.</summary>
+    public const string PoseIcon = "mascot/poses/";
     /// <summary>Process ids the current async scope watches (null = no tracking).</summary>
     public static readonly AsyncLocal<ConcurrentBag<int>?> Tracker = new();
 
@@ -92,7 +95,7 @@ public static class NodeTool
         return psi;
     }
 
-    public static async Task<string> RunAsync(System.Diagnostics.ProcessStartInfo psi, Action<string>? onLine, CancellationToken ct)
+    public static async Task<string> RunAsync(System.Diagnostics.ProcessStartInfo psi, Action<string>? onLine = null, CancellationToken ct = default)
     {
         // Registration with the child job and the scope tracker happens right after start so that
         // Suspend/Resume and cancellation can reach this process before any output arrives.

@@ -7,8 +7,6 @@ using Serilog;
 
 namespace SelviVan.Render;
 
-public sealed record AudioPart(string Path, double AtS, double GainDb, bool Voice);
-
 /// <summary>
 /// EBU R128 loudness toolkit. Each part is gain-staged and delayed to its scene start, summed, then run
 /// through a two-pass loudnorm so the mix lands on the target in LUFS with a true-peak ceiling.

@@ -48,7 +48,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
         if (ctx.IsCustomer)
             return (EngineHost.Server(_renderDir).SiteUrl, ctx.BuildKey);
 
-        var json = await NodeTool.RunAsync(NodeTool.Tsx(_renderDir, "scripts/pack.ts"), null, ct);
+        var json = await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(_renderDir, "scripts/pack.ts"), null, ct);
         // The script can print log lines first, so only the last line that starts with '{' is read
         // as the result.
         var line = json.Split('\n').Last(l => l.TrimStart().StartsWith('{'));
@@ -65,7 +65,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
             return EngineContext.Current.BuildKey;
 
         var json = await NodeTool.RunAsync(
-            NodeTool.Tsx(_renderDir, "scripts/pack.ts", "--print-brand"), null, ct);
+            NodeTool.CreateToolStartInfo(_renderDir, "scripts/pack.ts", "--print-brand"), null, ct);
         return PlanDoc.Str(PlanJson.ParseObject(
             json.Split('\n').Last(l => l.TrimStart().StartsWith('{'))), "key");
     }

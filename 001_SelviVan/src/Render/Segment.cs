@@ -11,4 +11,7 @@ public sealed record Segment(int Index, string SceneId, int FromFrame, int ToFra
 {
     /// <summary>Number of video frames rendered by this segment.</summary>
     public int Frames => ToFrame - FromFrame;
+
+    /// <summary>Whether the clip for this hash is already cached on disk.</summary>
+    public bool UpToDate => System.IO.File.Exists(File);
 }
