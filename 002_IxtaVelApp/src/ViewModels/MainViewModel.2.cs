@@ -204,7 +204,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (tab == AppText.AccountTabKey())
         {
             TabIndex = 7;
-            _ = RunLoadAsync();
+            _ = CheckUpdateAsync();
             return;
         }
         BuyLicense();

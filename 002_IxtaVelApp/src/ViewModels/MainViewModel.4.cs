@@ -292,37 +292,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
     }
 
-    [RelayCommand]
-    public async Task AcceptProposalAsync(ProposalItem p)
-    {
-        if (Store is null || p is null) return;
-        // Any overlay is stopped first so the player does not keep showing a proposal that is
-        // about to be applied.
-        StopCompare();
-        var pick = p.Ops.Where(o => o.Picked).Select(o => o.Index).ToList();
-        // With no ops picked, accepting does nothing.
-        if (pick.Count == 0) return;
-        // Decisions are taken from the Store that exists before it is replaced below.
-        var dec = Aiven.Decisions(Store);
-        try
-        {
-            await Task.Run(() =>
-            {
-                // Store is replaced with the result that contains only the picked ops.
-                Store = Filtered(p.Source, pick);
-                dec.Record(p.PendingId, Strings.AcceptedProposal);
-                Audits.HandedSet(Store.Paths);
-                Flow.SettleAfterClaude(Store);
-                try { ProposalFile.Clear(Store.Paths); } catch (IOException e) { ProposalFile.Warned(e); }
-            });
-            Claude.State = Strings.CommittedDecision;
-            _ = Start.AdvanceTo(Checklist.WatchSettings);
-            RefreshProposals();
-            UpdateNextStep();
-        }
-        catch (OpBatchException e) { Say(Strings.CantSaveOp + e.Reason, true); }
-    }
-
     [RelayCommand] private void RejectProposal(ProposalItem p)
     {
         if (p is null || Store is null) return;

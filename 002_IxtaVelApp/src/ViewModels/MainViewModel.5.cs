@@ -51,12 +51,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanSendReport))]
+    [NotifyPropertyChangedFor(nameof(ReportIdle))]
     public partial bool ReportSending { get; set; }
     [ObservableProperty]
     public partial string? ReportNote { get; set; }
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsEditorTab))]
+    [NotifyPropertyChangedFor(nameof(IsReviewTab))]
     public partial int TabIndex { get; set; }
     [ObservableProperty]
     public partial int PanelTab { get; set; }
@@ -68,6 +70,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [NotifyPropertyChangedFor(nameof(EpisodeTitle))]
     [NotifyPropertyChangedFor(nameof(EpisodeDuration))]
     [NotifyPropertyChangedFor(nameof(WindowTitle))]
+    [NotifyPropertyChangedFor(nameof(Title))]
+    [NotifyPropertyChangedFor(nameof(ShowNoEpisode))]
+    [NotifyPropertyChangedFor(nameof(ShowNextStrip))]
     public partial EpisodeInfo? Episode { get; set; }
 
     [ObservableProperty]
@@ -83,8 +88,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public partial int TotalFrames { get; set; }
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(PlayIcon))]
-    [NotifyPropertyChangedFor(nameof(PlayTip))]
+    [NotifyPropertyChangedFor(nameof(PlaySymbol))]
+    [NotifyPropertyChangedFor(nameof(PlayText))]
     public partial bool Playing { get; set; }
     [ObservableProperty]
     public partial bool Muted { get; set; }

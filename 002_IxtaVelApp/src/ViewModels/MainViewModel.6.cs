@@ -37,7 +37,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // PendingRailVisible is derived from the selected region, so its changing and changed
             // events are raised alongside this property's. Otherwise the rail's visibility binding
             // would go stale.
-            if (!Equals(selectedNoteRegion, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(PendingRailVisible)); selectedNoteRegion = value; OnPropertyChanged(); OnPropertyChanged(nameof(PendingRailVisible)); } }
+            if (!Equals(selectedNoteRegion, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(PendingRailVisible)); selectedNoteRegion = value; OnPropertyChanged(); OnPropertyChanged(nameof(PendingRailVisible)); OnPropertyChanged(nameof(ComposerWhere)); } }
     }
 
     public string? PendingImage
@@ -87,7 +87,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The cached args 120 belong to a property that depends on this count, so both get
             // notified. TotalCount must raise the same pair so the dependent value stays in step.
-            if (!Equals(renderChangeCount, value)) { OnPropertyChanging(); OnPropertyChanging(PropertyChangingArgsCache.ChangingArgs120); renderChangeCount = value; OnPropertyChanged(); OnPropertyChanged(PropertyChangeArgs.ChangeArgs120); } }
+            if (!Equals(renderChangeCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); renderChangeCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
     public int TotalCount
@@ -96,7 +96,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         set
         {
             // This mirrors ChangedCount. Both counts feed the property behind args 120.
-            if (!Equals(renderPendingCount, value)) { OnPropertyChanging(); OnPropertyChanging(PropertyChangingArgsCache.ChangingArgs120); renderPendingCount = value; OnPropertyChanged(); OnPropertyChanged(PropertyChangeArgs.ChangeArgs120); } }
+            if (!Equals(renderPendingCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); renderPendingCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
     public bool JobRunning
@@ -154,7 +154,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The pause flag also drives the property behind args 129, so that one is notified
             // too.
-            if (!Equals(isJobPaused, value)) { OnPropertyChanging(); OnPropertyChanging(PropertyChangingArgsCache.ChangingArgs129); isJobPaused = value; OnPropertyChanged(); OnPropertyChanged(PropertyChangeArgs.ChangeArgs129); } }
+            if (!Equals(isJobPaused, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(JobPauseText)); isJobPaused = value; OnPropertyChanged(); OnPropertyChanged(nameof(JobPauseText)); } }
     }
 
     public string LastVideo
@@ -232,7 +232,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         OnPropertyChanged(AppText.Hs());
     }
 
-    private void OnModeChanged(int value)
+    partial void OnTabIndexChanged(int value)
     {
         // Playback may continue only in mode 3. Switching to any other mode pauses the player if
         // it is playing.
@@ -249,14 +249,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             Channels.Voice.EnsureCatalog();
     }
 
-    private void ApplyPanelChoice(bool value)
+    partial void OnPanelOpenChanged(bool value)
     {
         // Panel choices made while a drag is in progress are not forwarded to Layout.
         if (!isDragging)
             Layout.PanelChosen(value);
     }
 
-    private void OpenEpisode(EpisodeInfo? episode)
+    partial void OnEpisodeChanged(EpisodeInfo? episode)
     {
         // Opening is ignored while zoomed or when no episode is given.
         if (isZoomed || episode is null)
@@ -272,12 +272,12 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         Open(episode.Root);
     }
 
-    private void NotifyPositionChanged(int value)
+    partial void OnCurrentFrameChanged(int value)
     {
         OnPropertyChanged(AppText.Bv());
     }
 
-    private void OnMutedChanged(bool value)
+    partial void OnMutedChanged(bool value)
     {
         // The setting is saved first, then the player is told. A failed save therefore leaves the
         // player unchanged.
@@ -286,7 +286,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         SendToPlayer(AppText.GE(), new JsonObject { [AppText.Ge()] = value });
     }
 
-    private void OnHalfQualityChanged(bool value)
+    partial void OnHalfQualityChanged(bool value)
     {
         Settings.HalfQuality = value;
         Settings.Save();
@@ -294,25 +294,25 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         SendToPlayer(AppText.GF(), new JsonObject { [AppText.Ge()] = value ? AppText.GG() : AppText.Gf() });
     }
 
-    private void OnRegionToolChanged(bool value)
+    partial void OnRegionToolChanged(bool value)
     {
-        // The two tool flags are kept from both being on: setting this one clears RegionTool.
+        // The two tool flags are kept from both being on: setting this one clears PinTool.
         // SetToolMode runs on every change, including turning the tool off.
-        if (value)
-            RegionTool = false;
-        SetToolMode();
-    }
-
-    private void OnPinToolChanged(bool value)
-    {
-        // This is the counterpart of the region handler. Turning it on clears PinTool before the
-        // tool mode is reapplied.
         if (value)
             PinTool = false;
         SetToolMode();
     }
 
-    private void NotifySceneChanged(SceneItem? value)
+    partial void OnPinToolChanged(bool value)
+    {
+        // This is the counterpart of the region handler. Turning it on clears RegionTool before
+        // the tool mode is reapplied.
+        if (value)
+            RegionTool = false;
+        SetToolMode();
+    }
+
+    partial void OnCurrentSceneChanged(SceneItem? value)
     {
         OnPropertyChanged(AppText.Bv());
     }
@@ -331,57 +331,57 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         Settings.Save();
     }
 
+    private IAsyncRelayCommand? signOutCommand, checkUpdateCommand, sendReportCommand, undoCommand, redoCommand;
+
+    // The commands below are the names the views bind; most are the generated commands under
+    // another name.
+    public IRelayCommand LockedTrialCommand => StartTrialCommand;
+
+    public IRelayCommand<string> ReminderActionCommand => RouteAccountLinkCommand;
+
+    public IRelayCommand<string> DismissReminderCommand => SnoozeReminderCommand;
+
+    public IRelayCommand BuyCommand => BuyLicenseCommand;
+
     /// <summary>
-    /// Each command is created on first access and then cached in its backing field, so bindings
-    /// always get the same instance.
+    /// The hand-written ones are created on first access and then cached in their backing field,
+    /// so bindings always get the same instance.
     /// </summary>
-    public IRelayCommand LockedTrialCommand => openPlanCommand ??= new RelayCommand(StartTrial);
+    public IAsyncRelayCommand SignOutCommand => signOutCommand ??= new AsyncRelayCommand(RunAsyncCheck);
 
-    public IRelayCommand<string> ReminderActionCommand => selectChannelCommand ??= new RelayCommand<string>(RouteAccountLink);
+    public IRelayCommand PickUserDirCommand => ChooseUserFolderCommand;
 
-    public IRelayCommand<string> DismissReminderCommand => selectStepCommand ??= new RelayCommand<string>(SnoozeReminder);
+    public IRelayCommand OpenSetupCommand => OpenSetupWindowCommand;
 
-    public IRelayCommand ToggleAccountCommand => undoCommand ??= new RelayCommand(ToggleAccount);
+    public IAsyncRelayCommand CheckUpdateCommand => checkUpdateCommand ??= new AsyncRelayCommand(CheckUpdateAsync);
 
-    public IRelayCommand BuyCommand => redoCommand ??= new RelayCommand(BuyLicense);
+    public IAsyncRelayCommand InstallUpdateCommand => UpdateCommand;
 
-    public IAsyncRelayCommand SignOutCommand => renderCommand ??= new AsyncRelayCommand(RunAsyncCheck);
+    public IAsyncRelayCommand SendReportCommand => sendReportCommand ??= new AsyncRelayCommand(SendReportAsync);
 
-    public IRelayCommand PickUserDirCommand => closeCommand ??= new RelayCommand(ChooseUserFolder);
+    public IRelayCommand RevealReportCommand => RevealReportFileCommand;
 
-    public IRelayCommand OpenSetupCommand => saveCommand ??= new RelayCommand(OpenSetupWindow);
+    public IRelayCommand LicenseDetailsCommand => ShowRenderBlockCommand;
 
-    public IAsyncRelayCommand CheckUpdateCommand => refreshCommand ??= new AsyncRelayCommand(RunLoadAsync);
+    public IRelayCommand TogglePlayCommand => StopPlaybackCommand;
 
-    public IAsyncRelayCommand InstallUpdateCommand => connectCommand ??= new AsyncRelayCommand(RunSessionAsync);
+    public IRelayCommand PrevSceneCommand => SeekPreviousSceneCommand;
 
-    public IAsyncRelayCommand SendReportCommand => exportCommand ??= new AsyncRelayCommand(SendReportAsync);
+    public IRelayCommand NextSceneCommand => SeekNextSceneCommand;
 
-    public IRelayCommand RevealReportCommand => playCommand ??= new RelayCommand(RevealReportFile);
+    public IRelayCommand<SceneItem> GoSceneCommand => SeekToSceneCommand;
 
-    public IRelayCommand LicenseDetailsCommand => pauseCommand ??= new RelayCommand(ShowRenderBlock);
+    public IRelayCommand<CueItem> GoCueCommand => SeekToCueCommand;
 
-    public IRelayCommand TogglePlayCommand => stopCommand ??= new RelayCommand(StopPlayback);
+    public IRelayCommand<NoteItem> GoNoteCommand => SeekToNoteCommand;
 
-    public IRelayCommand StepBackCommand => nextCommand ??= new RelayCommand(StepBack);
-
-    public IRelayCommand StepForwardCommand => previousCommand ??= new RelayCommand(StepForward);
-
-    public IRelayCommand PrevSceneCommand => addNoteCommand ??= new RelayCommand(SeekPreviousScene);
-
-    public IRelayCommand NextSceneCommand => removeNoteCommand ??= new RelayCommand(SeekNextScene);
-
-    public IRelayCommand<SceneItem> GoSceneCommand => selectSceneCommand ??= new RelayCommand<SceneItem>(SeekToScene);
-
-    public IRelayCommand<CueItem> GoCueCommand => selectCueCommand ??= new RelayCommand<CueItem>(SeekToCue);
-
-    public IRelayCommand<NoteItem> GoNoteCommand => editNoteCommand ??= new RelayCommand<NoteItem>(SeekToNote);
-
-    public IRelayCommand OpenFromPlanCommand => addSceneCommand ??= new RelayCommand(BrowseForPlan);
+    public IRelayCommand OpenFromPlanCommand => BrowseForPlanCommand;
 
     /// <summary>
     /// Undo can run only when CanExecuteUndo allows it. The async command also stays disabled while
     /// a previous run is still executing.
     /// </summary>
-    public IAsyncRelayCommand UndoCommand => buildCommand ??= new AsyncRelayCommand(UndoAsync, CanExecuteUndo);
+    public IAsyncRelayCommand UndoCommand => undoCommand ??= new AsyncRelayCommand(() => RunWithStore(ApplyPlanAsync), CanExecuteUndo);
+
+    public IAsyncRelayCommand RedoCommand => redoCommand ??= new AsyncRelayCommand(ShowOldestAsync, CanExecuteRedo);
 }

@@ -16,18 +16,20 @@ using SelviVan.Plan;
 using SelviVan.Store;
 using Resources;
 using Wpf.Ui.Controls;
+using CommunityToolkit.Mvvm.Input;
 
 namespace IxtaVel.App.ViewModels;
 
 public sealed partial class MainViewModel
 {
+    [RelayCommand]
     private async Task AcceptProposalAsync(ProposalItem proposal)
     {
         if (proposal == null || Store == null)
             return;
         var chosen = proposal.Ops
-            .Where(Predicates.ChangeDetector.IsChosenProposal)
-            .Select(Predicates.ChangeDetector.ProposalIndex)
+            .Where(o => o.Chosen)
+            .Select(o => o.Index)
             .ToList();
         if (chosen.Count == 0)
         {
@@ -130,17 +132,16 @@ public sealed partial class MainViewModel
 
     private async Task<bool> ApplyOpsAsync(IReadOnlyList<Op> ops, string label, string origin)
     {
-        var apply = new ApplyPlanClosure { Operations = ops, Label = label, Note = origin };
         if (Store == null)
             return false;
-        apply.Plan4 = Store;
+        var store = Store;
         // The plan revision last loaded is sent as the expected version; if the store has moved
         // on, a StaleRevException is raised instead of applying over newer edits.
-        apply.ExpectedVersion = currentPlan?.Rev;
+        long? expected = currentPlan?.Rev;
         try
         {
             Busy = true;
-            var result = await Task.Run(() => apply.ApplyPlan());
+            var result = await Task.Run(() => store.Apply(ops, label, expected, origin));
             ReloadScenes();
             // The result text is expected to be non-empty, since its first character is
             // uppercased; an empty text throws outside the caught types.
@@ -165,7 +166,7 @@ public sealed partial class MainViewModel
             {
                 var op = ops[0];
                 if (op != null && op.Name == StringTable.IR()
-                    && ex.Errors.Any(Predicates.ChangeDetector.ContainsMarker))
+                    && ex.Errors.Any(e => e.Contains(StringTable.IR(), StringComparison.Ordinal)))
                 {
                     // The op is kept as SideConflict so the detail view can show it; returning
                     // here skips the generic error message.

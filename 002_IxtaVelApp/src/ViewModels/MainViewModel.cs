@@ -74,41 +74,18 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [ObservableProperty]
     private double progressValue;
     [ObservableProperty]
-    [NotifyPropertyChangedFor("ReportIdle")]
-    private bool isIdle;
-    [ObservableProperty]
     private string progressLabel;
     private string lastError;
     [ObservableProperty]
     private int episodeIndex;
     [ObservableProperty]
-    [NotifyPropertyChangedFor("Title", "HasEpisode", "ShowNoEpisode", "ShowNextStrip")]
-    private EpisodeInfo currentEpisode;
-    [ObservableProperty]
     private string episodeTitle;
     [ObservableProperty]
     private bool isEpisodeLoaded;
     [ObservableProperty]
-    [NotifyPropertyChangedFor("TimeText")]
-    private int playheadSeconds;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("TimeText")]
-    private int durationSeconds;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("PlayText", "PlaySymbol")]
-    private bool isPlayingPreview;
-    [ObservableProperty]
-    private bool mutedState;
-    [ObservableProperty]
-    private bool halfQualityEnabled;
-    [ObservableProperty]
     private bool showSceneList;
     [ObservableProperty]
     private bool showCueList;
-    [ObservableProperty]
-    private SceneItem selectedScene;
-    [ObservableProperty]
-    private SceneDetail sceneDetail;
     private Action<JsonObject> onJsonReceived;
     private Func<NoteRegion, string, Task<bool>> cropCapturer;
     private bool playerReady;
@@ -123,49 +100,22 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// Measured in the same units as the drag coordinates it is compared with.
     /// </summary>
     private const double snapDistance = 15d;
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor("UndoCommand")]
-    private bool canUndo;
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor("RedoCommand")]
-    private bool canRedo;
-    [ObservableProperty]
-    private int activeTabIndex;
-    [ObservableProperty]
     private string searchText;
     private Action nextAction;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("ComposerWhere")]
     private NoteRegion selectedNoteRegion;
-    [ObservableProperty]
     private string noteText;
-    [ObservableProperty]
     private ProposalItem selectedProposal;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("RenderChangedText")]
     private int renderChangeCount;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("RenderChangedText")]
     private int renderPendingCount;
-    [ObservableProperty]
     private bool isComposerOpen;
-    [ObservableProperty]
     private double zoomLevel;
-    [ObservableProperty]
     private string aiPrompt;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor("JobPauseText")]
     private bool isJobPaused;
-    [ObservableProperty]
     private string jobName;
     private Action attentionHandler;
-    [ObservableProperty]
     private string outputPath;
-    [ObservableProperty]
     private string inputPath;
-    [ObservableProperty]
     private string ffmpegPathValue;
-    [ObservableProperty]
     private bool openFolderAfterRender;
 
     /// <summary>
@@ -208,9 +158,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private readonly ObservableCollection<ExportRow> exportItems = new();
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor("IsReviewTab")]
-    private int selectedReviewTab = 3;
-    [ObservableProperty]
     private bool isSidebarVisible = true;
     [ObservableProperty]
     private string modelName = StringTable.FZ();
@@ -218,25 +165,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private string modelVersion = StringTable.Fz();
     [ObservableProperty]
     private string claudeModel = StringTable.fA();
-    [ObservableProperty]
     private string startLabel = StringTable.DK();
-    [ObservableProperty]
     private string stepLabel = StringTable.DK();
-    [ObservableProperty]
     private string fallbackText = StringTable.fa();
-    [ObservableProperty]
     private string promptText = StringTable.DK();
-    [ObservableProperty]
     private string noteLabel = StringTable.DK();
-    [ObservableProperty]
     private string proposalLabel = StringTable.DK();
-    [ObservableProperty]
     private string exportLabel = StringTable.DK();
-    [ObservableProperty]
     private string hintText = StringTable.fB();
-    [ObservableProperty]
     private string pathLabel = StringTable.DK();
-    [ObservableProperty]
     private string statusLabel = StringTable.DK();
 
     public MainViewModel()
@@ -246,10 +183,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         appSettings = AppSettings.Load();
         layoutState = new LayoutState(Settings);
         Layout.PanelDefaultChanged += OnPanelDefault;
-        // The backing fields are assigned directly, so no PropertyChanged is raised while the
-        // object is being constructed.
-        mutedState = Settings.Muted;
-        halfQualityEnabled = Settings.HalfQuality;
+        // The player settings go through their properties, whose change hooks save them and tell
+        // the player; the other backing fields are assigned directly, so they raise nothing.
+        Muted = Settings.Muted;
+        HalfQuality = Settings.HalfQuality;
         ffmpegPathValue = Settings.FfmpegPath;
         openFolderAfterRender = Settings.OpenFolderAfterRender;
         toastTimer.Tick += HideToast;
