@@ -32,11 +32,11 @@ public sealed partial class StartViewModel : ObservableObject
         // Error text and empty text never replace the running job's title.
         if (Busy && !error && text.Length > 0)
         {
-            bnu.Steps.Work.Title = text.TrimEnd('…', '.');
+            Main2.Steps.Work.Title = text.TrimEnd('…', '.');
         }
     }
 
-    private void WriteLog(string line) => bnu.Steps.Logger?.Invoke(line);
+    private void WriteLog(string line) => Main2.Steps.Logger?.Invoke(line);
 
     private static void OpenWeb(string url) => WebLink.Open(url);
 
@@ -52,7 +52,7 @@ public sealed partial class StartViewModel : ObservableObject
     public void GoNewEpisode()
     {
         Started = true;
-        bnu.Steps.Episode = null;
+        Main2.Steps.Episode = null;
         Recompute();
     }
 
@@ -68,20 +68,20 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void ReopenPage()
     {
-        if (bor.Length > 0) OpenWeb(bor);
+        if (helpUrl.Length > 0) OpenWeb(helpUrl);
     }
 
     /// <summary>Huỷ lần đăng nhập đang chờ.</summary>
     [RelayCommand]
     private void CancelSignIn()
     {
-        bnw?.Cancel();
+        beginCancel?.Cancel();
         LoginCode = AppText.Blank();
         LoginWaiting = false;
     }
 
     [RelayCommand]
-    private Task Trial() => SignInAsync();
+    private Task Trial() => LoginLinkAsync();
 
     /// <summary>Mở trang mua gói rồi chờ hãng ghi nhận thanh toán.</summary>
     [RelayCommand]
@@ -98,17 +98,17 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // Only one payment wait runs at a time; the previous token is cancelled before a new one
         // replaces it.
-        bny?.Cancel();
-        bny = new CancellationTokenSource();
-        var token = bny.Token;
+        licenseCancellation?.Cancel();
+        licenseCancellation = new CancellationTokenSource();
+        var token = licenseCancellation.Token;
         // Records whether the wait began outside the plan step, read later by the watcher.
-        bpx = Step != StartStep.Goi;
+        roadBuilt = Step != StartStep.Goi;
         // The summary captured before the wait lets the watcher tell when the license has actually
         // changed after payment.
         var initialInfo = LicenseSummary(LicenseSession.Current.Info);
         // The empty continuation observes the task so a cancellation or fault in the watcher is
         // never left unobserved.
-        _ = Task.Run(() => RunTrialWatch(initialInfo, token), token)
+        _ = Task.Run(() => WatchTrialAsync(initialInfo, token), token)
             .ContinueWith(static _ => { }, TaskScheduler.Default);
     }
 
@@ -117,7 +117,7 @@ public sealed partial class StartViewModel : ObservableObject
         $"{AppText.SummarySeparator()}{i?.GoiKeTiep?.GoiMa}";
 
     /// <summary>Dừng chờ thanh toán.</summary>
-    private void CancelPurchase() => bny?.Cancel();
+    private void CancelPurchase() => licenseCancellation?.Cancel();
 
     /// <summary>Ghi thông báo lỗi từ hãng, chuyển sang tab cần thiết và cập nhật hiển thị.</summary>
     public void ShowAction(HubException ex)
@@ -131,17 +131,17 @@ public sealed partial class StartViewModel : ObservableObject
         {
             case HubAction.ReLogin or HubAction.SignIn:
                 LicenseSession.Current.ApplyHubError(ex);
-                bnu.TabIndex = 0;
+                Main2.TabIndex = 0;
                 break;
             case HubAction.Renewal:
-                bnu.TabIndex = 0;
+                Main2.TabIndex = 0;
                 // Renewal returns early so the plan step and title set here are kept and Recompute
                 // is skipped.
                 Started = true; Step = StartStep.Goi; PlanTitle = msg;
                 return;
             case HubAction.Purchase:
                 // Purchase errors and problem reports both lead to tab 7.
-                bnu.TabIndex = 7;
+                Main2.TabIndex = 7;
                 break;
             case HubAction.VoiceDaily:
                 VoiceQuotaOut = true;
@@ -162,11 +162,11 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void CustomMascot() => bnu.TabIndex = 1;
+    private void CustomMascot() => Main2.TabIndex = 1;
 
     private string EpisodeFor(string title)
     {
-        var ch = ActiveChannel.Get(bnv) ?? throw new InvalidOperationException(AppText.NoChannel());
+        var ch = ActiveChannel.Get(engineContext) ?? throw new InvalidOperationException(AppText.NoChannel());
         var code = ChannelStore.CodeOf(title);
         // The code from the title is capped at 40 characters and stripped of edge dashes; an empty
         // code falls back to a prefix plus the current time.
@@ -175,7 +175,7 @@ public sealed partial class StartViewModel : ObservableObject
             : AppText.NewEpisodePrefix() + DateTime.Now.ToString(AppText.NewEpisodeStampFormat());
 
         // Tập hiện tại chưa có script lẫn giọng thì dùng lại tập đó.
-        var current = bnu.Steps.CurrentRoot;
+        var current = Main2.Steps.CurrentRoot;
         // An episode with neither a script nor a voice file is reused instead of creating another
         // folder.
         if (current != null && !File.Exists(EpisodeSteps.ScriptFile(current))
@@ -189,7 +189,7 @@ public sealed partial class StartViewModel : ObservableObject
 
         Directory.CreateDirectory(ch.EpisodeDir(dir));
         EpisodeTitle.Save(ch.EpisodeDir(dir), title);
-        bnu.Steps.UseEpisode(dir);
+        Main2.Steps.UseEpisode(dir);
         return ch.EpisodeDir(dir);
     }
 
@@ -197,7 +197,7 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private Task UseWritten()
     {
-        var root = bnu.Steps.CurrentRoot;
+        var root = Main2.Steps.CurrentRoot;
         if (root != null && File.Exists(EpisodeSteps.WrittenScript(root)))
             SaveScriptText(root, File.ReadAllText(EpisodeSteps.WrittenScript(root)));
         return Task.CompletedTask;
@@ -285,9 +285,9 @@ public sealed partial class StartViewModel : ObservableObject
                 // The cut result, the wrapped script and the flag are held back so the script can
                 // still be written once the user answers the cut dialog; nothing is saved on this
                 // path.
-                bpd = cuocmoi;
-                bpe = lu;
-                bpf = saut;
+                activeScript = cuocmoi;
+                channelHint = lu;
+                isRefreshing = saut;
                 string summary;
                 // When a per-script limit is given and the kept part falls more than 0.2 minutes
                 // short of MaxMinutes (for example 2.7 of 3), the summary names that limit;
@@ -310,7 +310,7 @@ public sealed partial class StartViewModel : ObservableObject
         // The saved text is the stripped and trimmed input, not the wrapped form used to measure
         // length.
         EpisodeSteps.SaveScript(canyen, canh3);
-        bnu.Steps.Refresh();
+        Main2.Steps.Refresh();
         Recompute();
     }
 
@@ -339,33 +339,33 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void PlayTail()
     {
-        if (bpk == null) return;
-        bnz.Open(new Uri(bpk));
-        bnz.Play();
+        if (lastError == null) return;
+        mediaPlayer.Open(new Uri(lastError));
+        mediaPlayer.Play();
     }
 
     [RelayCommand]
     private void DropCut()
     {
-        bnz.Stop();
-        bnz.Close();
+        mediaPlayer.Stop();
+        mediaPlayer.Close();
         VoiceCutOpen = false;
-        var root = bnu.Steps.CurrentRoot;
+        var root = Main2.Steps.CurrentRoot;
         // The voice file is deleted only while no plan file exists for the episode, so a voice
         // already used by a plan is kept.
         if (root != null && File.Exists(EpisodeSteps.VoiceFile(root)) && !File.Exists(new PlanPaths(root).Plan))
         {
             File.Delete(EpisodeSteps.VoiceFile(root));
         }
-        var current = bnu.Steps.CurrentRoot;
+        var current = Main2.Steps.CurrentRoot;
         if (current != null)
         {
-            var ch = ActiveChannel.Get(bnv);
+            var ch = ActiveChannel.Get(engineContext);
             if (ch is not null)
             {
                 // Ensure is called before building the cache path so the runtime directory exists
                 // for that channel.
-                var cached = CachedVoicePath(ChannelRuntime.Ensure(bnv, ch), Path.GetFileName(current));
+                var cached = CachedVoicePath(ChannelRuntime.Ensure(engineContext, ch), Path.GetFileName(current));
                 if (File.Exists(cached))
                 {
                     File.Delete(cached);
@@ -400,22 +400,22 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // The step command's own CanExecute gate is honoured, so this does nothing when review is
         // not yet allowed.
-        if (bnu.Steps.GoReviewCommand.CanExecute(null))
+        if (Main2.Steps.GoReviewCommand.CanExecute(null))
         {
-            bnu.Steps.GoReviewCommand.Execute(null);
+            Main2.Steps.GoReviewCommand.Execute(null);
         }
     }
 
     [RelayCommand]
     private void Export()
     {
-        var root = bnu.Steps.CurrentRoot;
+        var root = Main2.Steps.CurrentRoot;
         if (root != null)
         {
             // The current episode is opened first so the full render works on it.
-            bnu.Open(root);
+            Main2.Open(root);
         }
-        bnu.RenderFull();
+        Main2.RenderFull();
         ShowMessage(AppText.RenderStarted());
     }
 
@@ -435,15 +435,15 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void Cancel()
     {
-        bnx?.Cancel();
+        busyCancellation?.Cancel();
         // Busy is cleared at once rather than waiting for the cancelled work to finish.
         Busy = false;
     }
 
     [RelayCommand]
-    private void OpenExports() => bnu.GoExportCommand.Execute(null);
+    private void OpenExports() => Main2.GoExportCommand.Execute(null);
 
-    public ObservableCollection<VoiceRow> Voices => bpy;
+    public ObservableCollection<VoiceRow> Voices => voiceRows;
 
     public bool ShowUseExisting => HasVoice && !CanRetryBuild;
 
@@ -457,26 +457,26 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // This flag is set while the player writes its own position values, and cleared in finally
         // even when an update throws.
-        bqe = true;
+        isDirty = true;
         try
         {
-            if (bnz.NaturalDuration.HasTimeSpan)
+            if (mediaPlayer.NaturalDuration.HasTimeSpan)
             {
                 // The length is held at 1 second or more so a zero-length file never gives a zero
                 // range.
-                PlayerLength = Math.Max(1d, bnz.NaturalDuration.TimeSpan.TotalSeconds);
+                PlayerLength = Math.Max(1d, mediaPlayer.NaturalDuration.TimeSpan.TotalSeconds);
             }
-            PlayerPosition = bnz.Position.TotalSeconds;
-            PlayerTime = FormatTime(bnz.Position) + AppText.TimeSeparator() + FormatTime(TimeSpan.FromSeconds(PlayerLength));
+            PlayerPosition = mediaPlayer.Position.TotalSeconds;
+            PlayerTime = FormatTime(mediaPlayer.Position) + AppText.TimeSeparator() + FormatTime(TimeSpan.FromSeconds(PlayerLength));
             // Playback is stopped once the position reaches the end, which also stops the timer.
-            if (bnz.NaturalDuration.HasTimeSpan && bnz.Position >= bnz.NaturalDuration.TimeSpan)
+            if (mediaPlayer.NaturalDuration.HasTimeSpan && mediaPlayer.Position >= mediaPlayer.NaturalDuration.TimeSpan)
             {
                 StopVoice();
             }
         }
         finally
         {
-            bqe = false;
+            isDirty = false;
         }
     }
 
@@ -486,7 +486,7 @@ public sealed partial class StartViewModel : ObservableObject
     public void RefreshVoices()
     {
         Voices.Clear();
-        var root = bnu.Steps.CurrentRoot;
+        var root = Main2.Steps.CurrentRoot;
         HasVoice = root != null && File.Exists(EpisodeSteps.VoiceFile(root));
         if (root != null)
         {
@@ -494,7 +494,7 @@ public sealed partial class StartViewModel : ObservableObject
             {
                 Voices.Add(new VoiceRow(entry, VoiceLibrary.InUse(root, entry))
                 {
-                    Playing = bqf?.Entry.File == entry.File && PlayerOpen
+                    Playing = playingRow?.Entry.File == entry.File && PlayerOpen
                 });
             }
         }
@@ -512,7 +512,7 @@ public sealed partial class StartViewModel : ObservableObject
     {
         if (row is null) return;
         // Pressing play on the row already playing acts as a stop toggle.
-        if (bqf?.Entry.File == row.Entry.File && PlayerOpen)
+        if (playingRow?.Entry.File == row.Entry.File && PlayerOpen)
         {
             StopVoice();
             return;
@@ -524,21 +524,21 @@ public sealed partial class StartViewModel : ObservableObject
             RefreshVoices();
             return;
         }
-        bnz.Open(new Uri(row.Entry.File));
-        bnz.Play();
-        bqf = row;
+        mediaPlayer.Open(new Uri(row.Entry.File));
+        mediaPlayer.Play();
+        playingRow = row;
         row.Playing = true;
         PlayerLabel = row.Label;
         PlayerPosition = 0d;
         PlayerTime = AppText.Blank();
         PlayerOpen = true;
-        if (!bqd.IsEnabled)
+        if (!playerTimer.IsEnabled)
         {
             // The handler is removed before being added so restarting the timer never attaches it
             // twice.
-            bqd.Tick -= OnPlayerTick;
-            bqd.Tick += OnPlayerTick;
-            bqd.Start();
+            playerTimer.Tick -= OnPlayerTick;
+            playerTimer.Tick += OnPlayerTick;
+            playerTimer.Start();
         }
     }
 
@@ -547,12 +547,12 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void StopVoice()
     {
-        bqd.Stop();
-        bnz.Stop();
-        bnz.Close();
-        if (bqf is not null)
+        playerTimer.Stop();
+        mediaPlayer.Stop();
+        mediaPlayer.Close();
+        if (playingRow is not null)
         {
-            bqf.Playing = false;
+            playingRow.Playing = false;
         }
         // Every row is cleared, not just the tracked one, so no row stays marked as playing after
         // the list was rebuilt.
@@ -560,18 +560,18 @@ public sealed partial class StartViewModel : ObservableObject
         {
             row.Playing = false;
         }
-        bqf = null;
+        playingRow = null;
         PlayerOpen = false;
     }
 
     [RelayCommand]
-    private void ReportProblem() => bnu.TabIndex = 7;
+    private void ReportProblem() => Main2.TabIndex = 7;
 
     public bool HasScript
     {
         get
         {
-            var root = bnu.Steps.CurrentRoot;
+            var root = Main2.Steps.CurrentRoot;
             // A script counts as present when either the saved script or the written script file
             // exists.
             return root != null && (File.Exists(EpisodeSteps.ScriptFile(root)) || File.Exists(EpisodeSteps.WrittenScript(root)));
@@ -582,7 +582,7 @@ public sealed partial class StartViewModel : ObservableObject
     {
         get
         {
-            var root = bnu.Steps.CurrentRoot;
+            var root = Main2.Steps.CurrentRoot;
             return root != null && File.Exists(Path.Combine(root, AppText.OutlineDir(), AppText.OutlineFile()));
         }
     }

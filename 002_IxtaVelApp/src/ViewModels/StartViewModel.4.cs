@@ -17,125 +17,39 @@ namespace IxtaVel.App.ViewModels;
 
 public sealed partial class StartViewModel : ObservableObject
 {
-    private IAsyncRelayCommand? loadCommand;
-    private IAsyncRelayCommand? saveCommand;
-    private IRelayCommand? toggleCommand;
-    private IRelayCommand? resetCommand;
-    private IAsyncRelayCommand? refreshCommand;
-    private IRelayCommand? openCommand;
-    private IRelayCommand? closeCommand;
-    private IAsyncRelayCommand? connectCommand;
-    private IRelayCommand? disconnectCommand;
-    private IRelayCommand<SampleCard>? playSampleCommand;
-    private IAsyncRelayCommand? trialCommand;
-    private IRelayCommand? selectCommand;
-    private IAsyncRelayCommand? uploadCommand;
-    private IAsyncRelayCommand? generateCommand;
-    private IRelayCommand? skipCommand;
-    private IRelayCommand? retryCommand;
-    private IAsyncRelayCommand? buyCommand;
-    private IRelayCommand? pauseCommand;
-    private IAsyncRelayCommand? synthesizeCommand;
-    private IAsyncRelayCommand? confirmCommand;
-    private IAsyncRelayCommand? importCommand;
-    private IRelayCommand? editCommand;
-    private IAsyncRelayCommand? deleteCommand;
-    private IRelayCommand? chooseVoiceCommand;
-    private IAsyncRelayCommand? previewCommand;
-    private IRelayCommand? copyCommand;
-    private IRelayCommand? useExistingCommand;
-    private IRelayCommand? readAgainCommand;
-    private IRelayCommand? pickChannelCommand;
-    private IRelayCommand<VoiceRow>? selectVoiceCommand;
-    private IRelayCommand? removeVoiceCommand;
-    private IAsyncRelayCommand<VoiceRow>? previewVoiceCommand;
-    private IAsyncRelayCommand<VoiceRow>? useVoiceCommand;
-    private IAsyncRelayCommand? startTrialCommand;
-    private IAsyncRelayCommand? purchaseCommand;
-    private IRelayCommand? openLogCommand;
-    private IRelayCommand? closeLogCommand;
-    private IRelayCommand? goHomeCommand;
+    private IAsyncRelayCommand? agreeCutCommand;
+    private IAsyncRelayCommand? sampleVoiceCommand;
+    private IAsyncRelayCommand? takeCutCommand;
+    private IAsyncRelayCommand? runNextCommand;
+    private IAsyncRelayCommand? retryBuildCommand;
+    private IAsyncRelayCommand? readAgainCommand;
+
+    // Commands the views bind under another name than the generated command of their method.
+    public IAsyncRelayCommand SignInCommand => LoginLinkCommand;
+
+    public IAsyncRelayCommand WriteWithClaudeCommand => WriteCommand;
+
+    public IAsyncRelayCommand<VoiceRow?> UseVoiceCommand => RebuildPickedCommand;
+
+    public IRelayCommand ViewScriptCommand => ShowEpisodeScriptCommand;
+
+    public IRelayCommand ViewOutlineCommand => ShowGuideDocumentCommand;
 
     /// <summary>
     /// Each command is built on first access and then cached in its field, so bindings always get
-    /// the same instance. The field names do not follow the property names; check the pairing
-    /// before renaming either.
+    /// the same instance.
     /// </summary>
-    public IAsyncRelayCommand CheckClaudeCommand => loadCommand ??= new AsyncRelayCommand(CreateEpisodeAsync);
+    public IAsyncRelayCommand AgreeCutCommand => agreeCutCommand ??= new AsyncRelayCommand(CutVoiceAsync);
 
-    public IAsyncRelayCommand LoginClaudeCommand => saveCommand ??= new AsyncRelayCommand(ReadyAsync);
+    public IAsyncRelayCommand SampleVoiceCommand => sampleVoiceCommand ??= new AsyncRelayCommand(ExportAsync);
 
-    public IRelayCommand OpenClaudeInstallCommand => toggleCommand ??= new RelayCommand(OpenDocs);
+    public IAsyncRelayCommand TakeCutCommand => takeCutCommand ??= new AsyncRelayCommand(PlayVoiceAsync);
 
-    public IRelayCommand OpenGuideCommand => resetCommand ??= new RelayCommand(ShowHelpWindow);
+    public IAsyncRelayCommand RunNextCommand => runNextCommand ??= new AsyncRelayCommand(ReadSampleAsync);
 
-    public IAsyncRelayCommand SignInCommand => refreshCommand ??= new AsyncRelayCommand(RefreshLicenseAsync);
+    public IAsyncRelayCommand RetryBuildCommand => retryBuildCommand ??= new AsyncRelayCommand(ReloadAsync);
 
-    public IRelayCommand ReopenPageCommand => openCommand ??= new RelayCommand(OpenHelpUrl);
-
-    public IRelayCommand CancelSignInCommand => closeCommand ??= new RelayCommand(ResetLogin);
-
-    public IAsyncRelayCommand TrialCommand => connectCommand ??= new AsyncRelayCommand(RefreshLicense);
-
-    public IRelayCommand BuyCommand => disconnectCommand ??= new RelayCommand(BuyLicense);
-
-    public IRelayCommand<SampleCard> PickSampleCommand => playSampleCommand ??= new RelayCommand<SampleCard>(PickSample);
-
-    public IAsyncRelayCommand CreateChannelCommand => trialCommand ??= new AsyncRelayCommand(ImportAsync);
-
-    public IRelayCommand CustomMascotCommand => selectCommand ??= new RelayCommand(GoToEpisodeTab);
-
-    public IAsyncRelayCommand WriteWithClaudeCommand => uploadCommand ??= new AsyncRelayCommand(SaveEpisodeAsync);
-
-    public IAsyncRelayCommand UseWrittenCommand => generateCommand ??= new AsyncRelayCommand(LoadWrittenScript);
-
-    public IRelayCommand UsePastedCommand => skipCommand ??= new RelayCommand(ImportPasted);
-
-    public IRelayCommand PickScriptCommand => retryCommand ??= new RelayCommand(BrowseScript);
-
-    public IAsyncRelayCommand AgreeCutCommand => buyCommand ??= new AsyncRelayCommand(CutVoiceAsync);
-
-    public IRelayCommand RefuseCutCommand => pauseCommand ??= new RelayCommand(CloseCut);
-
-    public IAsyncRelayCommand ContentFromMp3Command => synthesizeCommand ??= new AsyncRelayCommand(RebuildAsync);
-
-    public IAsyncRelayCommand SampleVoiceCommand => confirmCommand ??= new AsyncRelayCommand(PlayAsync);
-
-    public IAsyncRelayCommand MyMp3Command => importCommand ??= new AsyncRelayCommand(RenderAsync);
-
-    public IRelayCommand PlayTailCommand => editCommand ??= new RelayCommand(PlaySample);
-
-    public IAsyncRelayCommand TakeCutCommand => deleteCommand ??= new AsyncRelayCommand(PlayVoiceAsync);
-
-    public IRelayCommand DropCutCommand => chooseVoiceCommand ??= new RelayCommand(ResetVoice);
-
-    public IAsyncRelayCommand RunNextCommand => previewCommand ??= new AsyncRelayCommand(ReadSampleAsync);
-
-    public IRelayCommand GoReviewCommand => copyCommand ??= new RelayCommand(GoReview);
-
-    public IRelayCommand ExportCommand => useExistingCommand ??= new RelayCommand(OpenEpisode);
-
-    public IRelayCommand CancelCommand => readAgainCommand ??= new RelayCommand(CancelBusy);
-
-    public IRelayCommand OpenExportsCommand => pickChannelCommand ??= new RelayCommand(Export);
-
-    public IRelayCommand<VoiceRow> PlayVoiceCommand => selectVoiceCommand ??= new RelayCommand<VoiceRow>(PlayVoice);
-
-    public IRelayCommand StopVoiceCommand => removeVoiceCommand ??= new RelayCommand(StopPlayer);
-
-    public IAsyncRelayCommand<VoiceRow> UseVoiceCommand => previewVoiceCommand ??= new AsyncRelayCommand<VoiceRow>(UseVoiceAsync);
-
-    public IAsyncRelayCommand<VoiceRow> DeleteVoiceCommand => useVoiceCommand ??= new AsyncRelayCommand<VoiceRow>(DeleteVoiceAsync);
-
-    public IAsyncRelayCommand RetryBuildCommand => startTrialCommand ??= new AsyncRelayCommand(ReloadAsync);
-
-    public IAsyncRelayCommand ReadAgainCommand => purchaseCommand ??= new AsyncRelayCommand(ApplyAsync);
-
-    public IRelayCommand ReportProblemCommand => openLogCommand ??= new RelayCommand(GoToVoiceTab);
-
-    public IRelayCommand ViewScriptCommand => closeLogCommand ??= new RelayCommand(ShowEpisodeScript);
-
-    public IRelayCommand ViewOutlineCommand => goHomeCommand ??= new RelayCommand(ShowGuideDocument);
+    public IAsyncRelayCommand ReadAgainCommand => readAgainCommand ??= new AsyncRelayCommand(ApplyAsync);
 
     private void ShowStatus(string text)
     {
@@ -211,7 +125,7 @@ public sealed partial class StartViewModel : ObservableObject
             // Stops early only when roadBuilt is set and the licence stamp differs from the one
             // taken at the start. A changed licence alone does not end the loop while roadBuilt is
             // false.
-            if (roadBuilt && LicenseStamp(LicenseSession.Current.Info) != initialInfo) break;
+            if (roadBuilt && LicenseSummary(LicenseSession.Current.Info) != initialInfo) break;
         }
     }
 
@@ -232,7 +146,7 @@ public sealed partial class StartViewModel : ObservableObject
             Recompute();
             // Playback runs only after the cut is saved and the view recomputed, so it uses the
             // new spoken part.
-            if (isRefreshing) await PlayAsync();
+            if (isRefreshing) await ExportAsync();
         }
         catch (Exception ex) when (ex is InvalidDataException or InvalidOperationException or IOException)
         {

@@ -29,7 +29,7 @@ public sealed partial class StartViewModel : ObservableObject
             var script = TrialCut.ScriptFromWords(
                 TrialCut.ReadWhisper(WhisperPath(sourceAudio, Path.GetFileName(episodeRoot))));
             EpisodeSteps.SaveScript(episodeRoot, script);
-            AddLogLine(AppText.ms());
+            WriteLog(AppText.ms());
         }
         // Cleared before the build starts, so a failing build does not make the next run rebuild
         // the script from the words again.
@@ -114,7 +114,7 @@ public sealed partial class StartViewModel : ObservableObject
             SuggestChannelName(Path.GetFileNameWithoutExtension(dialog.FileName));
             // Marks the next voice build to make its script from the whisper words first.
             isCutPending = true;
-            await UseAudioFileAsync(dialog.FileName, AppText.mV(), Path.GetFileName(dialog.FileName));
+            await BuildAsync(dialog.FileName, AppText.mV(), Path.GetFileName(dialog.FileName));
         }
         catch (Exception ex) when (ex is InvalidOperationException or IOException)
         {
@@ -177,7 +177,7 @@ public sealed partial class StartViewModel : ObservableObject
         // The player is stopped before removal when it is playing this voice's file, so the file
         // is not still in use when it is deleted.
         if (playingRow?.Entry.File == voice.Entry.File)
-            StopPlayer();
+            StopVoice();
         try
         {
             VoiceLibrary.Remove(root, voice.Entry);
@@ -261,6 +261,6 @@ public sealed partial class StartViewModel : ObservableObject
         var dialog = new OpenFileDialog { Title = AppText.mu(), Filter = AppText.DU() };
         if (dialog.ShowDialog() != true) return;
 
-        await UseAudioFileAsync(dialog.FileName, AppText.mV(), Path.GetFileName(dialog.FileName));
+        await BuildAsync(dialog.FileName, AppText.mV(), Path.GetFileName(dialog.FileName));
     }
 }

@@ -23,7 +23,7 @@ public sealed partial class StartViewModel : ObservableObject
         if (!await CheckLoginAsync(AppText.ev(), AppText.NC(), AppText.ev(), AppText.Mg()))
             return;
 
-        await PlayAsync();
+        await ExportAsync();
     }
 
     private async Task ReloadAsync()
@@ -34,8 +34,8 @@ public sealed partial class StartViewModel : ObservableObject
             return;
 
         // The player is stopped before the voice file is reopened.
-        StopPlayer();
-        await LoadVoiceAsync(EpisodeSteps.VoiceFile(root), null, null);
+        StopVoice();
+        await BuildAsync(EpisodeSteps.VoiceFile(root), null, null);
     }
 
     private async Task ReadSampleAsync()
@@ -73,7 +73,7 @@ public sealed partial class StartViewModel : ObservableObject
         // cut dialog did not stay open.
         if (spoken.Length > 4200)
         {
-            OfferCut(root, File.ReadAllText(EpisodeSteps.ScriptFile(root)), 3d, 4200, true);
+            SaveScriptText(root, File.ReadAllText(EpisodeSteps.ScriptFile(root)), 3d, 4200, true);
             if (CutOpen)
                 return;
         }
@@ -82,7 +82,7 @@ public sealed partial class StartViewModel : ObservableObject
         busyCancellation = new CancellationTokenSource();
         try
         {
-            Report(AppText.Nc(), false);
+            ShowMessage(AppText.Nc(), false);
             HubClient client = LicenseSession.Current.Client;
             VoiceStart start = await client.StartVoiceAsync(spoken, Path.GetFileName(root), busyCancellation.Token);
 
@@ -122,15 +122,15 @@ public sealed partial class StartViewModel : ObservableObject
                 await client.DownloadVoiceAsync(link, voicePath, busyCancellation.Token);
             }
 
-            Report(AppText.DK(), false);
+            ShowMessage(AppText.DK(), false);
             // Busy is cleared before loading so LoadVoiceAsync is not blocked by the busy state;
             // the finally block clears it again on every path.
             Busy = false;
-            await LoadVoiceAsync(voicePath, AppText.NE(), null);
+            await BuildAsync(voicePath, AppText.NE(), null);
         }
         catch (OperationCanceledException)
         {
-            Report(AppText.LY(), false);
+            ShowMessage(AppText.LY(), false);
         }
         catch (HubException ex)
         {
@@ -151,7 +151,7 @@ public sealed partial class StartViewModel : ObservableObject
         beginCancel = new CancellationTokenSource();
         CancellationToken token = beginCancel.Token;
         LoginExpired = false;
-        Report(AppText.DK(), false);
+        ShowMessage(AppText.DK(), false);
 
         try
         {
@@ -159,7 +159,7 @@ public sealed partial class StartViewModel : ObservableObject
             LoginCode = link.Ma;
             helpUrl = link.Url;
             LoginWaiting = true;
-            OpenInBrowser(link.Url);
+            OpenWeb(link.Url);
 
             // Polling stops at the link's expiry time, measured in UTC so clock changes in local
             // time do not stretch or shorten it.
@@ -189,7 +189,7 @@ public sealed partial class StartViewModel : ObservableObject
 
             LoginExpired = true;
             LoginWaiting = false;
-            Report(HubErrors.Sentence(AppText.NG()), true);
+            ShowMessage(HubErrors.Sentence(AppText.NG()), true);
         }
         catch (OperationCanceledException)
         {
@@ -203,7 +203,7 @@ public sealed partial class StartViewModel : ObservableObject
             LoginExpired = ex.Code == AppText.NG();
             if (!LoginExpired)
                 LoginCode = AppText.DK();
-            Report(FriendlyErrors.Explain(ex), true);
+            ShowMessage(FriendlyErrors.Explain(ex), true);
             if (ex.Action == HubAction.SignIn)
                 Main2.TabIndex = 7;
         }
@@ -254,15 +254,15 @@ public sealed partial class StartViewModel : ObservableObject
         }
         catch (OperationCanceledException)
         {
-            Report(AppText.LY(), false);
+            ShowMessage(AppText.LY(), false);
             // Every failure path records a voice result; a cancellation records it with no
             // message.
-            MarkVoiceResult(root, null);
+            SetVoiceError(root, null);
         }
         catch (HubException ex)
         {
             ShowAction(ex);
-            MarkVoiceResult(root, FriendlyErrors.Explain(ex));
+            SetVoiceError(root, FriendlyErrors.Explain(ex));
         }
         catch (Exception ex) when (ex is InvalidOperationException
                                        or InvalidDataException
@@ -270,8 +270,8 @@ public sealed partial class StartViewModel : ObservableObject
                                        or UnauthorizedAccessException
                                        or KeyNotFoundException)
         {
-            Report(FriendlyErrors.Explain(ex), true);
-            MarkVoiceResult(root, FriendlyErrors.Explain(ex));
+            ShowMessage(FriendlyErrors.Explain(ex), true);
+            SetVoiceError(root, FriendlyErrors.Explain(ex));
         }
         finally
         {

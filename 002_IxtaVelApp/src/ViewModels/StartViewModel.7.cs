@@ -73,11 +73,11 @@ public sealed partial class StartViewModel : ObservableObject
                 // Copying a file onto itself would fail or truncate it, so the copy is skipped
                 // when the source already is the final voice file.
                 if (!Path.GetFullPath(voicePath).Equals(Path.GetFullPath(finalVoice), StringComparison.OrdinalIgnoreCase)) File.Copy(voicePath, finalVoice, true);
-                SetStatus(StringTable.Ni(), false);
-                AppendLog(StringTable.NJ());
+                ShowMessage(StringTable.Ni(), false);
+                WriteLog(StringTable.NJ());
                 await NodeTool.RunAsync(NodeTool.Tsx(outDir, StringTable.Nj(), projectName),
                     this.ShowStatus, ctk);
-                AppendLog(StringTable.NK());
+                WriteLog(StringTable.NK());
             }
             if (needsCut)
             {
@@ -91,18 +91,18 @@ public sealed partial class StartViewModel : ObservableObject
                 Directory.CreateDirectory(Path.GetDirectoryName(lastError)!);
                 // Renders the cut audio with a 0.3 second fade ending at the cut. For a cut at
                 // 172.4 the fade starts at 172.1. Math.Max keeps the start from going negative.
-                await Ffmpeg(tools.Ffmpeg,
+                await RunToolAsync(tools.Ffmpeg,
                     [StringTable.NM(), StringTable.Nm(), StringTable.fC(), StringTable.NN(), finalVoice, StringTable.Nn(), Invariant(cut.At),
                     StringTable.NO(), $"{StringTable.No()}{Invariant(Math.Max(0, cut.At - 0.3))}{StringTable.NP()}{Invariant(0.3)}", StringTable.Np(), StringTable.NQ(), StringTable.Nq(), StringTable.NR(), lastError],
                     ctk);
                 // The preview frame comes from 15 seconds before the cut, clamped at zero for
                 // early cuts.
-                await Ffmpeg(tools.Ffmpeg,
+                await RunToolAsync(tools.Ffmpeg,
                     [StringTable.NM(), StringTable.Nm(), StringTable.fC(), StringTable.Nr(), Invariant(Math.Max(0, cut.At - 15)), StringTable.NN(), lastError, StringTable.NS(), StringTable.DJ(), lastNote],
                     ctk);
                 VoiceCutText = $"{StringTable.Ns()}{clip.Duration.ToString(StringTable.Dx())}{StringTable.NT()}{cut.At.ToString(StringTable.Jw())}{(cut.OnSentence ? StringTable.Nt() : StringTable.DK())}{StringTable.NU()}";
                 VoiceCutOpen = true;
-                SetStatus(StringTable.DK(), false);
+                ShowMessage(StringTable.DK(), false);
                 // Returns with the cut dialog open. The build continues only once the user acts on
                 // it.
                 return;
@@ -111,18 +111,18 @@ public sealed partial class StartViewModel : ObservableObject
         }
         catch (OperationCanceledException)
         {
-            SetStatus(StringTable.LY(), false);
-            SaveBuildError(root, null);
+            ShowMessage(StringTable.LY(), false);
+            SetVoiceError(root, null);
         }
         catch (SelviVan.Hub.HubException e)
         {
             ShowAction(e);
-            SaveBuildError(root, IxtaVel.App.Services.FriendlyErrors.Explain(e));
+            SetVoiceError(root, IxtaVel.App.Services.FriendlyErrors.Explain(e));
         }
         catch (Exception e) when (e is InvalidOperationException or InvalidDataException or IOException or UnauthorizedAccessException or KeyNotFoundException)
         {
-            SetStatus(IxtaVel.App.Services.FriendlyErrors.Explain(e), true);
-            SaveBuildError(root, IxtaVel.App.Services.FriendlyErrors.Explain(e));
+            ShowMessage(IxtaVel.App.Services.FriendlyErrors.Explain(e), true);
+            SetVoiceError(root, IxtaVel.App.Services.FriendlyErrors.Explain(e));
         }
         finally
         {
@@ -139,7 +139,7 @@ public sealed partial class StartViewModel : ObservableObject
         // Ignored while busy, so two builds never share the cancellation source or the output
         // files.
         if (voice == null || Busy) return;
-        StopPlayer();
+        StopVoice();
         await this.BuildAsync(voice.Entry.File, null, null);
     }
 
@@ -148,20 +148,20 @@ public sealed partial class StartViewModel : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(Topic))
         {
-            SetStatus(StringTable.Nu(), true);
+            ShowMessage(StringTable.Nu(), true);
             return;
         }
         try
         {
-            string prompt = PrepareEpisode(Topic);
-            SetStatus(StringTable.DK(), false);
+            string prompt = EpisodeFor(Topic);
+            ShowMessage(StringTable.DK(), false);
             // Trial scripts are always requested at three minutes.
             await Main2.Steps.WriteAsync(prompt, Topic, IsTrial ? 3 : Minutes);
             HasWritten = File.Exists(EpisodeSteps.WrittenScript(prompt));
         }
         catch (Exception e) when (e is InvalidOperationException or IOException)
         {
-            SetStatus(IxtaVel.App.Services.FriendlyErrors.Explain(e), true);
+            ShowMessage(IxtaVel.App.Services.FriendlyErrors.Explain(e), true);
         }
     }
 }

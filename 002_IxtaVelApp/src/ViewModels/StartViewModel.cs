@@ -306,7 +306,7 @@ public sealed partial class StartViewModel : ObservableObject
 
         // Entering the plan step kicks off loading without awaiting it, so Recompute returns
         // before offers arrive.
-        if (Step == StartStep.Goi) InitializeAsync();
+        if (Step == StartStep.Goi) LoadOffersAsync();
 
         // These raise change notifications for computed properties whose names come from resource
         // text; each string must match a real property name, or the binding silently fails to
@@ -344,7 +344,7 @@ public sealed partial class StartViewModel : ObservableObject
 
         // Outside the plan step, any pending watch is cancelled unless the road has already been
         // built.
-        if (Step != StartStep.Goi && !roadBuilt) CancelWatch();
+        if (Step != StartStep.Goi && !roadBuilt) CancelPurchase();
         if (Step == StartStep.Giong) RefreshVoices();
     }
 
