@@ -20,6 +20,8 @@ public sealed record Channel(string Dir, string Code, string Name, JsonObject Da
 public static class ChannelStore {
     public const string FileName = "kenh.json";
     public const string Schema = "ixtavel-kenh/1";
+    /// <summary>The rig code when a picture's name gives none.</summary>
+    public const string HardcoreCode = "pose";
 
     /// <summary>ASCII slug for a channel name: "Sổ tay Lịch sử" → "so-tay-lich-su".</summary>
     public static string CodeOf(string name) {

@@ -19,6 +19,12 @@ public sealed class EngineContext
 {
     public const string EngineFile = "engine.json";
 
+    /// <summary>Marks the channel part of a render cache key.</summary>
+    public static readonly string HostTag = "-host-";
+
+    /// <summary>Added to a render cache key when the clips carry the trial watermark.</summary>
+    public static readonly string WatermarkSalt = "-wm";
+
     private readonly string? _engineDir;
     private readonly string _machineDir;
     private readonly string _userDir;

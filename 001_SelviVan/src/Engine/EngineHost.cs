@@ -1,3 +1,4 @@
+using SelviVan.Workspace;
 using Serilog;
 
 namespace SelviVan.Engine;

@@ -5,6 +5,9 @@ namespace SelviVan.Engine;
 /// Thư mục làm việc của worker: file hướng dẫn, file quy tắc và file cấu hình.
 public static class Workspace
 {
+	/// File name of the MCP server program the workspace registers.
+	public const string FileName = "IxtaVel.exe";
+
 	static readonly string[] Skills = [StringTable.CachedText1919(), StringTable.CachedText1920(), StringTable.CachedText1921(), StringTable.CachedText1922(), StringTable.CachedText1923(), StringTable.CachedText1924(), StringTable.CachedText1925(), StringTable.CachedText1926()];
 	static readonly Dictionary<string, string> RuleFiles = new()
 	{

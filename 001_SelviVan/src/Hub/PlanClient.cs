@@ -57,7 +57,7 @@ public static class PlanClient
     // Khung pipeline: the tool writes the story, the server plans it, the cards
     // are laid out, and the merged plan is written. Returns the merged plan's path.
     public static async Task<string> KhungAsync(string renderDir, Channel channel, string slug,
-        Action<string>? onLine, CancellationToken ct) {
+        Action<string>? onLine = null, CancellationToken ct = default) {
         string planPath = CacheDir(renderDir, Fs.Khung_Plan), cardsPath = CacheDir(renderDir, Fs.Khung_Cards);
         try {
             await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(renderDir, Fs.Khung_Tts,
@@ -115,7 +115,7 @@ public static class PlanClient
     // Recapture exactly the cards the plan still needs, in one pass. Cards still
     // missing afterwards fail the render.
     public static async Task RecaptureMissingCardsAsync(string renderDir, string episodeDir, string slug,
-        Action<string>? onLine, CancellationToken ct) {
+        Action<string>? onLine = null, CancellationToken ct = default) {
         var missing = MissingCards(renderDir, episodeDir, slug);
         // When nothing is missing, the background check and the tool run are both skipped.
         if (missing.Count == 0) return;
@@ -145,7 +145,7 @@ public static class PlanClient
     // has the story planned, merges the theme in and renders. Returns the
     // merged plan's path.
     public static async Task<string> SuKienAsync(string renderDir, Channel channel, string slug,
-        Action<string>? onLine, CancellationToken ct) {
+        Action<string>? onLine = null, CancellationToken ct = default) {
         string planPath = CacheDir(renderDir, Fs.SuKien_Plan), composedPath = CacheDir(renderDir, Fs.SuKien_Merged);
         try {
             // The missing cards are recaptured before any planning. A missing background or card

@@ -30,7 +30,7 @@ public static class Reminders
         // ── gói đang dùng: sắp hết hoặc hết ──
         if (state == LicenseState.HetHan && i.GoiKeTiep is null)
             all.Add(new Reminder(PlanEnds, "Hết gói", "Gia hạn ngay"));
-        else if (i is { HasPlan: true, DungThu: false, GoiKeTiep: null } && i.ExpiresAt is { } h)
+        else if (i is { CoGoi: true, DungThu: false, GoiKeTiep: null } && i.HetHan is { } h)
         {
             // Ceiling counts a partial day as a full one: 2.1 days left gives 3, which is still
             // within the warning window.
@@ -40,7 +40,7 @@ public static class Reminders
                     $"Gói còn {Math.Max(days, 0)} ngày", "Gia hạn ngay"));
         }
         // Trial plans never get the low-ticket notice; a balance of 2 or fewer triggers it.
-        if (i is { HasPlan: true, DungThu: false } && i.RemainingAllowance is { } ve && ve <= VeLow)
+        if (i is { CoGoi: true, DungThu: false, VeConLai: var ve } && ve <= VeLow)
             all.Add(new Reminder(TicketsLow, $"Còn {ve} vé",
                 "Mua thêm"));
         return [.. all.Where(r => !offToday(r.Key))];
