@@ -15,5 +15,5 @@ public interface IPlanTool
     TagLayout LayoutTag(string layoutKind, string side, bool center, string content, string role, string anchor);
 
     /// <summary>Lệch ngang cần áp từ media + các tag.</summary>
-    double MoveDx(string mascotSrc, string moveKind, string layoutKind, string side, IReadOnlyList<(double L, double T, double R, double B)> tags);
+    double MoveDx(string mascotSrc, string moveKind, string layoutKind, string side, IReadOnlyList<(double Anchor, double Offset, double Width, double Height)> tags);
 }

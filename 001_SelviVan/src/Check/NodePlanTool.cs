@@ -63,7 +63,7 @@ public sealed class NodePlanTool(string renderDir) : IPlanTool, IDisposable
         process = Process.Start(psi) ?? throw new InvalidOperationException(StringTable.CachedText2532());
         // Adopting the child ties it to this process's lifetime, so it does not outlive a host
         // that exits without Dispose.
-        ChildJobs.Adopt(process);
+        ChildJobs.Adopt(process, false);
         // Undrained stderr fills a pipe buffer and parks the child on its next log.
         process.ErrorDataReceived += static (_, _) => { };
         process.BeginErrorReadLine();

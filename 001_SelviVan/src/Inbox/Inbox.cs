@@ -111,7 +111,7 @@ public static class Inbox
         // A null reply throws here, before anything is written.
         item.Reply = reply.Trim();
         item.RepliedAt = DateTimeOffset.UtcNow;
-        item.Status = done ? InboxStatus.Done : InboxStatus.Read;
+        item.Status = done ? InboxStatus.Done : InboxStatus.Answered;
         Rewrite(store.Paths, items);
         return item;
     }

@@ -20,10 +20,10 @@ public sealed class OpBatchException(int index, Op op, string reason) : Exceptio
 }
 
 /// <summary>劃之驗不過。附所有錯誤。</summary>
-public sealed class PlanCheckException : Exception
+public sealed class PlanCheckException(IReadOnlyList<string> errors) : Exception(string.Join("\n", errors))
 {
     /// <summary>驗所得之錯誤。</summary>
-    public IReadOnlyList<string> Errors { get; }
+    public IReadOnlyList<string> Errors { get; } = errors;
 }
 
 /// <summary>

@@ -1,4 +1,3 @@
-using SelviVan.Ai;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Resources;

@@ -136,7 +136,7 @@ public sealed class PlanStore : IDisposable
         // log stays monotonic.
         doc.Rev = (Exists ? Load().Rev : 0) + 1;
         // A previous copy is kept only when there was a plan to keep.
-        SafeFile.WriteAtomic(Paths.Plan, doc.ToJson(), prevTo: Exists ? Paths.PlanPrev : null);
+        SafeFile.WriteAtomic(Paths.Plan, doc.ToJson(), keepPrevious: Exists ? Paths.PlanPrev : null);
         AppendLog([new OpLogEntry { Rev = doc.Rev, Actor = actor, Ts = DateTimeOffset.UtcNow, Op = L.replace_plan, Text = text }]);
         // The new plan may name a different subtitle file, word file or slug, so the cached values
         // are dropped.
@@ -200,7 +200,7 @@ public sealed class PlanStore : IDisposable
         if (runCheck) CheckOrThrow(current, doc);
         doc.Rev = current.Rev + 1;
         // The previous plan is kept at PlanPrev before it is overwritten.
-        SafeFile.WriteAtomic(Paths.Plan, doc.ToJson(), prevTo: Paths.PlanPrev);
+        SafeFile.WriteAtomic(Paths.Plan, doc.ToJson(), keepPrevious: Paths.PlanPrev);
         var ts = DateTimeOffset.UtcNow;
         // Only the first entry carries the note. ToBatches reads the note from the lowest Seq
         // entry.
