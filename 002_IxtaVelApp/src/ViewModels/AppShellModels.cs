@@ -18,9 +18,6 @@ public enum StartStep
     Xuat
 }
 
-/// Trạng thái «Điểm dừng Claude tới».
-public enum ClaudeEnd { Xong, Dung, HetGio, Huy }
-
 /// «Claude hỏi gì» — lớp phủ cần vẽ.
 public enum ClaudeOverlay { None, DanY, Hoi, KichBan, Xem }
 

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Text.Json.Nodes;
-using IxtaVel.App.pa;
+using IxtaVel.App.Resources;
 using IxtaVel.App.Services;
 using SelviVan;
 using SelviVan.Engine;

@@ -28,18 +28,6 @@ public enum ClaudeEnd
     Huy,
 }
 
-/// <summary>Việc et đang chạy: thư mục <c>Claude</c> trong tập, lệnh sinh ra,
-/// hỏi mốc nào là xong, giới hạn thời gian, tab được gọi.</summary>
-public sealed record ClaudeJob(
-    string Folder,
-    string Buoc,
-    string Lenh,
-    Func<bool> Done,
-    TimeSpan? Timeout,
-    int OriginTab,
-    string? Raw = null,
-    bool CanResume = false);
-
 /// <summary>Panel tương tác với et — sống xuyên tab.
 /// <list type="bullet">
 /// <item>Tự động: câu hỏi và trả lời đi qua file trong thư mục của lượt; màn hỏi của
@@ -894,7 +882,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(Feedback))
         {
-            main.Say(AppText.FE(), warn: true);
+            main.Say(AppText.FE(), error: true);
             return;
         }
 
@@ -917,7 +905,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(AnswerText))
         {
-            main.Say(AppText.FH(), warn: true);
+            main.Say(AppText.FH(), error: true);
             return;
         }
 
@@ -973,7 +961,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
         if (string.IsNullOrWhiteSpace(FixText))
         {
-            main.Say(AppText.Ma(), warn: true);
+            main.Say(AppText.Ma(), error: true);
             return;
         }
 
@@ -995,7 +983,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     {
         if (Running)
         {
-            main.Say(BusyText, warn: true);
+            main.Say(BusyText, error: true);
 
             return false;
         }
@@ -1047,12 +1035,12 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
         if (ok)
         {
-            main.Say(AppText.ME(), warn: false);
+            main.Say(AppText.ME(), error: false);
             Ready?.Invoke();
         }
         else
         {
-            main.Say(AppText.Me(), warn: true);
+            main.Say(AppText.Me(), error: true);
         }
 
         return ok;

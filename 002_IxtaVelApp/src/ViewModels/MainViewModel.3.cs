@@ -143,7 +143,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var found = EpisodeList.FirstOrDefault(e => e.Root.Equals(root, StringComparison.OrdinalIgnoreCase));
             // A root that is missing from the listing is put at the top with rev 0, so it can
             // still be selected.
-            if (found == null) EpisodeList.Insert(0, found = new EpisodeInfo(root, EpisodeTitle.Of(root), 0, DateTime.Now));
+            if (found == null) EpisodeList.Insert(0, found = new EpisodeInfo(root, SelviVan.Store.EpisodeTitle.Of(root), 0, DateTime.Now));
             Episode = found;
         }
         finally
@@ -159,7 +159,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (File.Exists(new PlanPaths(root).Plan) ||
             (Store?.Paths.Root.Equals(root, StringComparison.OrdinalIgnoreCase) ?? false)) return;
         var found = EpisodeList.FirstOrDefault(e => e.Root.Equals(root, StringComparison.OrdinalIgnoreCase));
-        if (found == null) EpisodeList.Insert(0, found = new EpisodeInfo(root, EpisodeTitle.Of(root), 0, DateTime.Now));
+        if (found == null) EpisodeList.Insert(0, found = new EpisodeInfo(root, SelviVan.Store.EpisodeTitle.Of(root), 0, DateTime.Now));
         isZoomed = true;
         Episode = found;
         isZoomed = false;
@@ -208,7 +208,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 // When the episode is not found in the list, it is created with the store's
                 // current revision.
                 Episode = EpisodeList.FirstOrDefault(IsStoreRootEpisode)
-                          ?? new EpisodeInfo(Store.Paths.Root, EpisodeTitle.Of(Store.Paths.Root), Store.CurrentRev(), DateTime.Now);
+                          ?? new EpisodeInfo(Store.Paths.Root, SelviVan.Store.EpisodeTitle.Of(Store.Paths.Root), Store.CurrentRev(), DateTime.Now);
             }
             isZoomed = false;
             // The step tracker is switched only when its root differs from the store root,

@@ -12,7 +12,6 @@ using SelviVan.Render;
 using SelviVan.Text;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using IxtaVel.App.Localization;
 using Serilog;
 
 using System.Text.Json.Nodes;
@@ -70,7 +69,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
         // Open rows are counted by their label text, so every status that falls into the default
         // arm of the switch counts as open.
-        OpenInboxCount = InboxRows.Count(row => row.Status == Strings.Open);
+        OpenInboxCount = InboxRows.Count(row => row.StatusText == Strings.Open);
     }
 
     /// <summary>
@@ -310,7 +309,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (Comparing == p) { StopCompare(); return; }
         try
         {
-            var pick = p.Ops.Where(o => o.Picked).Select(o => o.Index).ToList();
+            var pick = p.Ops.Where(o => o.Chosen).Select(o => o.Index).ToList();
             var after = Proposals.Preview(Store, p.Source, pick);
             // The overlay opens at the first affected scene's thumbnail frame, or at the current
             // frame if there is none.

@@ -1,17 +1,10 @@
 using System.IO;
 using System.Text.Json.Nodes;
-using IxtaVel.Account;
 using IxtaVel.App.Services;
 using SelviVan.Check;
-using SelviVan.Converter;
-using SelviVan.Hear;
-using SelviVan.Infra;
-using SelviVan.Pc;
 using SelviVan.Processes;
-using SelviVan.Regen;
 using SelviVan.Render;
 using SelviVan.Store;
-using SelviVan.Update;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Serilog;

@@ -441,7 +441,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void OpenExports() => Main2.GoExportCommand.Execute(null);
+    private void OpenExports() => Main2.ShowExportsTabCommand.Execute(null);
 
     public ObservableCollection<VoiceRow> Voices => voiceRows;
 

@@ -16,10 +16,16 @@ public sealed partial class StartViewModel : ObservableObject
     [ObservableProperty] private VoiceTemplate? _voiceChoice;
 
     /// <summary>Where the wizard is.</summary>
-    [ObservableProperty] private StartStep _step;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsClaude), nameof(IsLogin), nameof(IsGoi), nameof(IsKenh), nameof(IsNoiDung),
+        nameof(IsGiong), nameof(IsPhanTich), nameof(IsDuyet), nameof(IsXuat))]
+    private StartStep _step;
 
     /// <summary>Whether a run is going.</summary>
-    [ObservableProperty] private bool _started;
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HeroVisible))]
+    [NotifyPropertyChangedFor(nameof(RoadVisible))]
+    private bool _started;
 
     [ObservableProperty] private bool _logOpen;
 
@@ -162,36 +168,4 @@ public sealed partial class StartViewModel : ObservableObject
         // PlayerPosition is in seconds; a value of 12.5 seeks to 00:00:12.500.
         mediaPlayer.Position = TimeSpan.FromSeconds(value);
     }
-}
-
-public sealed record OfferRow(string Name);
-
-public enum StartStep
-{
-    None,
-
-    NoBilling,
-
-    Trial,
-
-    Upload,
-
-    Start,
-
-    Running,
-
-    Done,
-
-    New,
-
-    Failed
-}
-public sealed class SampleCard
-{
-    public string Title = "";
-
-    public string Movie = "";
-
-    /// <summary>How long it is.</summary>
-    public string Length = "";
 }

@@ -70,7 +70,7 @@ public sealed partial class StartViewModel : ObservableObject
         Recompute();
     }
 
-    private async Task ClaudeReadyNowAsync()
+    public async Task ClaudeReadyNowAsync()
     {
         ClaudeNotSignedIn = false;
         ClaudeMissing = false;
@@ -222,28 +222,27 @@ public sealed partial class StartViewModel : ObservableObject
         isWaiting = true;
         try
         {
-            var mapper = new OfferMapper();
             var cachePath = Path.Combine(engineContext.MachineDir, AppText.Na());
-            // Set to false before the call; the price cache sets it through the callback, and the
+            // Set through the callback when the price list is too new for this version; the
             // update request and the empty-prices note both depend on it.
-            mapper.cultureReady = false;
+            var tooOld = false;
             var prices = await PriceCache.GetAsync(cachePath,
                 LicenseSession.Current.Client.PriceJsonAsync, DateTime.UtcNow,
-                CancellationToken.None, mapper.MarkCultureReady);
-            if (mapper.cultureReady)
+                CancellationToken.None, () => tooOld = true);
+            if (tooOld)
                 Main2.HubAsksForUpdate();
             // With no prices the offer list is emptied, so offers from an earlier load are not
             // shown.
             if (prices is null)
             {
                 Offers = Array.Empty<OfferRow>();
-                OffersNote = mapper.cultureReady ? HubErrors.Sentence(AppText.KO()) : AppText.NB();
+                OffersNote = tooOld ? HubErrors.Sentence(AppText.KO()) : AppText.NB();
                 return;
             }
 
             // The culture is set only after prices have loaded, before the rows are mapped.
-            mapper.culture = CultureInfo.GetCultureInfo(AppText.Nb());
-            Offers = prices.Goi.Select(mapper.ToOfferRow).ToList();
+            var culture = CultureInfo.GetCultureInfo(AppText.Nb());
+            Offers = prices.Goi.Select(row => ToOfferRow(row, culture)).ToList();
             OffersNote = prices.YeuCau;
         }
         finally { isWaiting = false; }

@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.Input;
 using SelviVan.Engine;
 using SelviVan.Media;
 using SelviVan.Processes;
-using SelviVan.Protocol;
 using SelviVan.Store;
 using Resources;
 

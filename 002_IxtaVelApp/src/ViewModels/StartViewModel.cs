@@ -49,7 +49,6 @@ public sealed partial class StartViewModel : ObservableObject
     #region Các chú đi theo tôi
 
     private readonly ObservableCollection<SampleCard> sampleCards = [];
-    [ObservableProperty] private IReadOnlyList<OfferRow> offerRows = [];
 
     [ObservableProperty] private string heroTitle = Resources.AppText.DK();
 
@@ -70,19 +69,16 @@ public sealed partial class StartViewModel : ObservableObject
     [ObservableProperty] private string roadTitle = Resources.AppText.DK();
     [ObservableProperty] private string roadSubtitle = Resources.AppText.DK();
     [ObservableProperty] private string roadNote = Resources.AppText.DK();
-    [ObservableProperty] private int selectedMinutes = 8;
     [ObservableProperty] private string sampleTitle = Resources.AppText.DK();
     [ObservableProperty] private string sampleSubtitle = Resources.AppText.DK();
     [ObservableProperty] private string sampleFootnote = Resources.AppText.DK();
     private string channelHint = Resources.AppText.DK();
 
-    [ObservableProperty] private SampleCard? selectedSample;
 
     #endregion
 
     #region Giọng
 
-    [ObservableProperty] private VoiceTemplate? voiceTemplate;
 
     public IReadOnlyList<VoiceTemplate> VoiceChoices =>
         Main2.Channels.Voice.Catalog?.Templates ?? [];
@@ -139,16 +135,6 @@ public sealed partial class StartViewModel : ObservableObject
     bool claudeReady;
     public bool ClaudeOk { get => claudeReady; private set => claudeReady = value; }
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsClaude), nameof(IsLogin), nameof(IsGoi), nameof(IsKenh), nameof(IsNoiDung),
-        nameof(IsGiong), nameof(IsPhanTich), nameof(IsDuyet), nameof(IsXuat))]
-    private StartStep currentStep;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HeroVisible))]
-    [NotifyPropertyChangedFor(nameof(RoadVisible))]
-    private bool hasStarted;
-
     [ObservableProperty] private string? outputNote;
     [ObservableProperty] private bool isLoading;
     [ObservableProperty] private bool isSaving;
@@ -163,9 +149,6 @@ public sealed partial class StartViewModel : ObservableObject
     private string? lastError;
     private string? lastNote;
 
-    [ObservableProperty] private string nextWorkLabel = Resources.AppText.DK();
-    [ObservableProperty] private string nextWorkNoteLabel = Resources.AppText.DK();
-    [ObservableProperty] private string roadLabel = Resources.AppText.DK();
 
     private StepKey? nextStepKey;
     private static readonly IReadOnlyList<StepKey> analysisStepKeys;

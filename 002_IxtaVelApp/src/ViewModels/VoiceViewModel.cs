@@ -540,9 +540,9 @@ public sealed partial class VoiceViewModel : ObservableObject
                 c.Dir,
                 step,
                 AppText.ChayLenhClaude() + step + AppText.TrongThuMuc() + c.Dir,
-                IsDone: () => VoiceSteps.Done(c, step),
+                Done: () => VoiceSteps.Done(c, step),
                 Timeout: TimeSpan.FromMinutes(30),
-                TabIndex: _main.TabIndex));
+                OriginTab: _main.TabIndex));
             // Every ending gets its own line, and any ending not listed shows as having no result.
             ClaudeText = noi + end switch
             {

@@ -12,7 +12,6 @@ using IxtaVel.App.Services;
 using IxtaVel.App.ViewModels;
 using SelviVan.Engine;
 using SelviVan.Inbox;
-using SelviVan.Instrument;
 using SelviVan.Plan;
 using Microsoft.Web.WebView2.Core;
 using Serilog;

@@ -76,8 +76,8 @@ public partial class SetupWindow : FluentWindow
 
         (string state, string detail) = await ClaudeDesk.StatusAsync().ConfigureAwait(true);
 
-        claude.Done = state == ClaudeDesk.OnlineText;
-        claude.Text = state == ClaudeDesk.OnlineText ? "Đã đăng nhập và xác minh." : detail == ClaudeDesk.NotLoggedIn ? "Đã cài, còn tiếp đăng nhập." : "Chưa cài.";
+        claude.Done = state == AppText.DH();
+        claude.Text = state == AppText.DH() ? "Đã đăng nhập và xác minh." : detail == AppText.jn() ? "Đã cài, còn tiếp đăng nhập." : "Chưa cài.";
     }
 
     /// <summary>
