@@ -17,6 +17,7 @@ namespace IxtaVel.App.ViewModels;
 
 public sealed partial class StartViewModel : ObservableObject
 {
+    private IAsyncRelayCommand? signInCommand;
     private IAsyncRelayCommand? agreeCutCommand;
     private IAsyncRelayCommand? sampleVoiceCommand;
     private IAsyncRelayCommand? takeCutCommand;
@@ -25,8 +26,6 @@ public sealed partial class StartViewModel : ObservableObject
     private IAsyncRelayCommand? readAgainCommand;
 
     // Commands the views bind under another name than the generated command of their method.
-    public IAsyncRelayCommand SignInCommand => LoginLinkCommand;
-
     public IAsyncRelayCommand WriteWithClaudeCommand => WriteCommand;
 
     public IAsyncRelayCommand<VoiceRow?> UseVoiceCommand => RebuildPickedCommand;
@@ -39,6 +38,8 @@ public sealed partial class StartViewModel : ObservableObject
     /// Each command is built on first access and then cached in its field, so bindings always get
     /// the same instance.
     /// </summary>
+    public IAsyncRelayCommand SignInCommand => signInCommand ??= new AsyncRelayCommand(LoginLinkAsync);
+
     public IAsyncRelayCommand AgreeCutCommand => agreeCutCommand ??= new AsyncRelayCommand(CutVoiceAsync);
 
     public IAsyncRelayCommand SampleVoiceCommand => sampleVoiceCommand ??= new AsyncRelayCommand(ExportAsync);
