@@ -443,7 +443,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
     {
         var (code, output, err) = await FfmpegProcess.RunToEndAsync(_tools.Ffprobe, [
             "-v", "error", "-select_streams", "v:0",
-            "-show_entries", "frame=stream_index", "-show_packets", "-of", "csv=p=0", file
+            "-count_packets", "-show_entries", "stream=nb_read_packets", "-of", "csv=p=0", file
         ], TimeSpan.FromMinutes(2), ct);
         if (code != 0) throw new InvalidOperationException("ffprobe thất bại:\n" + FfmpegProcess.Short(err, 200));
         // Output that does not parse gives -1, which never matches an expected count, so the clip
