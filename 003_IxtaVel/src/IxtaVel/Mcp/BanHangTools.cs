@@ -195,7 +195,7 @@ public static class BanHangTools
             var lois = new List<string>();
             try
             {
-                string kq = await NodeTool.RunAsync(NodeTool.Tsx(tsx, check, [Path.GetFileName(dir)]),
+                string kq = await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, check, [Path.GetFileName(dir)]),
                     s => { lock (lois) lois.Add(s); }, ct);
                 // An empty result from the check script counts as passing and is replaced by the
                 // pass message.
@@ -226,7 +226,7 @@ public static class BanHangTools
             var kw = (tu_khoa ?? StringTable.GetString91()).Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             // Arguments go in this order: episode folder name, url, then each keyword as its own
             // argument.
-            return await NodeTool.RunAsync(NodeTool.Tsx(tsx, StringTable.GetString197(), [Path.GetFileName(dir), url, .. kw]), ct: ct);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString197(), [Path.GetFileName(dir), url, .. kw]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }
@@ -265,7 +265,7 @@ public static class BanHangTools
         {
             var dir = Path.GetFullPath(tap);
             var tsx = RenderLocator.FindOrThrow(dir);
-            return await NodeTool.RunAsync(NodeTool.Tsx(tsx, StringTable.GetString176(), [StringTable.GetString177(), Path.GetFileName(dir)]), ct: ct);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString176(), [StringTable.GetString177(), Path.GetFileName(dir)]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }
@@ -277,7 +277,7 @@ public static class BanHangTools
         {
             var dir = Path.GetFullPath(tap);
             var tsx = RenderLocator.FindOrThrow(dir);
-            return await NodeTool.RunAsync(NodeTool.Tsx(tsx, StringTable.GetString175(), [Path.GetFileName(dir)]), ct: ct);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString175(), [Path.GetFileName(dir)]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }

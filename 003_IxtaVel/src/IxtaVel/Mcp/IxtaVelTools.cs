@@ -151,7 +151,7 @@ public static class IxtaVelTools
             .Select(p => new { p.Id, p.Why, baseRev = p.BaseRev, ops = p.Ops.Count })
             .ToList();
         // Only notes with status New count as unread.
-        int unread = Inbox.Read(store.Paths).Count(x => x.Status == InboxStatus.New);
+        int unread = Inbox.Read(store.Paths).Count(x => x.Status == InboxStatus.Open);
         EpisodeSettings settings = EpisodeSettings.Load(store.Paths);
 
         return J(new
@@ -460,7 +460,7 @@ public static class IxtaVelTools
         {
             PlanStore store = Open(server, episode);
             return J(Inbox.Read(store.Paths)
-                .Where(x => all || x.Status == InboxStatus.New)
+                .Where(x => all || x.Status == InboxStatus.Open)
                 .Select(x => new
                 {
                     id = x.Id,
