@@ -6,8 +6,7 @@ using SelviVan.Plan;
 namespace SelviVan.Ops;
 
 /// <summary>
-/// One edit operation: its name under <c>op</c> and its arguments as the other fields of the same
-/// JSON object, e.g. <c>{"op": "…", "sceneId": "…"}</c>.
+/// One edit operation, in JSON <c>{"op": "…", "args": {…}}</c>.
 /// </summary>
 public sealed class Op
 {
@@ -22,7 +21,6 @@ public sealed class Op
     [JsonPropertyName("op")]
     public string Name { get; set; } = "";
 
-    [JsonExtensionData]
     public JsonObject Args { get; set; } = new();
 
     /// <summary>The scene the op names, if any.</summary>
