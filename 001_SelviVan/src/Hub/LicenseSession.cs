@@ -126,6 +126,20 @@ public sealed class LicenseSession
         return true;
     }
 
+    /// <summary>Ends the session at the hub, and here even when the hub cannot be told.</summary>
+    public async Task SignOutAsync(CancellationToken ct)
+    {
+        try
+        {
+            if (Client.Token is { } token) await Client.SignOutAsync(token, ct);
+        }
+        finally
+        {
+            SignOutHere();
+            Changed?.Invoke();
+        }
+    }
+
     /// <summary>What a hub refusal means for the session.</summary>
     public void ApplyHubError(HubException e)
     {
