@@ -112,6 +112,18 @@ public sealed class LicenceTests
     }
 
     [Fact]
+    public void UpdateManifest_NotSignedByTheReleaseKey_IsRefused()
+    {
+        var manifest = new JsonObject
+        {
+            ["type"] = UpdateManifest.Type, ["version"] = "9.9.9", ["url"] = "http://127.0.0.1/setup.exe",
+            ["sha256"] = "00", ["signature"] = Convert.ToBase64String(new byte[64]).TrimEnd('='),
+        };
+
+        Assert.Throws<InvalidDataException>(() => Updater.Parse(manifest.ToJsonString(), HubConfig.ReleasePublicKeyPem));
+    }
+
+    [Fact]
     public void Reminders_FollowThePlan()
     {
         var now = new DateTime(2030, 1, 10, 0, 0, 0, DateTimeKind.Utc);
