@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using SelviVan.Plan;
 
 namespace SelviVan.Ops;
 
@@ -21,7 +22,7 @@ public static partial class OpRegistry
             var ok = p.Type switch
             {
                 ParamType.String => kind == JsonValueKind.String,
-                ParamType.Int => kind == JsonValueKind.Number && PlanJsonNumber(v) % 1 == 0,
+                ParamType.Int => kind == JsonValueKind.Number && Number(v) % 1 == 0,
                 ParamType.Number => kind == JsonValueKind.Number,
                 ParamType.Bool => kind is JsonValueKind.True or JsonValueKind.False,
                 ParamType.Array => kind == JsonValueKind.Array,
@@ -30,7 +31,7 @@ public static partial class OpRegistry
             if (!ok) throw new OpRejected($"{p.Name} must be {TypeName(p.Type)}");
             if (p.Type is ParamType.Int or ParamType.Number)
             {
-                var n = PlanJsonNumber(v);
+                var n = Number(v);
                 if (n < p.Min || n > p.Max)
                     throw new OpRejected($"{p.Name} must be in {Bound(p.Min)}..{Bound(p.Max)}");
             }
@@ -45,7 +46,7 @@ public static partial class OpRegistry
         }
     }
 
-    private static double PlanJsonNumber(JsonNode v) => Plan.PlanJson.AsDouble(v) ?? double.NaN;
+    private static double Number(JsonNode v) => PlanJson.AsDouble(v) ?? double.NaN;
 
     private static string Bound(double? b) => b?.ToString(CultureInfo.InvariantCulture) ?? "";
 }

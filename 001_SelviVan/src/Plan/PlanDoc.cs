@@ -68,7 +68,7 @@ public sealed class PlanDoc
         return head.Length > 0 ? head : sceneId;
     }
 
-    /// <summary>Whether an entry's start lies within a frame's width of the given time.</summary>
+    /// <summary>Whether an entry starts within 0.06 s of the given time, the slack the cue checks allow.</summary>
     public static bool Near(JsonObject cue, double seconds) => Math.Abs(Start(cue) - seconds) < 0.06;
 
     public int FrameOf(double sec) => (int)Math.Round(sec * Fps);
