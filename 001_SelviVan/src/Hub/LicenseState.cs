@@ -7,5 +7,8 @@ public enum LicenseState
     /// Licence states; the names are used as they stand by callers.
     /// </summary>
     ChuaDangNhap, ChuaCoGoi, MayDaGo, HoatDong,
-    NgoaiTuyen, HetNgoaiTuyen, HetHan, BiThay, BiKhoa
+    NgoaiTuyen, HetNgoaiTuyen, HetHan, BiThay, BiKhoa,
+    /// <summary>States the app tells apart: the plan's tickets used up (paid or free plan),
+    /// not yet known, a check that failed, and too many sign-in attempts.</summary>
+    GoiHet, GoiHetFree, Unknown, VerifyFailed, AttemptsExceeded
 }

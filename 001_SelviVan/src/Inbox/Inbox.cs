@@ -79,6 +79,23 @@ public static class Inbox
         File.AppendAllText(paths.Inbox, PlanJson.Serialize(item) + '\n', new System.Text.UTF8Encoding(false));
     }
 
+    /// <summary>Files a note the app wrote (sceneId, frame, text, region x/y/w/h, image) as a new open message.</summary>
+    public static InboxItem Add(PlanPaths paths, System.Text.Json.Nodes.JsonObject note)
+    {
+        var region = note["region"] as System.Text.Json.Nodes.JsonObject;
+        var item = new InboxItem
+        {
+            SceneId = PlanDoc.Str(note, "sceneId"),
+            Frame = PlanJson.AsDouble(note["frame"]) is { } f ? (int)f : null,
+            Text = PlanDoc.Str(note, "text") ?? "",
+            Image = PlanDoc.Str(note, "image"),
+            Region = region == null ? null
+                : new NoteRegion(PlanDoc.Num(region, "x"), PlanDoc.Num(region, "y"), PlanDoc.Num(region, "w"), PlanDoc.Num(region, "h")),
+        };
+        AppendItem(paths, item);
+        return item;
+    }
+
     /// <summary>Sets the status of the message with the given id, if there is one, and rewrites the inbox.</summary>
     internal static void SetStatus(PlanPaths paths, string id, InboxStatus status)
     {

@@ -104,13 +104,13 @@ public sealed partial class ChannelsViewModel : ObservableObject
         Poses.Clear();
         if (value == null) { _loading = false; return; }
 
-        ChannelName = value.Ten;
+        ChannelName = value.Name;
         KhanGia = PlanDoc.Str(value.Data, "khan_gia") ?? string.Empty;
         Giong = PlanDoc.Str(value.Data, "giong") ?? string.Empty;
         var ma = PlanDoc.Str(value.Data, "ma_mau");
         // A palette name that is missing or unknown falls back to the first palette, so Palette is
         // never null once a channel is shown. The same applies to the fonts below.
-        Palette = ChannelLook.Palettes.FirstOrDefault(p => p.Ten == ma) ?? ChannelLook.Palettes[0];
+        Palette = ChannelLook.Palettes.FirstOrDefault(p => p.Name == ma) ?? ChannelLook.Palettes[0];
         TitleFont = TitleFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data["voice"]?[AppText.EJ()], AppText.lV()) ?? string.Empty)) ?? TitleFonts[0];
         BodyFont = BodyFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data["voice"]?[AppText.Ej()], AppText.lV()) ?? string.Empty)) ?? BodyFonts[0];
 
@@ -156,7 +156,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
         var cap = LicenseSession.Current.Info?.KenhToiDa;
         // The stage channel is left out of the count. With a cap of 3 and three other channels,
         // now is 3, so CanCreate becomes false.
-        var now = ChannelStore.List(_engine).Count(c => c.Ten != AppText.JI());   // don't count the stage
+        var now = ChannelStore.List(_engine).Count(c => c.Name != AppText.JI());   // don't count the stage
         // A missing cap means no limit.
         CanCreate = cap == null || now < cap;
         QuotaText = CanCreate ? null : AppText.ED() + cap + AppText.Ed();
@@ -215,7 +215,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
             RefreshQuota();
             NewName = string.Empty;
             Current = channel;
-            _main.Say(AppText.EE() + channel.Ten + AppText.Ee(), false);
+            _main.Say(AppText.EE() + channel.Name + AppText.Ee(), false);
         }
         catch (Exception e) when (e is InvalidOperationException or InvalidDataException or IOException)
         {
@@ -235,10 +235,10 @@ public sealed partial class ChannelsViewModel : ObservableObject
         try
         {
             var d = c.Data;
-            d["ten"] = string.IsNullOrWhiteSpace(ChannelName) ? c.Ten : ChannelName.Trim();
+            d["ten"] = string.IsNullOrWhiteSpace(ChannelName) ? c.Name : ChannelName.Trim();
             d["khan_gia"] = KhanGia.Trim();
             d["giong"] = Giong.Trim();
-            d["ma_mau"] = Palette?.Ten;
+            d["ma_mau"] = Palette?.Name;
 
             var colors = new JsonObject();
             if (Palette != null)

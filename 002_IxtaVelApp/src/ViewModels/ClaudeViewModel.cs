@@ -595,7 +595,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
         // Only the last 8 entries are kept on the timeline.
         foreach (var line in lines.TakeLast(8))
         {
-            Timeline.Add(new ProgressRow(line.Gio.ToString(AppText.eP()), StepLabel(line.Buoc), line.ThongDiep));
+            Timeline.Add(new ProgressRow(line.Timestamp.ToString(AppText.eP()), StepLabel(line.Buoc), line.ThongDiep));
         }
 
         if (lines.Count > 0)
@@ -842,7 +842,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
         {
             OverlayTitle = AppText.FC();
 
-            Question = a.CauHoi ?? AppText.DK();
+            Question = a.Question ?? AppText.DK();
 
             Choices = a.LuaChon;
             AnswerText = AppText.DK();

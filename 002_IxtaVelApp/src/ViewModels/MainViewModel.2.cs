@@ -87,10 +87,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         LicenseSession session = LicenseSession.Current;
         // This reads the level before it is overwritten below. It is true only when the last
-        // refresh already showed an error and the state is still GoiHet or BiThuHoi, so the
+        // refresh already showed an error and the state is still GoiHet or MayDaGo, so the
         // no-render message is said once on entering those states, not on every heartbeat.
         bool wasSilent = LicenseLevel == AppText.ErrorKey()
-                      && session.State is LicenseState.GoiHet or LicenseState.BiThuHoi;
+                      && session.State is LicenseState.GoiHet or LicenseState.MayDaGo;
         LicenseInfo? license = session.Info;
 
         string days = license != null && license.CoGoi
@@ -99,15 +99,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         (string level, string text) = session.State switch
         {
-            LicenseState.Trial        => (AppText.ReadyKey(), license?.GoiTen + AppText.Bullet() + days),
-            LicenseState.Blocked      => (AppText.WarnKey(), AppText.LicenseShortBlocked()),
-            LicenseState.HetHan       => (AppText.ErrorKey(), AppText.LicenseShortHetHan()),
-            LicenseState.BiThuHoi     => (AppText.ErrorKey(), AppText.LicenseShortBiThuHoi()),
-            LicenseState.GoiHet       => (AppText.ErrorKey(), AppText.LicenseShortGoiHet()),
-            LicenseState.GoiHetFree   => (AppText.ErrorKey(), AppText.LicenseShortGoiHetFree()),
-            LicenseState.Unverified   => (AppText.ErrorKey(), AppText.LicenseShortUnverified()),
-            LicenseState.ChuaCoGoi    => (AppText.WarnKey(), AppText.NoPlan()),
-            _                         => (AppText.ErrorKey(), AppText.LicenseShortWorking())
+            LicenseState.HoatDong      => (AppText.ReadyKey(), license?.GoiTen + AppText.Bullet() + days),
+            LicenseState.BiKhoa        => (AppText.WarnKey(), AppText.LicenseShortBlocked()),
+            LicenseState.HetHan        => (AppText.ErrorKey(), AppText.LicenseShortHetHan()),
+            LicenseState.MayDaGo       => (AppText.ErrorKey(), AppText.LicenseShortBiThuHoi()),
+            LicenseState.GoiHet        => (AppText.ErrorKey(), AppText.LicenseShortGoiHet()),
+            LicenseState.GoiHetFree    => (AppText.ErrorKey(), AppText.LicenseShortGoiHetFree()),
+            LicenseState.HetNgoaiTuyen => (AppText.ErrorKey(), AppText.LicenseShortUnverified()),
+            LicenseState.ChuaCoGoi     => (AppText.WarnKey(), AppText.NoPlan()),
+            _                          => (AppText.ErrorKey(), AppText.LicenseShortWorking())
         };
         LicenseLevel = level;
         LicenseShort = text;
@@ -136,9 +136,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         OnPropertyChanged(AppText.LicenseDependentProperty());
         RebuildReminders();
-        // wasSilent suppresses the repeat. A refresh that stays in GoiHet or BiThuHoi shows the
+        // wasSilent suppresses the repeat. A refresh that stays in GoiHet or MayDaGo shows the
         // no-render message only the first time.
-        if ((session.State is LicenseState.GoiHet or LicenseState.BiThuHoi) && !wasSilent)
+        if ((session.State is LicenseState.GoiHet or LicenseState.MayDaGo) && !wasSilent)
         {
             Say(session.WhyNoRender() ?? AppText.Dash(), true);
         }

@@ -59,8 +59,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var (label, level) = i.Status switch
             {
                 InboxStatus.Answered   => (Strings.Answered, SelviVan.Text.NoticeLevels.Ok),
-                InboxStatus.Archived   => (Strings.InboxDone, SelviVan.Text.NoticeLevels.Warn),
-                InboxStatus.Superseded => (Strings.InboxHandled, SelviVan.Text.NoticeLevels.Idle),
+                InboxStatus.Done       => (Strings.InboxDone, SelviVan.Text.NoticeLevels.Warn),
+                InboxStatus.Cancelled  => (Strings.InboxHandled, SelviVan.Text.NoticeLevels.Idle),
                 _                      => (Strings.Open, SelviVan.Text.NoticeLevels.Open),
             };
             // A note without a frame is shown at time 0, but its Frame is passed on as null.
@@ -408,13 +408,13 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             JobPreview = thumb;
         // The previous video link is cleared while a job runs.
         if (job.Status == RenderJobStatus.Running) LastVideo = null;
-        var queued = renderQueue?.Jobs.Count(j => j.Status == RenderJobStatus.Queued) ?? 0;
+        var queued = renderQueue?.Jobs.Count(j => j.Status == RenderJobStatus.Waiting) ?? 0;
         // The queued count is added only when at least one job is waiting.
         QueueLight = !JobRunning
             ? Strings.QueueIdle
             : Strings.QueueRunning + (queued <= 0 ? "" : $"{Strings.ListSeparator}{queued}{Strings.QueuedSuffix}");
         QueueLevel = JobRunning ? SelviVan.Text.NoticeLevels.Ok : "";
-        if (job.Status is RenderJobStatus.Done or RenderJobStatus.Failed or RenderJobStatus.Canceled)
+        if (job.Status is RenderJobStatus.Done or RenderJobStatus.Failed or RenderJobStatus.Cancelled)
             HandleRenderFinished(job);
     }
 
@@ -445,7 +445,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             Say(Strings.RenderFailed + FriendlyErrors.ExplainRender(job.Error), true);
         }
-        else if (job.Status == RenderJobStatus.Canceled)
+        else if (job.Status == RenderJobStatus.Cancelled)
         {
             Say(Strings.RenderCanceled, false);
         }

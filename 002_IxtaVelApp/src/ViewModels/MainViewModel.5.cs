@@ -165,7 +165,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Nothing is queued when every scene already has a thumbnail.
         if (Scenes.All(s => s.Thumb != null)) return;
         // With no plan loaded the slug is passed as an empty string rather than null.
-        renderQueue.Enqueue(RenderJobKind.Stills, Store, currentPlan?.Slug ?? "");
+        renderQueue.Enqueue(RenderJobKind.Thumbs, Store, currentPlan?.Slug ?? "");
     }
 
     /// <summary>썸네일이 없는 장면만 다시 렌더한다.</summary>

@@ -191,7 +191,7 @@ public sealed partial class SceneDetail : ObservableObject
             MascotPictures.Add(new MascotChoice(
                 k.File,
                 Path.Combine(store.PublicDir, "anh_path", plan.Slug, "GraphicContent", k.File),
-                k.BieuCam ?? k.File,
+                k.Expression ?? k.File,
                 k.File.Equals(pickedName, StringComparison.OrdinalIgnoreCase)));
         }
 

@@ -129,21 +129,21 @@ public sealed partial class StartViewModel : ObservableObject
         ShowMessage(msg, true);
         switch (ex.Action)
         {
-            case HubAction.ReLogin or HubAction.SignIn:
+            case HubAction.NewCode or HubAction.SignIn:
                 LicenseSession.Current.ApplyHubError(ex);
                 Main2.TabIndex = 0;
                 break;
-            case HubAction.Renewal:
+            case HubAction.TrialOrBuy:
                 Main2.TabIndex = 0;
-                // Renewal returns early so the plan step and title set here are kept and Recompute
+                // A renewal returns early so the plan step and title set here are kept and Recompute
                 // is skipped.
                 Started = true; Step = StartStep.Goi; PlanTitle = msg;
                 return;
-            case HubAction.Purchase:
+            case HubAction.BuyBigger or HubAction.Support:
                 // Purchase errors and problem reports both lead to tab 7.
                 Main2.TabIndex = 7;
                 break;
-            case HubAction.VoiceDaily:
+            case HubAction.UploadMp3:
                 VoiceQuotaOut = true;
                 break;
         }

@@ -65,7 +65,7 @@ public sealed partial class StartViewModel : ObservableObject
     /// <summary>
     /// The match is exact and case-sensitive against the localized default name.
     /// </summary>
-    private static bool IsNotDefaultChannel(Channel channel) => channel.Ten != AppText.DefaultChannelName();
+    private static bool IsNotDefaultChannel(Channel channel) => channel.Name != AppText.DefaultChannelName();
 
     private static bool IsCurrentTemplate(VoiceTemplate template) => template.Ma == AppText.CurrentTemplateCode();
 

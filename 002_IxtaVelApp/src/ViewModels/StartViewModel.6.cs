@@ -46,7 +46,7 @@ public sealed partial class StartViewModel : ObservableObject
         Busy = true;
         try
         {
-            if (key == StepKey.Plan)
+            if (key == StepKey.LapPlan)
                 await Main2.Steps.MakePlanFromStartAsync();
             else
                 await Main2.Steps.RunRowAsync(key);

@@ -216,16 +216,16 @@ public sealed partial class StartViewModel : ObservableObject
         var s = LicenseSession.Current;
         // Any state that leaves no usable licence info sends the user back to sign-in, even when a
         // later state would otherwise apply; this check must stay before the plan check below.
-        if (s.State is LicenseState.Unknown or LicenseState.VerifyFailed or LicenseState.SignedOut || s.Info == null)
+        if (s.State is LicenseState.Unknown or LicenseState.VerifyFailed or LicenseState.ChuaDangNhap || s.Info == null)
             return StartStep.DangNhap;
-        if (s.State is LicenseState.Unactivated or LicenseState.AttemptsExceeded)
+        if (s.State is LicenseState.ChuaCoGoi or LicenseState.AttemptsExceeded)
             return StartStep.Goi;
 
         var root = Main2.Steps.CurrentRoot;
         var ch = ActiveChannel.Get(engineContext);
         // No channel, or the channel whose name matches that resource text, counts as not yet
         // picked. A plan with zero tickets left still takes priority and routes to the plan step.
-        if (ch is null || ch.Ten == Resources.AppText.JI())
+        if (ch is null || ch.Name == Resources.AppText.JI())
             return HasRemainingQuota() ? StartStep.Goi : StartStep.Kenh;
         // Without an episode folder there is nothing to resume, so the user writes content unless
         // the plan has no tickets left.
@@ -235,8 +235,8 @@ public sealed partial class StartViewModel : ObservableObject
         // unfinished step rather than on a remembered screen.
         var next = EpisodeSteps.Next(root);
         if (next == null) return StartStep.Xuat;                 // cả hành trình đã xong
-        if (next.Key == StepKey.Script) return HasRemainingQuota() ? StartStep.Goi : StartStep.NoiDung;   // chưa nói ý tưởng
-        if (next.Key == StepKey.Voice) return StartStep.Giong;   // còn giọng + bản mẫu
+        if (next.Key == StepKey.KichBan) return HasRemainingQuota() ? StartStep.Goi : StartStep.NoiDung;   // chưa nói ý tưởng
+        if (next.Key == StepKey.Giong) return StartStep.Giong;   // còn giọng + bản mẫu
 
         // Bước phân tích thì chạy tiếp, còn lại thì duyệt.
         return analysisStepKeys.Contains(next.Key) ? StartStep.PhanTich : StartStep.Duyet;
@@ -251,7 +251,7 @@ public sealed partial class StartViewModel : ObservableObject
     void SelectDefaultChannel()
     {
         var cur = ActiveChannel.Get(engineContext);
-        if (cur is null || cur.Ten != Resources.AppText.JI()) return;
+        if (cur is null || cur.Name != Resources.AppText.JI()) return;
         // Swapping away from the default channel is allowed only with a plan; without one the
         // default channel stays in place.
         if (LicenseSession.Current.Info is not { CoGoi: true }) return;
@@ -302,7 +302,7 @@ public sealed partial class StartViewModel : ObservableObject
         // recompute. It prefers the mascot default voice, then the first template, and stays null
         // when the catalog is empty.
         VoiceChoice ??=
-            VoiceChoices.FirstOrDefault(t => t.TemplateKey == ChannelMascot.GiongMac)
+            VoiceChoices.FirstOrDefault(t => t.Ma == VoiceCatalog.DefaultTemplate)
             ?? VoiceChoices.FirstOrDefault();
 
         if (Step == StartStep.PhanTich)
@@ -316,7 +316,7 @@ public sealed partial class StartViewModel : ObservableObject
                 // yet done.
                 var upTo = steps.First(s => !s.Xong);
                 nextStepKey = upTo.Key;
-                NextWork = upTo.Key == StepKey.Export
+                NextWork = upTo.Key == StepKey.Dung
                     ? Resources.AppText.Jo()
                     : $"{Resources.AppText.Jn()}{upTo.Ten}{Resources.AppText.JO()}";
                 NextWorkNote = upTo.GhiChu;

@@ -31,13 +31,13 @@ public sealed partial class StepRow : ObservableObject
     /// <summary>Whether this is the next step to run.</summary>
     [ObservableProperty] private bool laTiepTheo;
 
-    public bool IsScript => Key == StepKey.Script;
-    public bool IsVoice => Key == StepKey.Voice;
+    public bool IsScript => Key == StepKey.KichBan;
+    public bool IsVoice => Key == StepKey.Giong;
     /// <summary>
     /// All three Claude steps share one kind of view.
     /// </summary>
-    public bool IsClaude => Key is StepKey.ClaudePrompt or StepKey.ClaudeReview
-        or StepKey.ClaudeBrief;
-    public bool IsPlan => Key == StepKey.Plan;
-    public bool IsBuild => Key == StepKey.Build;
+    public bool IsClaude => Key is StepKey.PhanTich or StepKey.Nguon
+        or StepKey.Anh;
+    public bool IsPlan => Key == StepKey.LapPlan;
+    public bool IsBuild => Key == StepKey.Dung;
 }

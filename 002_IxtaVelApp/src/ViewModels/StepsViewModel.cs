@@ -440,13 +440,13 @@ public sealed partial class StepsViewModel : ObservableObject
         // A null row or a key with no Claude step does nothing.
         switch (row?.Key)
         {
-            case StepKey.ViewRewrite:
+            case StepKey.PhanTich:
                 await RunClaudeAsync(Strings.RowWriteLongCommand, Strings.MessageStepTitleMergeCommand);
                 break;
-            case StepKey.CheckEnglish:
+            case StepKey.Nguon:
                 await RunClaudeAsync(Strings.RowEnglishCommand, Strings.MessageStepTitleEnglishCommand);
                 break;
-            case StepKey.VoicePrompts:
+            case StepKey.Anh:
                 await RunClaudeAsync(Strings.RowVoicePromptsCommand, Strings.MessageStepTitleVoicePromptsCommand);
                 break;
         }

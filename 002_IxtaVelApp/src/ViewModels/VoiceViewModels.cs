@@ -42,7 +42,7 @@ public sealed partial class KnobItem : ObservableObject
     {
         Knob = k;
         this.changed = changed;
-        Options = k.LuaChon.Select(o => new KnobOption(o.Ma, o.Nhan)).ToList();
+        Options = k.LuaChon.Select(o => new KnobOption(o.Raw, o.Ten)).ToList();
         // Runs through Set, so constructing the item never fires the callback.
         Set(value);
     }
