@@ -21,9 +21,9 @@ public static class RoleBrief
             throw new InvalidDataException(
                 "Bước dựng máy-đọc không xác định được template: " + step + ".");
         // Templates of one step are joined in DevFiles order with a "---" rule between them;
-        // slashes become backslashes, so the relative paths assume a Windows separator.
+        // slashes become the system's separator.
         return string.Join("\n\n---\n\n", files.Select(path => File.ReadAllText(
-            Path.Combine(docs, path.Replace('/', '\\')))));
+            Path.Combine(docs, path.Replace('/', Path.DirectorySeparatorChar)))));
     }
 
     /// <summary>Bảng hiệu ứng đồ hoạ: mỗi loại một dòng JSON.</summary>
