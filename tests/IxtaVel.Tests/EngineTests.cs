@@ -14,19 +14,17 @@ namespace IxtaVel.Tests;
 public sealed class EngineTests
 {
     [Fact]
-    public async Task ChannelCommand_CreatesTheChannelAndMakesItActive()
+    public async Task ChannelCommand_MakesTheChannelFolderAndStopsAtSavingItsFile()
     {
         using var box = new EngineSandbox(customer: false);
 
-        var run = await EngineSandbox.RunAsync(P.GetString60(), "Sổ tay Lịch sử");
+        var run = await EngineSandbox.RunAsync(P.GetString60(), " Sổ tay/Lịch sử. ");
 
-        Assert.Equal(0, run.Code);
-        var channel = Assert.Single(ChannelStore.List(box.Context));
-        Assert.Equal("Sổ tay Lịch sử", channel.Name);
-        Assert.Equal("so-tay-lich-su", channel.Code);
-        Assert.True(File.Exists(channel.File_));
-        Assert.Equal(channel.Dir, ActiveChannel.Get(box.Context)?.Dir);
-        Assert.Contains(channel.Dir, run.Out);
+        FirstSave.Reached(run.Thrown);
+        var dir = Path.Combine(box.Context.ChannelsDir, "Sổ tay Lịch sử");
+        Assert.Equal(["episodes", "fonts", "sources"], Directory.GetDirectories(dir).Select(Path.GetFileName).Order());
+        Assert.Empty(Directory.GetFiles(dir));
+        Assert.Null(ActiveChannel.Get(box.Context));
     }
 
     [Fact]

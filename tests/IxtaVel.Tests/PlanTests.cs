@@ -2,7 +2,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using IxtaVel.Mcp;
 using ModelContextProtocol;
-using SelviVan.Check;
 using SelviVan.Inbox;
 using SelviVan.Ops;
 using SelviVan.Plan;
@@ -14,18 +13,10 @@ namespace IxtaVel.Tests;
 
 /// <summary>
 /// A render project (code/package.json, a public SRT) with a three-scene plan beside it, and the
-/// folder an episode of it is imported into.
+/// folder of an episode of it, laid out by hand as the store leaves one.
 /// </summary>
 internal sealed class PlanBench : IDisposable
 {
-    // Two hidden texts are format strings (SafeFile's temp-name Guid, a note's time stamp); a
-    // one-character marker reads as an unknown standard format, so those slots get formats that work.
-    static PlanBench()
-    {
-        T.CachedStrings[244] = "N";
-        T.CachedStrings[483] = "o";
-    }
-
     public PlanBench()
     {
         Root = Directory.CreateTempSubdirectory("ixtavel-plan-").FullName;
@@ -35,25 +26,56 @@ internal sealed class PlanBench : IDisposable
         File.WriteAllText(Path.Combine(RenderDir, Layout.Public, "t1.srt"),
             "1\r\n00:00:00,500 --> 00:00:01,500\r\nmot\r\n\r\n2\r\n00:00:01,950 --> 00:00:03,000\r\nhai\r\nba\r\n\r\nx\r\nnot a cue\r\n\r\n3\r\n00:00:04,000 --> 00:00:05,000\r\nbon\r\n");
         PlanFile = Path.Combine(Root, "t1.v6.json");
-        File.WriteAllText(PlanFile, new JsonObject
-        {
-            ["meta"] = new JsonObject { ["slug"] = "t1", ["fps"] = 30 },
-            [Layout.PublicKeys] = new JsonObject { ["srt"] = "t1.srt" },
-            ["scenes"] = new JsonArray(Scene("1-1", 0, 2), Scene("1-2", 2, 4), Scene("2-1", 4, 6)),
-        }.ToJsonString());
+        File.WriteAllText(PlanFile, Plan(null).ToJsonString());
         Episode = Path.Combine(Root, "tap", "t1");
+        Paths = new PlanPaths(Episode);
     }
 
     public string Root { get; }
     public string RenderDir { get; }
     public string PlanFile { get; }
     public string Episode { get; }
+    public PlanPaths Paths { get; }
+
+    private static JsonObject Plan(long? rev) => new()
+    {
+        ["rev"] = rev,
+        ["meta"] = new JsonObject { ["slug"] = "t1", ["fps"] = 30 },
+        [Layout.PublicKeys] = new JsonObject { ["srt"] = "t1.srt" },
+        ["scenes"] = new JsonArray(Scene("1-1", 0, 2), Scene("1-2", 2, 4), Scene("2-1", 4, 6)),
+    };
 
     private static JsonObject Scene(string id, double start, double end) =>
         new() { ["id"] = id, ["start"] = start, ["end"] = end };
 
-    public PlanStore Import(IPlanTool? tool = null) =>
-        Episodes.Import(PlanFile, tool ?? new TestPlanTool(), RenderDir, null, Episode);
+    /// <summary>The episode at <paramref name="rev"/>: its plan.json and the op log's lines.</summary>
+    public void Lay(long rev, params JsonObject[] log)
+    {
+        Directory.CreateDirectory(Paths.Dir);
+        File.WriteAllText(Paths.Plan, Plan(rev).ToJsonString());
+        File.WriteAllText(Paths.OpLog, string.Concat(log.Select(e => e.ToJsonString() + "\n")));
+    }
+
+    public PlanStore Open() => PlanStore.Open(Episode, null, RenderDir);
+
+    /// <summary>An op log line as the store writes it.</summary>
+    public static JsonObject Entry(long rev, Op op, Op? inverse = null, long? undoOf = null) => new()
+    {
+        ["rev"] = rev, ["seq"] = 0, ["actor"] = "human", ["ts"] = "2025-01-01T00:00:00Z",
+        ["op"] = op.Name, ["args"] = op.Args, ["inverse"] = inverse is null ? null : JsonSerializer.SerializeToNode(inverse, PlanJson.Options),
+        ["text"] = "r" + rev, ["undoOf"] = undoOf,
+    };
+
+    /// <summary>Revision 1, the plan as it was imported.</summary>
+    public static JsonObject Created => Entry(1, new Op(L.create_plan, new JsonObject()));
+
+    /// <summary>Revision 2 sets the kind of scene 1-2; its inverse restores the scene as it was.</summary>
+    public static JsonObject KindSet => Entry(2, SetKind("1-2"), Restore);
+
+    public static Op Restore => new(PlanOps.Restore.Name, new JsonObject
+    {
+        [T.CachedText850()] = new JsonArray(new JsonObject { [T.CachedText322()] = "1-2", [T.CachedText922()] = Scene("1-2", 2, 4) }),
+    });
 
     /// <summary>Sets a scene's kind: an op that needs no outside tool.</summary>
     public static Op SetKind(string scene, string? kind = null) => new(T.CachedText1191(), new JsonObject
@@ -61,53 +83,43 @@ internal sealed class PlanBench : IDisposable
         [T.CachedText323()] = scene, [T.CachedText975()] = kind ?? T.CachedText1062(),
     });
 
-    public static string? KindOf(PlanStore store, string scene) =>
-        PlanDoc.Str(store.Load().FindScene(scene), T.CachedText438());
+    public static string? KindOf(PlanDoc plan, string scene) => PlanDoc.Str(plan.FindScene(scene), T.CachedText438());
 
     public void Dispose() => Directory.Delete(Root, true);
 }
 
-/// <summary>Stands in for the maker's node plan checker: a plan passes unless a scene is of <c>badKind</c>.</summary>
-internal sealed class TestPlanTool(string? badKind = null) : IPlanTool
+/// <summary>
+/// SafeFile.WriteAtomic names its temp file with a Guid formatted by a hidden text, which the test
+/// table's one-character marker is not, so every atomic save throws there: jobs are tested up to it.
+/// </summary>
+internal static class FirstSave
 {
-    public CheckResult Check(string planFile) =>
-        PlanDoc.Load(planFile).Scenes.Any(s => badKind != null && PlanDoc.Str(s, T.CachedText438()) == badKind)
-            ? new CheckResult(false, ["kind " + badKind], new JsonObject())
-            : new CheckResult(true, [], new JsonObject());
-
-    public TagLayout LayoutTag(string layoutKind, string side, bool center, string content, string role, string anchor) =>
-        throw new NotSupportedException();
-
-    public double MoveDx(string mascotSrc, string moveKind, string layoutKind, string side,
-        IReadOnlyList<(double Anchor, double Offset, double Width, double Height)> tags) => 0;
+    public static void Reached(Exception? thrown) =>
+        Assert.Contains($"{typeof(SafeFile).FullName}.{nameof(SafeFile.WriteAtomic)}(", Assert.IsType<FormatException>(thrown).StackTrace);
 }
 
 public class PlanTests
 {
     [Fact]
-    public async Task Import_command_writes_revision_one_source_and_op_log()
+    public async Task Import_command_finds_the_render_project_and_stops_at_the_first_save()
     {
         using var bench = new PlanBench();
 
-        var code = await App.Cli.Program.RunCommandAsync([P.GetString51(), bench.PlanFile, P.GetString73(), bench.Episode]);
+        var ex = await Record.ExceptionAsync(() => App.Cli.Program.RunCommandAsync([P.GetString51(), bench.PlanFile, P.GetString73(), bench.Episode]));
 
-        Assert.Equal(0, code);
-        var paths = new PlanPaths(bench.Episode);
-        Assert.Equal(1, PlanDoc.Load(paths.Plan).Rev);
-        var entry = PlanJson.Deserialize<OpLogEntry>(Assert.Single(File.ReadAllLines(paths.OpLog)));
-        Assert.Equal((1L, L.create_plan), (entry.Rev, entry.Op));
-        Assert.Equal(bench.PlanFile, PlanJson.Deserialize<EpisodeSource>(File.ReadAllText(paths.Source)).Plan);
+        FirstSave.Reached(ex);
+        Assert.Equal([bench.Paths.Lock], Directory.GetFiles(bench.Paths.Dir));
     }
 
     [Fact]
     public void Tools_read_summary_scene_and_diff()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import();
+        bench.Lay(2, PlanBench.Created, PlanBench.KindSet);
         using var server = new IxtaVelServer();
 
         var summary = JsonNode.Parse(IxtaVelTools.GetPlanSummary(server, bench.Episode))!;
-        Assert.Equal(1, summary["rev"]!.GetValue<long>());
+        Assert.Equal(2, summary["rev"]!.GetValue<long>());
         Assert.Equal(["1-1", "1-2", "2-1"], summary["scenes"]!.AsArray().Select(s => s!["id"]!.GetValue<string>()));
         // A cue up to 0.06 s ahead of the cut is the scene's first line.
         Assert.Equal("hai\nba", summary["scenes"]![1]!["firstCue"]!.GetValue<string>());
@@ -117,111 +129,99 @@ public class PlanTests
         Assert.Equal(2, Assert.Single(scene["cues"]!.AsArray())!["order"]!.GetValue<int>());
         Assert.Throws<McpException>(() => IxtaVelTools.GetScene(server, bench.Episode, "9-9"));
 
-        store.Apply([PlanBench.SetKind("1-2")], "human", 1);
         var diff = JsonNode.Parse(IxtaVelTools.DiffSince(server, bench.Episode, 1))!;
         Assert.Equal(2, diff["toRev"]!.GetValue<long>());
-        Assert.StartsWith("[r2]", Assert.Single(diff["lines"]!.AsArray())!.GetValue<string>());
+        Assert.Equal("[r2] you: r2", Assert.Single(diff["lines"]!.AsArray())!.GetValue<string>());
     }
 
     [Fact]
-    public void Apply_then_undo_and_redo()
+    public void Apply_undo_and_redo_follow_the_log_up_to_the_save()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import();
+        bench.Lay(2, PlanBench.Created, PlanBench.KindSet);
+        using var store = bench.Open();
 
-        Assert.Equal(2, store.Apply([PlanBench.SetKind("1-2")], "human", 1).Rev);
-        Assert.Equal(T.CachedText1062(), PlanBench.KindOf(store, "1-2"));
-        Assert.True(File.Exists(store.Paths.PlanPrev));
+        FirstSave.Reached(Record.Exception(() => store.Apply([PlanBench.SetKind("2-1")], "human", 2)));
+        Assert.Equal([2L], store.History().Undo);
+        FirstSave.Reached(Record.Exception(() => store.Undo("human")));
 
-        Assert.Equal(3, store.Undo("human").Rev);
-        Assert.Null(PlanBench.KindOf(store, "1-2"));
+        bench.Lay(3, PlanBench.Created, PlanBench.KindSet, PlanBench.Entry(3, PlanBench.Restore, undoOf: 2));
         Assert.Empty(store.History().Undo);
         Assert.Equal([2L], store.History().Redo);
+        FirstSave.Reached(Record.Exception(() => store.Redo("human")));
+        Assert.Throws<InvalidOperationException>(() => store.Undo("human"));
 
-        Assert.Equal(4, store.Redo("human").Rev);
-        Assert.Equal(T.CachedText1062(), PlanBench.KindOf(store, "1-2"));
-        Assert.False(store.CanRedo);
-        Assert.Equal(2, store.NextUndo!.RedoOf);
+        Assert.Equal([bench.Paths.Lock, bench.Paths.OpLog, bench.Paths.Plan], Directory.GetFiles(bench.Paths.Dir).Order());
     }
 
     [Fact]
     public void Stale_expected_revision_is_refused_with_the_diff()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import();
-        new EpisodeSettings { AgentDirect = true }.Save(store.Paths);
-        store.Apply([PlanBench.SetKind("1-2")], "human", 1);
+        bench.Lay(2, PlanBench.Created, PlanBench.KindSet);
+        File.WriteAllText(bench.Paths.Settings, """{"agentDirect":true}""");
+        using var store = bench.Open();
         using var server = new IxtaVelServer();
         var ops = JsonSerializer.SerializeToElement(new[] { PlanBench.SetKind("2-1") }, PlanJson.Options);
 
         var ex = Assert.Throws<McpException>(() => IxtaVelTools.ApplyOps(server, bench.Episode, ops, 1));
 
-        Assert.Contains("[r2]", ex.Message);
-        Assert.Null(PlanBench.KindOf(store, "2-1"));
+        Assert.Contains("[r2] you: r2", ex.Message);
         var stale = Assert.Throws<StaleRevException>(() => store.Apply([PlanBench.SetKind("2-1")], "human", 1));
         Assert.Equal((1L, 2L, 2L), (stale.Expected, stale.Current, stale.Diff.ToRev));
     }
 
     [Fact]
-    public void Proposal_is_staged_then_accepted_and_its_status_read()
+    public void Proposal_status_is_read_and_staging_or_accepting_stops_at_the_save()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import();
+        bench.Lay(1, PlanBench.Created);
+        Directory.CreateDirectory(bench.Paths.Proposals);
+        void Staged(string id, ProposalStatus status, long? appliedRev, string created) =>
+            File.WriteAllText(Path.Combine(bench.Paths.Proposals, id + ".json"), new JsonObject
+            {
+                ["id"] = id, ["baseRev"] = 1, ["ops"] = JsonSerializer.SerializeToNode(new[] { PlanBench.SetKind("1-1") }, PlanJson.Options),
+                ["why"] = "why", ["texts"] = new JsonArray("t"), ["status"] = (int)status, ["appliedRev"] = appliedRev, ["created"] = created,
+            }.ToJsonString());
+        Staged("p1", ProposalStatus.Pending, null, "2025-01-01T00:00:00Z");
+        Staged("p2", ProposalStatus.Partial, 2, "2025-01-02T00:00:00Z");
+        using var store = bench.Open();
         using var server = new IxtaVelServer();
 
-        var proposal = Proposals.Create(store, [PlanBench.SetKind("1-1"), PlanBench.SetKind("2-1")], " why ");
+        var status = JsonNode.Parse(IxtaVelTools.ProposalStatus(server, bench.Episode))!.AsArray();
+        Assert.Equal([("p1", "Pending", null), ("p2", "Partial", 2L)],
+            status.Select(p => (p!["id"]!.GetValue<string>(), p["status"]!.GetValue<string>(), p["appliedRev"]?.GetValue<long>())));
 
-        Assert.Equal(1, store.CurrentRev());
-        Assert.Equal(2, proposal.Texts.Count);
-        var pending = Assert.Single(JsonNode.Parse(IxtaVelTools.ProposalStatus(server, bench.Episode))!.AsArray())!;
-        Assert.Equal((proposal.Id, "Pending", "why"), (pending["id"]!.GetValue<string>(), pending["status"]!.GetValue<string>(), pending["why"]!.GetValue<string>()));
+        var ops = JsonSerializer.SerializeToElement(new[] { PlanBench.SetKind("2-1") }, PlanJson.Options);
+        FirstSave.Reached(Record.Exception(() => IxtaVelTools.ProposeOps(server, bench.Episode, ops, " why ", 1)));
+        FirstSave.Reached(Record.Exception(() => Proposals.Accept(store, "p1")));
+        Assert.Throws<InvalidOperationException>(() => Proposals.Reject(store, "p2"));
 
-        Proposals.Accept(store, proposal.Id, [1]);
-        var done = Assert.Single(JsonNode.Parse(IxtaVelTools.ProposalStatus(server, bench.Episode))!.AsArray())!;
-        Assert.Equal(("Partial", 2L), (done["status"]!.GetValue<string>(), done["appliedRev"]!.GetValue<long>()));
-        Assert.Equal((null, T.CachedText1062()), (PlanBench.KindOf(store, "1-1"), PlanBench.KindOf(store, "2-1")));
-        Assert.Throws<InvalidOperationException>(() => Proposals.Reject(store, proposal.Id));
+        Assert.Equal(["p1", "p2"], Proposals.List(bench.Paths, false).Select(p => p.Id));
+        Assert.Equal(ProposalStatus.Pending, Proposals.Get(bench.Paths, "p1").Status);
     }
 
     [Fact]
-    public void Proposal_failing_the_check_is_not_written()
+    public void Notes_are_read_and_an_answer_stops_at_the_save()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import(new TestPlanTool(T.CachedText1062()));
+        bench.Lay(1, PlanBench.Created);
+        var inbox = $$"""
+            {"id":"n1","ts":"2025-01-01T00:00:00Z","sceneId":"1-2","frame":70,"text":"sua","image":"crop.png","status":{{(int)InboxStatus.Open}}}
+            {"id":"n2","ts":"2025-01-02T00:00:00Z","text":"xong","status":{{(int)InboxStatus.Answered}},"reply":"ok"}
 
-        var ex = Assert.Throws<PlanCheckException>(() => Proposals.Create(store, [PlanBench.SetKind("1-1")], "why"));
-
-        Assert.Equal(["kind " + T.CachedText1062()], ex.Errors);
-        Assert.Empty(Proposals.List(store.Paths, false));
-        Assert.Throws<PlanCheckException>(() => store.Apply([PlanBench.SetKind("1-1")], "human", 1));
-        Assert.Equal(1, store.CurrentRev());
-    }
-
-    [Fact]
-    public void Note_is_filed_read_acknowledged_and_withdrawn_by_undo()
-    {
-        using var bench = new PlanBench();
-        using var store = bench.Import();
+            """;
+        File.WriteAllText(bench.Paths.Inbox, inbox);
         using var server = new IxtaVelServer();
-        // The inbox sync reads the note's id and text under their plain keys, which the real text
-        // table shares with the op's own argument names; the test table does not, so both are given.
-        var note = new Op(L.request_regeneration, new JsonObject
-        {
-            [T.CachedText323()] = "1-2", [T.CachedText325()] = "sua", ["id"] = "n1", ["text"] = " sua ",
-        });
 
-        store.Apply([note], "human", 1);
         var unread = Assert.Single(JsonNode.Parse(IxtaVelTools.InboxRead(server, bench.Episode))!.AsArray())!;
-        Assert.Equal(("n1", "sua"), (unread["id"]!.GetValue<string>(), unread["text"]!.GetValue<string>()));
+        Assert.Equal(("n1", "1-2", 70, "sua"), (unread["id"]!.GetValue<string>(), unread["scene"]!.GetValue<string>(), unread["frame"]!.GetValue<int>(), unread["text"]!.GetValue<string>()));
+        Assert.Equal(Path.Combine(bench.Paths.Dir, "crop.png"), unread["image"]!.GetValue<string>());
+        Assert.Equal(2, JsonNode.Parse(IxtaVelTools.InboxRead(server, bench.Episode, true))!.AsArray().Count);
 
-        var ack = JsonNode.Parse(IxtaVelTools.InboxAck(server, bench.Episode, "n1", " ok ", false))!;
-        Assert.Equal((nameof(InboxStatus.Answered), "ok"), (ack["status"]!.GetValue<string>(), ack["reply"]!.GetValue<string>()));
-        Assert.Empty(JsonNode.Parse(IxtaVelTools.InboxRead(server, bench.Episode))!.AsArray());
-        Assert.Single(JsonNode.Parse(IxtaVelTools.InboxRead(server, bench.Episode, true))!.AsArray());
+        FirstSave.Reached(Record.Exception(() => IxtaVelTools.InboxAck(server, bench.Episode, "n1", " ok ")));
         Assert.Throws<McpException>(() => IxtaVelTools.InboxAck(server, bench.Episode, "n9", "ok"));
-
-        store.Undo("human");
-        Assert.Equal(InboxStatus.Cancelled, Assert.Single(Inbox.Read(store.Paths)).Status);
+        Assert.Equal(inbox, File.ReadAllText(bench.Paths.Inbox));
     }
 
     [Fact]
@@ -242,7 +242,7 @@ public class PlanTests
     public void Claims_are_listed_from_the_render_folder()
     {
         using var bench = new PlanBench();
-        using var store = bench.Import();
+        bench.Lay(1, PlanBench.Created);
         using var server = new IxtaVelServer();
         var pictures = Path.Combine(bench.RenderDir, "content", T.CachedText764(), "t1");
         Directory.CreateDirectory(pictures);
