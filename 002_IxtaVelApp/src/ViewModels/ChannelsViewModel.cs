@@ -291,7 +291,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
             // The add runs on a worker thread. Its returned task is awaited through Task.Run, so
             // failures inside AddAsync reach the catch below.
             var done = await Task.Run(() =>
-                ChannelMascot.AddAsync(_engine, c, pick.FileName, kind));
+                ChannelMascot.AddAsync(_engine, c, pick.FileName, kind, null, _main.AppClosing));
             // Kept only in memory for Save and TakeColors. These colours apply to whichever
             // channel is current when Save runs, not only the one the picture was added to.
             _lastColors = done.Colors.ToList();
@@ -339,7 +339,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
             .FirstOrDefault(p => PlanDoc.Str(p, AppText.EC()) == row.Name);
         if (gone != null) poses.Remove(gone);
         SafeFile.WriteAtomic(ChannelMascot.PosesFile(c),
-            PlanJson.Write(poses, indent: true));
+            PlanJson.Write(poses, pretty: true));
         ShowPoses(c);              // rebuild the list and the mascot preview
     }
 
@@ -358,7 +358,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
         try
         {
             var path = pick.Path;
-            await Task.Run(() => ChannelMascot.UseSampleAsync(_engine, c, path));
+            await Task.Run(() => ChannelMascot.UseSampleAsync(_engine, c, path, _main.AppClosing));
             ShowPoses(c);
             Status = AppText.lz() + pick.Name + AppText.MA();
         }

@@ -225,7 +225,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             ReloadScenes();
             RefreshExports();
             RunWorkAsync();
-            ReloadAsync();
+            RefreshRendersAsync();
         }
         catch (Exception ex) when (ex is IOException or InvalidDataException or System.Text.Json.JsonException or InvalidOperationException)
         {
@@ -395,7 +395,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         RefreshProposals();
         RefreshInbox();
         UpdateNextStep();
-        ReloadAsync();
+        RefreshRendersAsync();
         if (Scenes.Any(s => s.Thumb == null))
         {
             // The status timer is restarted only when eight or fewer thumbnails are missing.

@@ -142,7 +142,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         PendingRegion = region;
         TabIndex = 1;
-        if (_projectedThrough is not null && CurrentScene is not null) JumpScene(CurrentScene);
+        if (Comparing is not null && CurrentScene is not null) JumpScene(CurrentScene);
         PendingImage = null;
         return Task.CompletedTask;
     }
@@ -453,6 +453,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         JobPaused = false;
         JobPreview = null;
         Start.RenderEnded(job.Status, job.Error);
-        _ = ReloadAsync();
+        _ = RefreshRendersAsync();
     }
 }

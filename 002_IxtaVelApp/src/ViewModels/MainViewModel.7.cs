@@ -72,14 +72,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         // The store call runs on the thread pool to keep the UI responsive; the await resumes on
         // the UI context before scenes reload.
-        var r = await Task.Run(() => store.Undo());
+        var r = await Task.Run(() => store.Undo(global::Resources.StringTable.gc()));
         ReloadScenes();
         Say(global::Resources.StringTable.MN() + r.Text, false);
     }
 
     private async Task ApplyPlanReportAsync(PlanStore store)
     {
-        var r = await Task.Run(() => store.Redo());
+        var r = await Task.Run(() => store.Redo(global::Resources.StringTable.gc()));
         ReloadScenes();
         Say(global::Resources.StringTable.Mm() + r.Text, false);
     }

@@ -126,11 +126,11 @@ public sealed partial class MainViewModel
 
     private async Task<(int Changed, int Total)> ReloadCountsAsync()
     {
-        await ReloadAsync();
+        await RefreshRendersAsync();
         return (ChangedCount, TotalCount);
     }
 
-    private async Task<bool> ApplyOpsAsync(IReadOnlyList<Op> ops, string label, string origin)
+    private async Task<bool> ApplyOpsAsync(IReadOnlyList<Op> ops, string label, string? origin)
     {
         if (Store == null)
             return false;

@@ -166,7 +166,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
             var frames = await render.TotalFramesAsync(module, CancellationToken.None);
             var key = selectedPlanPath;
-            var segments = await Task.Run(() => SceneRender.Segments(store, module, key, frames));   // 버벅이지 않도록
+            var segments = await Task.Run(() => SceneRender.Segments(module, store.Paths, key, frames));   // 버벅이지 않도록
             // The store may have been swapped during the awaits; results for the old store are
             // discarded.
             if (!ReferenceEquals(Store, store)) return;

@@ -49,7 +49,7 @@ public sealed partial class ReferralViewModel : ObservableObject
         Status = AppText.Nv();
         try
         {
-            JsonObject j = await session.Client.ReferralAsync();
+            JsonObject j = await session.Client.ReferralAsync(CancellationToken.None);
             // A missing flag counts as not a CTV.
             IsCtv = j[AppText.NW()]?.GetValue<bool>() ?? false;
             NotCtv = !IsCtv;

@@ -597,7 +597,7 @@ public sealed partial class SceneDetail : ObservableObject
     public bool HasSideConflict => vm.SideConflict != null;
 
     [RelayCommand]
-    private Task DropNearMovesAsync() => vm.DropNearMovesAsync();
+    private Task DropNearMovesAsync() => vm.ApplySideConflictCommand.ExecuteAsync(null);
 
     [RelayCommand]
     private void SideLeft() => Do(Op.Of("Side", new { SceneId, Align = "left" }));

@@ -158,6 +158,6 @@ public sealed partial class StartViewModel : ObservableObject
     private async Task RecheckClaudeAsync()
     {
         // Only customers trigger the recheck; for anyone else this does nothing.
-        if (engineContext.IsCustomer) await CreateEpisodeAsync();
+        if (engineContext.IsCustomer) await CheckClaudeAsync();
     }
 }

@@ -16,18 +16,18 @@ namespace IxtaVel.App.ViewModels;
 public sealed partial class StartViewModel : ObservableObject
 {
     /// <summary>
-    /// Builds the next episode from a voice. When a trial cut is still pending and the
-    /// script is not on disk yet, the script is first made from the whisper words.
+    /// Builds the next episode from a voice, in the render folder. When a trial cut is still
+    /// pending and the script is not on disk yet, the script is first made from the whisper words.
     /// </summary>
     private async Task BuildVoiceAsync(
-        string episodeRoot, string sourceAudio, string voiceName, CancellationToken ct, bool useCache)
+        string episodeRoot, string renderDir, string voice, CancellationToken ct, bool replaceVoice)
     {
         // The script is made from the whisper words only when a trial cut is pending and no script
         // file exists yet, so a script already on disk is never overwritten.
         if (isCutPending && !File.Exists(EpisodeSteps.ScriptFile(episodeRoot)))
         {
             var script = TrialCut.ScriptFromWords(
-                TrialCut.ReadWhisper(WhisperPath(sourceAudio, Path.GetFileName(episodeRoot))));
+                TrialCut.ReadWhisper(TranscriptFile(renderDir, Path.GetFileName(episodeRoot))));
             EpisodeSteps.SaveScript(episodeRoot, script);
             WriteLog(AppText.ms());
         }
@@ -36,7 +36,7 @@ public sealed partial class StartViewModel : ObservableObject
         isCutPending = false;
         ShowMessage(AppText.mT(), false);
 
-        await NewEpisode.FromVoiceAsync(sourceAudio, episodeRoot, voiceName, ShowNotice, ct, useCache);
+        await NewEpisode.FromVoiceAsync(renderDir, episodeRoot, voice, ShowNotice, ct, replaceVoice);
         // Cleared after a build that finished, so a note about a voice from earlier does not stay
         // on screen beside the new episode.
         VoiceNote = null;

@@ -250,7 +250,7 @@ public sealed partial class StartViewModel : ObservableObject
                     EpisodeSteps.SaveScript(root, TrialCut.WithSpoken(script, spoken, cut.Kept));
             }
 
-            await BuildEpisodeAsync(runtime, root, EpisodeSteps.VoiceFile(root), EpisodeSteps.VoiceFile(root), busyCancellation.Token, false);
+            await RunFullBuildAsync(runtime, root, EpisodeSteps.VoiceFile(root), EpisodeSteps.VoiceFile(root), busyCancellation.Token, false);
         }
         catch (OperationCanceledException)
         {

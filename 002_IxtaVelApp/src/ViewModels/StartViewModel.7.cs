@@ -28,7 +28,7 @@ public sealed partial class StartViewModel : ObservableObject
         if (channel == null) return;
         if (ChannelMascot.LoadPoses(channel).Count == 0)
         {
-            this.SetStatus(StringTable.Ng(), true);
+            this.ShowMessage(StringTable.Ng(), true);
             return;
         }
         VoiceError = null;
@@ -46,7 +46,7 @@ public sealed partial class StartViewModel : ObservableObject
             string projectName = Path.GetFileName(root);
 
             FfmpegTools tools = FfmpegLocator.FindOrThrow();
-            ClipInfo clip = await FfprobeReader.ProbeAsync(tools.Ffprobe, voicePath, ctk);
+            MediaInfo clip = await FfprobeReader.ProbeAsync(tools.Ffprobe, voicePath, ctk);
             VoiceNote = voice + StringTable.dA() + VoiceLibrary.Duration(clip.Duration);
 
             if (voiceSource != null)
@@ -74,7 +74,7 @@ public sealed partial class StartViewModel : ObservableObject
                 if (!Path.GetFullPath(voicePath).Equals(Path.GetFullPath(finalVoice), StringComparison.OrdinalIgnoreCase)) File.Copy(voicePath, finalVoice, true);
                 ShowMessage(StringTable.Ni(), false);
                 WriteLog(StringTable.NJ());
-                await NodeTool.RunAsync(NodeTool.Tsx(outDir, StringTable.Nj(), projectName),
+                await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(outDir, StringTable.Nj(), projectName),
                     this.ShowStatus, ctk);
                 WriteLog(StringTable.NK());
             }

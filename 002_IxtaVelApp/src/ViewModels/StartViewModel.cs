@@ -151,7 +151,7 @@ public sealed partial class StartViewModel : ObservableObject
 
 
     private StepKey? nextStepKey;
-    private static readonly IReadOnlyList<StepKey> analysisStepKeys;
+    private static readonly IReadOnlyList<StepKey> analysisStepKeys = [StepKey.PhanTich, StepKey.Nguon, StepKey.Anh, StepKey.LapPlan];
     private const int sampleLimitSeconds = 30;
     private bool isWaiting;
     [ObservableProperty] private bool isAuthorized;

@@ -159,7 +159,7 @@ public sealed partial class VoiceViewModel : ObservableObject
                 (Catalog, CatalogNote) = (VoiceCatalogStore.Cached(_ctx),
                     VoiceCatalogStore.Cached(_ctx) is null ? AppText.ChuaCoDanhMucLuu() : null);
             else
-                (Catalog, CatalogNote) = await VoiceCatalogStore.GetAsync(_ctx);
+                (Catalog, CatalogNote) = await VoiceCatalogStore.GetAsync(_ctx, _main.AppClosing);
         }
         catch (Exception ex) when (ex is InvalidOperationException or IOException)
         {
