@@ -135,7 +135,7 @@ public sealed partial class StartViewModel : ObservableObject
                 break;
             case HubAction.TrialOrBuy:
                 Main2.TabIndex = 0;
-                // A renewal returns early so the plan step and title set here are kept and Recompute
+                // Renewal returns early so the plan step and title set here are kept and Recompute
                 // is skipped.
                 Started = true; Step = StartStep.Goi; PlanTitle = msg;
                 return;
