@@ -111,8 +111,8 @@ public sealed partial class ChannelsViewModel : ObservableObject
         // A palette name that is missing or unknown falls back to the first palette, so Palette is
         // never null once a channel is shown. The same applies to the fonts below.
         Palette = ChannelLook.Palettes.FirstOrDefault(p => p.Name == ma) ?? ChannelLook.Palettes[0];
-        TitleFont = TitleFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data["voice"]?[AppText.EJ()], AppText.lV()) ?? string.Empty)) ?? TitleFonts[0];
-        BodyFont = BodyFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data["voice"]?[AppText.Ej()], AppText.lV()) ?? string.Empty)) ?? BodyFonts[0];
+        TitleFont = TitleFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.EJ()], AppText.lV()) ?? string.Empty)) ?? TitleFonts[0];
+        BodyFont = BodyFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.Ej()], AppText.lV()) ?? string.Empty)) ?? BodyFonts[0];
 
         ShowPoses(value);
 

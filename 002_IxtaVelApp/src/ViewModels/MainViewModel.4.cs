@@ -81,7 +81,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (Store is null) return;
         if (Proposals_.Count > 0)
         {
-            SetNextStep(Strings.ProposalWaiting(Proposals_.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowScenesTab);
+            SetNextStep(Strings.ProposalWaiting(Proposals_.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowSceneTab);
             return;
         }
         if (OpenInboxCount > 0)
@@ -141,10 +141,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public Task MarkAsync(NoteRegion region)
     {
         PendingRegion = region;
-        TabIndex = 1;
         if (Comparing is not null && CurrentScene is not null) JumpScene(CurrentScene);
-        PendingImage = null;
-        return Task.CompletedTask;
+        // Opens the notes panel and takes the marked part of the picture as the note's image.
+        return SendFilesSnoozeAsync(region);
     }
 
     private JsonObject BuildNoteJson()

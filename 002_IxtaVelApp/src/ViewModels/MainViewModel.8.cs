@@ -57,6 +57,7 @@ public sealed partial class MainViewModel
         }
     }
 
+    [RelayCommand]
     private async Task CancelRenderAsync()
     {
         var job = renderQueue?.Running;
@@ -77,11 +78,13 @@ public sealed partial class MainViewModel
         renderQueue.CancelJob(job.Id);
     }
 
+    [RelayCommand]
     private async Task RecheckClaudeAsync()
     {
         await RefreshClaudeAsync();
     }
 
+    [RelayCommand]
     private async Task ValidateAsync()
     {
         if (Store == null)
