@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Media;
 using IxtaVel.App.Services;
 using IxtaVel.App.Views;
 using SelviVan.Engine;
@@ -7,6 +8,8 @@ using SelviVan.Hub;
 using SelviVan.Media;
 using Serilog;
 using Application = System.Windows.Application;
+using AppText = IxtaVel.App.Resources.AppText;
+using StringTable = global::Resources.StringTable;
 
 namespace IxtaVel.App;
 
@@ -69,9 +72,21 @@ public partial class App : Application
         }
     }
 
+    /// <summary>
+    /// The colours the views look up under the table's keys: the terminal's and the overlay's
+    /// web view backgrounds, and the web windows' background brush.
+    /// </summary>
+    private void AddWebColours()
+    {
+        Resources[AppText.DF()] = Color.FromRgb(0x1E, 0x1E, 0x1E);
+        Resources[AppText.Dd()] = Colors.White;
+        Resources[StringTable.ds()] = new SolidColorBrush(Color.FromRgb(0x20, 0x20, 0x20));
+    }
+
     protected override async void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
+        AddWebColours();
 
         // Returns the argument after the first occurrence of name, or null if name is absent or is
         // the last argument.
