@@ -86,6 +86,8 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
             watch = new ScreenWatch();
             watch.Asked += screen => dispatcher.BeginInvoke(() => ShowScreenAsk(screen));
+            // The CLI's version goes with each screen the watch does not know; it is read once.
+            _ = ClaudeDesk.ReadVersionAsync();
 
             if (!TerminalBroken && SelviVan.Processes.PseudoConsole.Supported())
             {
