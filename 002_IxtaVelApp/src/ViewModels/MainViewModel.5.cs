@@ -78,6 +78,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public partial int CurrentFrame { get; set; }
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(TimeText))]
+    [NotifyPropertyChangedFor(nameof(EpisodeDuration))]
     public partial int TotalFrames { get; set; }
 
     [ObservableProperty]
