@@ -24,7 +24,9 @@ public static class ClaudeConfig
         JsonObject root;
         try
         {
-            root = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) as JsonObject ?? [] : [];
+            if ((File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) : new JsonObject()) is not JsonObject found)
+                return [];
+            root = found;
         }
         catch (JsonException)
         {
