@@ -42,9 +42,9 @@ public sealed class NewEpisodeWindow : FluentWindow
         WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
         var pickScript = new WpfButton { Content = "Kịch bản…", Margin = new Thickness(0, 0, 8, 0) };
-        pickScript.Click += (_, _) => Pick(ref script, scriptText, "Markdown|*.md|*.*|*.*");
+        pickScript.Click += (_, _) => Pick(ref script, scriptText, Strings.ScriptFilter);
         var pickVoice = new WpfButton { Content = "Giọng đọc…", Margin = new Thickness(0, 0, 8, 0) };
-        pickVoice.Click += (_, _) => Pick(ref voice, voiceText, "Audio|*.mp3;*.wav;*.m4a|*.*|*.*");
+        pickVoice.Click += (_, _) => Pick(ref voice, voiceText, Strings.VideoAudioFilter);
         slug.TextChanged += (_, _) => Recalc();
         create.Click += async (_, _) => await CreateAsync();
         Closing += (_, _) => cancellation?.Cancel();
