@@ -4,7 +4,7 @@ namespace SelviVan.Store;
 public static class Layout
 {
     /// <summary>The render project's public folder, which plan file paths are relative to.</summary>
-    public const string Public = "public";
+    public const string Public = "content";
     /// <summary>The plan's object naming its public files (subtitles, narration, syllables).</summary>
     public const string PublicKeys = "files";
     /// <summary>The syllable file's key in that object, and the array in the file.</summary>

@@ -35,7 +35,7 @@ public static class ChannelPaths
     public const string EnvUserDir = "SELVIVAN_USER";
 
     /// <summary>Under a render folder: the files the local engine server proxies.</summary>
-    public const string WorkDir = "public";
+    public const string WorkDir = "content";
 
     // Exchange folder (ClaudeExchange).
     public const string Proj = "claude";
