@@ -1,3 +1,5 @@
+using Resources;
+
 namespace SelviVan.Hub;
 
 /// <summary>
@@ -27,9 +29,10 @@ public static class Fs
     public const string Composed = "composed";
     public const string Doc = "doc";
     public const string Meta = "meta";
-    public const string Cache = "cache";
-    public const string Plans = "plans";
-    public const string KhungToml = ".khung.json";
+    // The merged plan goes where the episode build (Store) looks for it, in the folder ChannelRuntime makes.
+    public static string Cache => StringTable.CachedText308();
+    public static string Plans => StringTable.CachedText1632();
+    public static string KhungToml => StringTable.CachedText1977();
 
     // Card recapture: <episode>/<Manifests>/..., <render>/<Cache>/<PlanRenderer>/<slug>/<Recaptured>/<kind>.json.
     public const string Manifests = "arc";
