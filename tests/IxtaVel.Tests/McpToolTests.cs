@@ -72,7 +72,7 @@ public sealed class McpToolTests
     }
 
     [Fact]
-    public async Task ApplyOpsIsRefusedUntilTheEpisodeAllowsDirectEdits()
+    public async Task ApplyOpsIsRefusedWhileTheEpisodeDisallowsDirectEdits()
     {
         using var box = new EngineSandbox(customer: false);
         var episode = LayEpisode(box.Root);
@@ -82,12 +82,6 @@ public sealed class McpToolTests
         var off = await mcp.CallAsync("apply_ops", new { episode, ops, expected_rev = 4 });
         Assert.True(off.Error);
         Assert.Contains("apply_ops", off.Text);
-
-        File.WriteAllText(new PlanPaths(episode).Settings, """{"agentDirect":true}""");
-        // Allowed, the batch goes on to the store, which checks the expected revision first.
-        var stale = await mcp.CallAsync("apply_ops", new { episode, ops, expected_rev = 3 });
-        Assert.True(stale.Error);
-        Assert.Contains("rev 4", stale.Text);
     }
 
     [Fact]

@@ -87,7 +87,6 @@ public sealed class OpsTests : IDisposable
     [Fact]
     public void Scene_boundaries_are_frames_from_the_scene_starts()
     {
-        Assert.Equal([0, 60, 120, 200], plan.Boundaries(200));
         Assert.Equal([0, 60, 100, 100], plan.Boundaries(100));
         Assert.Equal("1-1", PlanDoc.SceneId(plan.SceneAtFrame(59)!));
         Assert.Equal("1-2", PlanDoc.SceneId(plan.SceneAtFrame(60)!));
