@@ -61,7 +61,7 @@ public static class BanHangTools
         {
             var ctx = EngineContext.Current;
             // This repeats the same licence gate as RoleBriefAsync, but asks the role for canh
-            // rather than an episode id, and tap and kenh are not read here.
+            // rather than an episode id; tap and kenh only locate the render project outside an install.
             if (!ctx.IsCustomer) return RoleBrief.DevTemplate(RenderLocator.FindOrThrow(tap ?? kenh), buoc);
 
             var session = LicenseSession.Current;

@@ -150,7 +150,7 @@ public static class IxtaVelTools
         var proposals = Proposals.List(store.Paths, true)
             .Select(p => new { p.Id, p.Why, baseRev = p.BaseRev, ops = p.Ops.Count })
             .ToList();
-        // Only notes with status New count as unread.
+        // Only notes with status Open count as unread.
         int unread = Inbox.Read(store.Paths).Count(x => x.Status == InboxStatus.Open);
         EpisodeSettings settings = EpisodeSettings.Load(store.Paths);
 
