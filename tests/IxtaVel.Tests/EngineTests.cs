@@ -113,6 +113,11 @@ public sealed class EngineTests
         Assert.True(plan.StepDone(SetupPlan.Probe));
         Assert.False(plan.StepDone(SetupPlan.Ollama));
         Assert.False(plan.IsComplete());
+        // The site join waits for Remotion's runtime.
+        Assert.False(plan.StepDone(SetupPlan.Join));
+        Directory.CreateDirectory(Path.Combine(box.Context.NodeModules, EngineSchema.Remotion));
+        File.WriteAllText(Path.Combine(box.Context.NodeModules, EngineSchema.Remotion, EngineLayout.PackageJson), """{"version":"4.0.0"}""");
+        Assert.True(plan.StepDone(SetupPlan.Join));
     }
 
     [Fact]

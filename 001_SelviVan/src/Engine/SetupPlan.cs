@@ -16,6 +16,8 @@ public sealed class SetupPlan(EngineContext engine)
     public const string Rerank = "rerank";
     public const string Llm = "llm";
     public const string Claude = "claude";
+    /// <summary>Joining the render site, which can run once Remotion's runtime is installed.</summary>
+    public const string Join = "join";
     const string BigModel = "big-model";
     const double Gb = 1024d * 1024 * 1024;
 
@@ -42,7 +44,12 @@ public sealed class SetupPlan(EngineContext engine)
     /// <summary>The setup files come from the maker's server, the hub.</summary>
     static string Url(string key) => $"{HubConfig.Current.BaseUrl.TrimEnd('/')}/setup/{key}";
 
-    public bool StepDone(string key) => key == Claude ? ClaudeFound() : File.Exists(Marker(key));
+    public bool StepDone(string key) => key switch
+    {
+        Claude => ClaudeFound(),
+        Join => new SiteJoin(engine).RemotionVersion() is not null,
+        _ => File.Exists(Marker(key)),
+    };
 
     /// <summary>Every step but Claude's is done.</summary>
     public bool IsComplete() => Steps.Where(s => s.Key != Claude).All(s => StepDone(s.Key));
