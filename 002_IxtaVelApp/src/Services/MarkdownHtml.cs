@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using App.Patterns;
 
 namespace IxtaVel.App.Services;
 
@@ -10,23 +11,9 @@ namespace IxtaVel.App.Services;
 /// </summary>
 public static partial class MarkdownHtml
 {
-    [GeneratedRegex(@"^(#{1,6})\s+(.*?)\s*#*\s*$")]
-    private static partial Regex Heading();
-
-    [GeneratedRegex(@"^\s{0,3}([-*_])(\s*\1){2,}\s*$")]
-    private static partial Regex ThematicBreak();
-
-    [GeneratedRegex(@"^\s*\|?\s*:?-+:?\s*(\|\s*:?-+:?\s*)*\|?\s*$")]
-    private static partial Regex TableDelimiter();
-
-    [GeneratedRegex(@"^\s*\d+[.)]\s+(.*)$")]
-    private static partial Regex OrderedItem();
-
-    [GeneratedRegex(@"^\s*[-*+]\s+(.*)$")]
-    private static partial Regex BulletItem();
-
-    [GeneratedRegex(@"`([^`]+)`|\*\*(.+?)\*\*|\*(.+?)\*|\[([^\]]+)\]\(([^)\s]+)\)")]
-    private static partial Regex Inline();
+    // Headings, rules, table delimiters, list items, code spans and links use the engine's App.Patterns.
+    [GeneratedRegex(@"\*\*(.+?)\*\*|\*(.+?)\*")]
+    private static partial Regex Emphasis();
 
     public static string Page(string markdown, string title)
     {
@@ -70,7 +57,7 @@ public static partial class MarkdownHtml
                 continue;
             }
 
-            if (Heading().Match(line) is { Success: true } heading)
+            if (HeadingPattern.Instance.Match(line) is { Success: true } heading)
             {
                 EndParagraph();
                 EndList();
@@ -79,7 +66,7 @@ public static partial class MarkdownHtml
                 continue;
             }
 
-            if (ThematicBreak().IsMatch(line))
+            if (ThematicBreakPattern.Instance.IsMatch(line.Trim()))
             {
                 EndParagraph();
                 EndList();
@@ -88,7 +75,7 @@ public static partial class MarkdownHtml
             }
 
             // A table is a row of cells followed by a delimiter row.
-            if (line.Contains('|') && i + 1 < lines.Length && TableDelimiter().IsMatch(lines[i + 1]))
+            if (line.Contains('|') && i + 1 < lines.Length && TableDelimiterPattern.Instance.IsMatch(lines[i + 1].Trim()))
             {
                 EndParagraph();
                 EndList();
@@ -106,19 +93,17 @@ public static partial class MarkdownHtml
                 continue;
             }
 
-            var ordered = OrderedItem().Match(line);
-            var bullet = ordered.Success ? Match.Empty : BulletItem().Match(line);
-            if (ordered.Success || bullet.Success)
+            if (OrderedListPattern.Instance.Match(line.Trim()) is { Success: true } item)
             {
                 EndParagraph();
-                string kind = ordered.Success ? "ol" : "ul";
+                string kind = char.IsDigit(item.Groups[1].Value[0]) ? "ol" : "ul";
                 if (list != kind)
                 {
                     EndList();
                     body.Append('<').Append(kind).Append(">\n");
                     list = kind;
                 }
-                body.Append("<li>").Append(InlineHtml((ordered.Success ? ordered : bullet).Groups[1].Value)).Append("</li>\n");
+                body.Append("<li>").Append(InlineHtml(item.Groups[2].Value)).Append("</li>\n");
                 continue;
             }
 
@@ -147,14 +132,16 @@ public static partial class MarkdownHtml
     {
         var html = new StringBuilder();
         int at = 0;
-        foreach (Match m in Inline().Matches(text))
+        // The leftmost of a code span, an emphasis or a link; each opens with its own character.
+        while (new[] { CodeSpanPattern.Instance.Match(text, at), Emphasis().Match(text, at), LinkTargetPattern.Instance.Match(text, at) }
+            .Where(found => found.Success).MinBy(found => found.Index) is { } m)
         {
             html.Append(WebUtility.HtmlEncode(text[at..m.Index]));
-            if (m.Groups[1].Success) html.Append("<code>").Append(WebUtility.HtmlEncode(m.Groups[1].Value)).Append("</code>");
-            else if (m.Groups[2].Success) html.Append("<strong>").Append(WebUtility.HtmlEncode(m.Groups[2].Value)).Append("</strong>");
-            else if (m.Groups[3].Success) html.Append("<em>").Append(WebUtility.HtmlEncode(m.Groups[3].Value)).Append("</em>");
-            else html.Append("<a href=\"").Append(WebUtility.HtmlEncode(m.Groups[5].Value)).Append("\">")
-                .Append(WebUtility.HtmlEncode(m.Groups[4].Value)).Append("</a>");
+            if (m.Value[0] == '`') html.Append("<code>").Append(WebUtility.HtmlEncode(m.Groups[1].Value)).Append("</code>");
+            else if (m.Value[0] == '[') html.Append("<a href=\"").Append(WebUtility.HtmlEncode(m.Groups[2].Value)).Append("\">")
+                .Append(WebUtility.HtmlEncode(m.Groups[1].Value)).Append("</a>");
+            else if (m.Groups[1].Success) html.Append("<strong>").Append(WebUtility.HtmlEncode(m.Groups[1].Value)).Append("</strong>");
+            else html.Append("<em>").Append(WebUtility.HtmlEncode(m.Groups[2].Value)).Append("</em>");
             at = m.Index + m.Length;
         }
         html.Append(WebUtility.HtmlEncode(text[at..]));

@@ -8,6 +8,7 @@ using SelviVan.Store;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Serilog;
+using Loc = IxtaVel.App.Services.Loc;
 
 namespace IxtaVel.App.ViewModels;
 
