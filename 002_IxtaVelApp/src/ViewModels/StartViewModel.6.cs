@@ -123,7 +123,7 @@ public sealed partial class StartViewModel : ObservableObject
             }
 
             ShowMessage(AppText.DK(), false);
-            // Busy is cleared before loading so LoadVoiceAsync is not blocked by the busy state;
+            // Busy is cleared before loading so BuildAsync is not blocked by the busy state;
             // the finally block clears it again on every path.
             Busy = false;
             await BuildAsync(voicePath, AppText.NE(), null);

@@ -6,24 +6,28 @@ using SelviVan.Render;
 namespace IxtaVel.App.Views;
 
 /// <summary>
-/// The setup window's Remotion licence card. Ticking it records the consent that rendering checks
-/// (<see cref="EngineChoice.DaXacNhan"/>); a machine that already consented starts ticked.
+/// The setup window's Remotion licence card: the licence summary above the confirmation box.
+/// Ticking it records the consent that rendering checks (<see cref="EngineChoice.DaXacNhan"/>)
+/// under the working engine's code; a machine that already consented starts ticked.
 /// </summary>
 public sealed class EngineCard : UserControl
 {
-    private const string Engine = "remotion";
+    private readonly string engineCode = RenderEngines.DanhSach.First(e => e.DaCo).Ma;
     private readonly CheckBox box = new()
     {
-        Content = new TextBlock { Text = "Tôi đã đọc và đồng ý với giấy phép sử dụng Remotion.", TextWrapping = TextWrapping.Wrap },
+        Content = new TextBlock { Text = RenderEngines.CauXacNhan, TextWrapping = TextWrapping.Wrap },
         Margin = new Thickness(0, 8, 0, 8),
     };
 
     public EngineCard()
     {
-        box.IsChecked = EngineChoice.DaXacNhan(EngineContext.Current, Engine);
+        box.IsChecked = EngineChoice.DaXacNhan(EngineContext.Current, engineCode);
         box.Checked += (_, _) => OnChanged(true);
         box.Unchecked += (_, _) => OnChanged(false);
-        Content = box;
+        var panel = new StackPanel();
+        panel.Children.Add(new TextBlock { Text = RenderEngines.TomTatGiayPhep, TextWrapping = TextWrapping.Wrap });
+        panel.Children.Add(box);
+        Content = panel;
     }
 
     public event Action? ConsentChanged;
@@ -35,7 +39,7 @@ public sealed class EngineCard : UserControl
         if (consented)
         {
             var engine = EngineContext.Current;
-            EngineChoice.XacNhan(engine, Engine, EngineChoice.RemotionVersionOfPack(engine));
+            EngineChoice.XacNhan(engine, engineCode, EngineChoice.RemotionVersionOfPack(engine));
         }
         ConsentChanged?.Invoke();
     }

@@ -65,9 +65,9 @@ public partial class ReviewView : UserControl
         var server = EngineHost.Server(_vm!.RenderDir);
         var channel = ActiveChannel.Get(ctx);
         var overridesJson = channel == null ? "{}" : Theme.Overrides(channel).ToJsonString();
-        // Overrides JSON is escaped so braces and quotes survive as one query value. Without a
-        // channel it sends "{}".
-        return server.ReviewUrl + "?overrides=" + Uri.EscapeDataString(overridesJson);
+        // The server's URL already has a query (its secret), so overrides is a second parameter;
+        // the JSON is escaped so braces and quotes survive as one value. Without a channel it sends "{}".
+        return server.ReviewUrl + "&overrides=" + Uri.EscapeDataString(overridesJson);
     }
 
     async Task InitWebAsync()
