@@ -83,3 +83,28 @@ internal sealed class EngineSandbox : IDisposable
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 }
+
+/// <summary>
+/// node on PATH under the Windows name NodeTool starts, and, given a render folder, the render
+/// project's runner there (its name is hidden text) as the script the test passes; PATH comes back
+/// on dispose. Tests that use it run in the engine collection, apart from those that need no node.
+/// </summary>
+internal sealed class NodeOnPath : IDisposable
+{
+    readonly string? path = Environment.GetEnvironmentVariable("PATH");
+    readonly string bin = Directory.CreateTempSubdirectory("ixv-node").FullName;
+
+    public NodeOnPath(string? renderDir = null, string? runner = null)
+    {
+        var node = (path ?? "").Split(Path.PathSeparator).Select(d => Path.Combine(d, "node")).First(File.Exists);
+        File.CreateSymbolicLink(Path.Combine(bin, "node.exe"), node);
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+        if (renderDir != null) File.WriteAllText(Path.Combine(renderDir, Resources.StringTable.ge()), runner);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("PATH", path);
+        Directory.Delete(bin, true);
+    }
+}

@@ -1,8 +1,12 @@
+using System.ComponentModel;
+using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.Json.Nodes;
 using IxtaVel.Mcp;
 using SelviVan.Engine;
 using SelviVan.Render;
+using SelviVan.Store;
 using SelviVan.Workspace;
 using Xunit;
 using P = Localization.StringTable;
@@ -131,5 +135,71 @@ public sealed class EngineTests
         Assert.Equal(P.GetString84() + Environment.NewLine + P.GetString85() + Environment.NewLine, run.Err);
         Assert.False(EngineChoice.DaXacNhan(box.Context, P.GetString83()));
         Assert.False(new SetupPlan(box.Context).StepDone(SetupPlan.Probe));
+    }
+
+    [Fact]
+    public async Task NewEpisodeCommand_SavesTheScriptInTheChannelsEpisodeBeforeTheVoiceBuild()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var channel = box.ChannelDir("a");
+        var script = Path.Combine(box.Root, "script.md");
+        File.WriteAllText(script, "## KHỐI A\r\nXin chào.");
+
+        var run = await EngineSandbox.RunAsync(P.GetString58(), "a", "t1", P.GetString113(), script, P.GetString114(), Path.Combine(box.Root, "voice.wav"));
+
+        // The channel's runtime links its folders through a Windows program, which is not here.
+        Assert.IsType<Win32Exception>(run.Thrown);
+        var episode = Path.Combine(channel, "episodes", "t1");
+        Assert.Equal("## KHỐI A\nXin chào.\n", File.ReadAllText(EpisodeSteps.ScriptFile(episode)));
+        Assert.Equal("Xin chào." + S.CachedText70(), File.ReadAllText(Path.Combine(episode, "script", S.CachedText236())));
+        Assert.False(File.Exists(EpisodeSteps.VoiceFile(episode)));
+    }
+
+    [Fact]
+    public async Task HubPlanCommand_PreparesTheRuntimeOfTheEpisodesChannel()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var channel = box.ChannelDir("a");
+        var episode = Directory.CreateDirectory(Path.Combine(channel, "episodes", "t1")).FullName;
+
+        var run = await EngineSandbox.RunAsync(P.GetString61(), episode);
+
+        Assert.IsType<Win32Exception>(run.Thrown);
+        var render = ChannelRuntime.RenderDir(box.Context, ChannelStore.OfEpisode(episode)!);
+        Assert.True(Directory.Exists(Path.Combine(render, S.CachedText308(), S.CachedText1632())));
+        Assert.True(Directory.Exists(Path.Combine(render, S.CachedText151())));
+    }
+
+    [Fact]
+    public async Task SiteCommand_IsRefusedWhileTheHubHasSentNoSecret()
+    {
+        using var box = new EngineSandbox(customer: true);
+
+        var run = await EngineSandbox.RunAsync(P.GetString63());
+
+        var e = Assert.IsType<InvalidOperationException>(run.Thrown);
+        Assert.Equal("Khung(package) chưa gửi mẩu xác thực — chưa thể đo/cắt.", e.Message);
+        Assert.False(EngineHost.HasSecret);
+    }
+
+    [Fact]
+    public async Task LocalServer_ServesTheSiteUnderItsSecretOnly_WithTheBasePatchedInHtmlAndJs()
+    {
+        var page = Encoding.UTF8.GetBytes($"<base href=\"/{LocalEngineServer.PathPlaceholder}/\">");
+        var files = new Dictionary<string, byte[]> { ["index.html"] = page, ["a/app.js"] = page, ["a/data.bin"] = page };
+        using var server = new LocalEngineServer(files, Directory.CreateTempSubdirectory("ixv-site").FullName);
+        using var http = new HttpClient();
+        var secret = server.Base[(server.Base.LastIndexOf('/') + 1)..];
+
+        Assert.Equal($"<base href=\"/{secret}/\">", await http.GetStringAsync(server.SiteUrl));
+        Assert.Equal($"<base href=\"/{secret}/\">", await http.GetStringAsync(server.Base + "/a/app.js"));
+        Assert.Equal(page, await http.GetByteArrayAsync(server.Base + "/a/data.bin"));
+        foreach (var request in new[]
+        {
+            new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{server.Port}/index.html"),
+            new HttpRequestMessage(HttpMethod.Get, server.Base + "/missing.html"),
+            new HttpRequestMessage(HttpMethod.Post, server.SiteUrl),
+        })
+            Assert.Equal(HttpStatusCode.NotFound, (await http.SendAsync(request)).StatusCode);
     }
 }

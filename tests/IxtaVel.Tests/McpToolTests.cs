@@ -134,6 +134,33 @@ public sealed class McpToolTests
     }
 
     [Fact]
+    public async Task ValidateReportsAPlanCheckerThatDoesNotStart()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var episode = LayEpisode(box.Root);
+        using var node = new NodeOnPath(Path.Combine(box.Root, RenderLocator.Project), "console.log('starting')");
+
+        await using var mcp = await McpHost.StartAsync();
+        var result = await mcp.CallAsync("validate", new { episode });
+        Assert.True(result.Error);
+        Assert.Contains(T.CachedText2534() + "starting", result.Text);
+    }
+
+    [Fact]
+    public async Task KiemBuocReturnsTheChecksFindingsAsItsAnswer()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var episode = LayEpisode(box.Root);
+        using var node = new NodeOnPath(Path.Combine(box.Root, RenderLocator.Project),
+            "console.log(process.argv.slice(2).join(' ') + ': thiếu nguồn'); console.error('    at main (check.ts:3:1)'); process.exit(1)");
+
+        await using var mcp = await McpHost.StartAsync();
+        var result = await mcp.CallAsync("kiem_buoc", new { buoc = "nguon", tap = episode });
+        Assert.False(result.Error, result.Text);
+        Assert.Equal($"{P.GetString184()}{P.GetString181()} t1: thiếu nguồn", result.Text);
+    }
+
+    [Fact]
     public async Task LapPlanIsRefusedOutsideAnInstall()
     {
         using var box = new EngineSandbox(customer: false);

@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using SelviVan.Plan;
 using SelviVan.Store;
 using P = Localization.StringTable;
+using T = Resources.StringTable;
 
 namespace IxtaVel.Tests;
 
@@ -44,6 +45,29 @@ public sealed class ProgramTests
             Assert.Contains("**1-1**", text);
         }
         finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    [Fact]
+    public async Task DevNewEpisodeCommandCopiesScriptAndVoiceThenStartsTheEpisodeTool()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var render = Directory.CreateDirectory(Path.Combine(box.Root, RenderLocator.Project)).FullName;
+        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        var script = Path.Combine(box.Root, "script.md");
+        var voice = Path.Combine(box.Root, "voice.wav");
+        File.WriteAllText(script, "## KHỐI A\nXin chào.\n## KHỐI B\nghi chú");
+        File.WriteAllText(voice, "wav");
+        using var node = new NodeOnPath(render, "console.log(process.argv.slice(2).join(' ')); process.exit(1)");
+
+        var run = await EngineSandbox.RunAsync(P.GetString64(), "t1", P.GetString113(), script, P.GetString114(), voice);
+
+        var e = Assert.IsType<InvalidOperationException>(run.Thrown);
+        Assert.StartsWith($"{T.ge()} failed (exit 1)", e.Message);
+        Assert.Contains($"{T.CachedText1966()} t1", e.Message);
+        var episode = Path.Combine(render, T.CachedText189(), T.CachedText190(), "t1", T.CachedText201());
+        Assert.Equal(File.ReadAllText(script), File.ReadAllText(Path.Combine(episode, T.CachedText202())));
+        Assert.Equal("wav", File.ReadAllText(Path.Combine(episode, T.CachedText203())));
+        Assert.Equal("Xin chào." + T.CachedText70(), File.ReadAllText(Path.Combine(episode, T.CachedText236())));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Resources;
 using SelviVan.Media;
 using SelviVan.Plan;
 using SelviVan.Render;
+using P = Localization.StringTable;
 
 namespace IxtaVel.Tests;
 
@@ -186,14 +187,8 @@ public class ExportQcTests : IClassFixture<ExportQcTests.Files>
     }
 }
 
-[CollectionDefinition(Name, DisableParallelization = true)]
-public class NodeOnPath
-{
-    public const string Name = "node.exe on PATH";
-}
-
-/// <summary>A render as the app's queue hands it to the engine, on a machine without the render project.</summary>
-[Collection(NodeOnPath.Name)]
+/// <summary>A render as the app's queue or the direct render command hands it to the engine.</summary>
+[Collection(EngineSandbox.Collection)]
 public class RenderStartTests
 {
     [Fact]
@@ -208,18 +203,36 @@ public class RenderStartTests
         await Assert.ThrowsAsync<Win32Exception>(() => work.RunAsync(job, progress, CancellationToken.None));
 
         // node.exe found, but the render folder has no project: node fails and the error names the runner.
-        var bin = Directory.CreateTempSubdirectory("ixv-node").FullName;
-        var node = (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator)
-            .Select(d => Path.Combine(d, "node")).First(File.Exists);
-        File.CreateSymbolicLink(Path.Combine(bin, "node.exe"), node);
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
-        try
+        using (new NodeOnPath())
         {
             var e = await Assert.ThrowsAsync<InvalidOperationException>(() => work.RunAsync(job, progress, CancellationToken.None));
             Assert.StartsWith($"{StringTable.ge()} failed (exit 1)", e.Message);
         }
-        finally { Environment.SetEnvironmentVariable("PATH", path); }
         Assert.Null(job.Output);
+    }
+
+    [Fact]
+    public async Task DirectRenderCommandWritesThePlanIntoThePropsFileBeforeRemotionStarts()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var render = Directory.CreateDirectory(Path.Combine(box.Root, RenderLocator.Project)).FullName;
+        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        var episode = new PlanPaths(Path.Combine(box.Root, "tap", "t1"));
+        Directory.CreateDirectory(episode.Dir);
+        File.WriteAllText(episode.Plan, """{"rev":3,"meta":{"slug":"t1"},"scenes":[{"id":"1-1","start":0,"end":2}]}""");
+        // The runner answers the pack script; Remotion's entry is not in the render folder.
+        using var node = new NodeOnPath(render, """console.log('{"voiceFile":"bundle","key":"k"}')""");
+        // ffmpeg is looked for on PATH too; node's dispose puts PATH back.
+        Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(TestMedia.Tools.Ffmpeg) + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        var props = Path.Combine(Path.GetTempPath(), $"{P.GetString121()}{Environment.ProcessId}{P.GetString122()}");
+        try
+        {
+            var run = await EngineSandbox.RunAsync(P.GetString62(), episode.Root);
+
+            var e = Assert.IsType<InvalidOperationException>(run.Thrown);
+            Assert.StartsWith($"{StringTable.gg()} failed (exit 1)", e.Message);
+            Assert.True(JsonNode.DeepEquals(JsonNode.Parse(File.ReadAllText(episode.Plan)), JsonNode.Parse(File.ReadAllText(props))![P.GetString123()]));
+        }
+        finally { File.Delete(props); }
     }
 }
