@@ -55,6 +55,14 @@ internal sealed class EngineSandbox : IDisposable
     /// </summary>
     public static string HubAt(string root) => root + "hub";
 
+    /// <summary>The render project's folder under <paramref name="root"/>, as RenderLocator finds one.</summary>
+    public static string RenderProject(string root)
+    {
+        var render = Directory.CreateDirectory(Path.Combine(root, SelviVan.Plan.RenderLocator.Project)).FullName;
+        File.WriteAllText(Path.Combine(render, SelviVan.Plan.RenderLocator.Package), "{}");
+        return render;
+    }
+
     /// <summary>A channel folder as the exchange sees one: a folder with its kenh.json.</summary>
     public string ChannelDir(string name)
     {

@@ -14,8 +14,7 @@ public sealed class McpToolTests
     /// <summary>A render project with one episode whose plan is laid out by hand (rev 4, two scenes).</summary>
     static string LayEpisode(string root)
     {
-        var render = Directory.CreateDirectory(Path.Combine(root, RenderLocator.Project)).FullName;
-        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        EngineSandbox.RenderProject(root);
         var episode = Path.Combine(root, "tap", "t1");
         var paths = new PlanPaths(episode);
         Directory.CreateDirectory(paths.Dir);

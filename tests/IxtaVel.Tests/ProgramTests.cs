@@ -14,8 +14,7 @@ public sealed class ProgramTests
     public async Task BriefCommandWritesTheStepsRequestFromTheTemplates()
     {
         using var box = new EngineSandbox(customer: false);
-        var render = Directory.CreateDirectory(Path.Combine(box.Root, RenderLocator.Project)).FullName;
-        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        var render = EngineSandbox.RenderProject(box.Root);
         var templates = Path.Combine(render, "docs", "claude", "templates");
         Directory.CreateDirectory(Path.Combine(templates, "logics"));
         Directory.CreateDirectory(Path.Combine(templates, "execution-cli"));
@@ -51,8 +50,7 @@ public sealed class ProgramTests
     public async Task DevNewEpisodeCommandCopiesScriptAndVoiceThenStartsTheEpisodeTool()
     {
         using var box = new EngineSandbox(customer: false);
-        var render = Directory.CreateDirectory(Path.Combine(box.Root, RenderLocator.Project)).FullName;
-        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        var render = EngineSandbox.RenderProject(box.Root);
         var script = Path.Combine(box.Root, "script.md");
         var voice = Path.Combine(box.Root, "voice.wav");
         File.WriteAllText(script, "## KHỐI A\nXin chào.\n## KHỐI B\nghi chú");

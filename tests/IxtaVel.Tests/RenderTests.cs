@@ -215,8 +215,7 @@ public class RenderStartTests
     public async Task DirectRenderCommandWritesThePlanIntoThePropsFileBeforeRemotionStarts()
     {
         using var box = new EngineSandbox(customer: false);
-        var render = Directory.CreateDirectory(Path.Combine(box.Root, RenderLocator.Project)).FullName;
-        File.WriteAllText(Path.Combine(render, RenderLocator.Package), "{}");
+        var render = EngineSandbox.RenderProject(box.Root);
         var episode = new PlanPaths(Path.Combine(box.Root, "tap", "t1"));
         Directory.CreateDirectory(episode.Dir);
         File.WriteAllText(episode.Plan, """{"rev":3,"meta":{"slug":"t1"},"scenes":[{"id":"1-1","start":0,"end":2}]}""");
