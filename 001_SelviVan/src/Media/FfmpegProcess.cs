@@ -246,7 +246,7 @@ public static class FfmpegProcess
 		CancellationToken ct, TimeSpan? stall = null,
 		TimeSpan? timeout = null)
 	{
-		using var proc = Start(ffmpeg, ["-hide_banner", "-progress", "pipe:2", .. args]);
+		using var proc = Start(ffmpeg, ["-hide_banner", "-progress", "pipe:1", .. args]);
 		using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
 		var state = new RunState
 		{
