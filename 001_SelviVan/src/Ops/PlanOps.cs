@@ -417,7 +417,7 @@ public static class PlanOps {
         string place = anchor ?? PlanDoc.Str(tag, StringTable.CachedText967());
         // A tag whose anchor starts with the pinned prefix keeps its fixed placement; the op that
         // sets the anchor refuses to move such tags.
-        bool pinned = place.StartsWith(StringTable.CachedText968(), StringComparison.Ordinal);
+        bool pinned = place?.StartsWith(StringTable.CachedText968(), StringComparison.Ordinal) == true;
         TagLayout layout = call.Ctx.Tool.LayoutTag(call.Document.Layout, SideOf(scene), pinned,
             PlanDoc.Str(row, StringTable.CachedText969()), PlanDoc.Str(row, StringTable.CachedText970()), place);
         // Layout overflow rejects the op, leaving the tag's previous placement in place.
