@@ -26,7 +26,7 @@ public sealed partial class CastEdit(
 
     [ObservableProperty]
     public partial Choice? Enter { get; set; } = SceneDetail.EnterChoices
-        .FirstOrDefault(c => c.Key == (enter == "\0" ? "_main" : enter));
+        .FirstOrDefault(c => c.Key == (enter is null or "\0" ? "_main" : enter));
 
     [ObservableProperty]
     public partial Choice? Exit { get; set; } = SceneDetail.ExitChoices
