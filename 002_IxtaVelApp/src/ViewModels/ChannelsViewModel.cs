@@ -101,6 +101,7 @@ public sealed partial class ChannelsViewModel : ObservableObject
         // so no partial state is saved. The null branch must clear it too, or every later Save
         // would be skipped.
         _loading = true;
+        _lastColors = null;
         Poses.Clear();
         if (value == null) { _loading = false; return; }
 
@@ -292,8 +293,8 @@ public sealed partial class ChannelsViewModel : ObservableObject
             // failures inside AddAsync reach the catch below.
             var done = await Task.Run(() =>
                 ChannelMascot.AddAsync(_engine, c, pick.FileName, kind, null, _main.AppClosing));
-            // Kept only in memory for Save and TakeColors. These colours apply to whichever
-            // channel is current when Save runs, not only the one the picture was added to.
+            // Kept only in memory for Save and TakeColors. These colours are cleared whenever
+            // another channel is selected.
             _lastColors = done.Colors.ToList();
 
             ShowPoses(c);
