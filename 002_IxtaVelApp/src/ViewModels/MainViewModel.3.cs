@@ -338,9 +338,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         currentPlan = Store.Load();
         var cues = Store.Cues;
         var scenes = new List<JsonObject>(currentPlan.Scenes);
-        // When TotalFrames is not yet known, the frame of the last scene's end is used; this
-        // indexes scenes[^1], so a plan with no scenes throws here.
-        int total = TotalFrames > 0 ? TotalFrames : currentPlan.FrameOf(PlanDoc.End(scenes[^1]));
+        // When TotalFrames is not yet known, the frame of the last scene's end is used; a plan
+        // with no scenes uses 0.
+        int total = TotalFrames > 0 ? TotalFrames : scenes.Count > 0 ? currentPlan.FrameOf(PlanDoc.End(scenes[^1])) : 0;
         // bounds holds one more entry than there are scenes: scene i spans bounds[i] up to but not
         // including bounds[i + 1].
         var bounds = currentPlan.Boundaries(total);
