@@ -32,9 +32,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var part = PlanDoc.PartOf(op.Args[StringTable.gR()]!.GetValue<string>());
         var scenes = currentPlan.Scenes.ToList();
         var first = scenes.FindIndex(s => PlanDoc.PartOf(PlanDoc.SceneId(s)) == part);
-        // FindLastIndex returns -1 when no scene matches, so end becomes 0; the filter below then
-        // keeps index 0 as a cut.
-        var end = scenes.FindLastIndex(s => PlanDoc.PartOf(PlanDoc.SceneId(s)) == part) + 1;
+        // When no scene matches, end is set to -1 so the filter below drops it like first.
+        var end = first < 0 ? -1 : scenes.FindLastIndex(s => PlanDoc.PartOf(PlanDoc.SceneId(s)) == part) + 1;
         // Cut times are the start of the part's first scene and of the scene just after its last;
         // an end past the final scene is dropped.
         var cuts = new[] { first, end }
@@ -104,6 +103,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
         catch (Exception ex) when (ex is InvalidDataException or InvalidOperationException or IOException or HttpRequestException)
         {
+            UpdateRunning = false;
             UpdateText = FriendlyErrors.Explain(ex);
         }
     }
