@@ -180,11 +180,11 @@ public sealed partial class SceneDetail : ObservableObject
         var graphicNode = scene["GraphicContent"] as JsonObject;
         var img = PlanDoc.Str(graphicNode, "ImageInPublicPath");
         var img1 = img?.Split('/')[^1];
-        // A picked file name starting with "og_" (any case) has its first four characters dropped
+        // A picked file name starting with "og_" (any case) has its first three characters dropped
         // before looking up poses of the same action. Example: "og_wave.png" is looked up as
-        // "ave.png", since the slice starts at index 4.
+        // "wave.png", since the slice starts at index 3.
         var pickedName = img1 != null && img1.StartsWith("og_", StringComparison.OrdinalIgnoreCase)
-            ? img1[4..]
+            ? img1[3..]
             : img1;
         foreach (var k in choices.SameAction(pickedName))
         {
