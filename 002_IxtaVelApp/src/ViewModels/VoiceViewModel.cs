@@ -461,7 +461,7 @@ public sealed partial class VoiceViewModel : ObservableObject
         // fails and only the status reports the failure.
         Save();
         SavedLearned = $"{AppText.GiongDaHocNgay()}{profile.Ngay} — {profile.MoTaGiong}";
-        Status = AppText.DaDungGiongVuaHocLuu();
+        if (Status == AppText.DaLuuGiongNay()) Status = AppText.DaDungGiongVuaHocLuu();
     }
 
     [RelayCommand]
