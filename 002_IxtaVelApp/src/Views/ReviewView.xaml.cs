@@ -197,8 +197,8 @@ public partial class ReviewView : UserControl
             ["height"] = 1080d / scale,
             ["scale"] = 1,
         };
-        var packet = JsonNode.Parse(await WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.captureSnapshot",
-            new JsonObject { ["format"] = "mhtml", ["captureBeyondViewport"] = true, ["clip"] = clip }.ToJsonString()))!;
+        var packet = JsonNode.Parse(await WebView.CoreWebView2.CallDevToolsProtocolMethodAsync("Page.captureScreenshot",
+            new JsonObject { ["format"] = "png", ["captureBeyondViewport"] = true, ["clip"] = clip }.ToJsonString()))!;
         // If the reply has no "data" field, this decodes to zero bytes and ToBitmap gets nothing
         // to decode.
         return ToBitmap(Convert.FromBase64String(PlanDoc.Str(packet, "data") ?? ""));
