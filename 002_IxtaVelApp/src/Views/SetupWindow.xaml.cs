@@ -137,6 +137,7 @@ public partial class SetupWindow : FluentWindow
         CancelButton.IsEnabled = true;
         cancellation = new CancellationTokenSource();
         retrying = false;
+        bool restarted = false;
         Progress.Title = "Đang cài…";
         Progress.Value = DoneWeight();
         Progress.Detail = "";
@@ -213,6 +214,7 @@ public partial class SetupWindow : FluentWindow
 
                 Progress.IsRunning = false;
                 CancelButton.IsEnabled = false;
+                restarted = true;
                 Begin(sender, e);
             }
         }
@@ -231,7 +233,7 @@ public partial class SetupWindow : FluentWindow
         {
             // This runs after the nested restart has already enabled Cancel for the new run;
             // skipping the reset then keeps the new run's state.
-            if (!retrying || !CancelButton.IsEnabled)
+            if (!restarted || !CancelButton.IsEnabled)
             {
                 foreach (SetupRow row in rows)
                 {
