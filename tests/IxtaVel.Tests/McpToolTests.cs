@@ -71,6 +71,22 @@ public sealed class McpToolTests
     }
 
     [Fact]
+    public async Task GetSceneListsACastTypeOnceWhenTwoCharactersShareIt()
+    {
+        using var box = new EngineSandbox(customer: false);
+        var episode = LayEpisode(box.Root);
+        var plan = new PlanPaths(episode).Plan;
+        var doc = JsonNode.Parse(File.ReadAllText(plan))!;
+        doc["scenes"]![0]!["chars"] = new JsonArray(new JsonObject { ["type"] = "ba" }, new JsonObject { ["type"] = "ba" });
+        File.WriteAllText(plan, doc.ToJsonString());
+
+        await using var mcp = await McpHost.StartAsync();
+        var scene = await mcp.CallAsync("get_scene", new { episode, scene_id = "1-1" });
+        Assert.False(scene.Error, scene.Text);
+        Assert.Equal(["ba"], JsonNode.Parse(scene.Text)!["choices"]!["cast"]!.AsObject().Select(p => p.Key));
+    }
+
+    [Fact]
     public async Task ApplyOpsIsRefusedWhileTheEpisodeDisallowsDirectEdits()
     {
         using var box = new EngineSandbox(customer: false);

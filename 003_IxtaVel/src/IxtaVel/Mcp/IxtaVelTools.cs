@@ -297,7 +297,7 @@ public static class IxtaVelTools
                             personage,
                             actions = store.Choices.SameCharacter(personage),
                         };
-                    }).ToDictionary(x => x.personage, x => x.actions),
+                    }).Where(x => x.personage is not null).DistinctBy(x => x.personage).ToDictionary(x => x.personage, x => x.actions),
                     photos = store.Choices.Images,
                     news = store.Choices.Captures.Select(x => new
                     { id = x.Id, publisher = x.Publisher, title = x.Title }).ToList(),
