@@ -14,10 +14,10 @@ internal static class PatternHelpers
 
     internal static readonly bool HasMatchTimeout = MatchTimeout != Regex.InfiniteMatchTimeout;
 
-    private static SearchValues<char>? keywordSet;
+    private static SearchValues<char>? prefixFirstLetters;
 
     /// <summary>The characters a line-prefix match can open with: the prefix's first letter in either case.</summary>
-    internal static SearchValues<char> KeywordSetTwo => keywordSet ??= SearchValues.Create(
+    internal static SearchValues<char> PrefixFirstLetters => prefixFirstLetters ??= SearchValues.Create(
         [char.ToUpperInvariant(StringTable.CachedText51()[0]), char.ToLowerInvariant(StringTable.CachedText51()[0])]);
 
     /// <summary>True when <paramref name="index"/> is the end of the input or holds no word character.</summary>

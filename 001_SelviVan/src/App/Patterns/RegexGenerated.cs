@@ -74,7 +74,7 @@ namespace App.Patterns
                             }
                         }
 
-                        int indexOfAny = inputSpan.Slice(pos).IndexOfAny(PatternHelpers.KeywordSetTwo);
+                        int indexOfAny = inputSpan.Slice(pos).IndexOfAny(PatternHelpers.PrefixFirstLetters);
                         if (indexOfAny >= 0)
                         {
                             runtextpos = pos + indexOfAny;
@@ -399,15 +399,15 @@ namespace App.Patterns
                     {
                         case '-':
                             // Match three or more '-' characters
-                            int greedyIndex = slice.IndexOfAnyExcept('-');
-                            if (greedyIndex < 0) greedyIndex = slice.Length;
-                            if (greedyIndex < 3)
+                            int dashIndex = slice.IndexOfAnyExcept('-');
+                            if (dashIndex < 0) dashIndex = slice.Length;
+                            if (dashIndex < 3)
                             {
                                 goto ReturnFalse;
                             }
 
-                            slice = slice.Slice(greedyIndex);
-                            pos += greedyIndex;
+                            slice = slice.Slice(dashIndex);
+                            pos += dashIndex;
                             break;
                         case '*':
 
