@@ -15,7 +15,7 @@ public sealed record MascotAdded(string File, string Src, string Sha1, bool RigG
 /// </summary>
 public static class ChannelMascot
 {
-    /// <summary>Ghi chú kèm theo khi kênh dùng mascot mẫu (FR-040).</summary>
+    /// <summary>Ghi chú kèm theo khi kênh dùng mascot mẫu.</summary>
     public const string SampleNote =
         "Mascot mẫu dùng để thử. Nhiều người dùng chung, không nên đăng lên kênh của bạn. Hãy tạo mascot riêng để kênh có nhận diện.";
 
@@ -61,12 +61,12 @@ public static class ChannelMascot
         return JsonNode.Parse(File.ReadAllText(PosesFile(c))) as JsonArray ?? new JsonArray();
     }
 
-    static string ToRigCode(string? mode)
+    static string ToRigCode(string? name)
     {
-        var code = ChannelStore.CodeOf(mode);
-        // An empty or null code from CodeOf falls back to HardcoreCode, so the name prefix is
+        var code = ChannelStore.CodeOf(name);
+        // An empty or null code from CodeOf falls back to FallbackRigCode, so the name prefix is
         // never empty.
-        return string.IsNullOrEmpty(code) ? ChannelStore.HardcoreCode : code;
+        return string.IsNullOrEmpty(code) ? ChannelStore.FallbackRigCode : code;
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ public static class ChannelMascot
         Directory.CreateDirectory(poses);
         // The file name is built from the picture name passed through ToRigCode plus the kind key.
         // For example, a picture named "abc.jpg" with kind "06_chay" gives "<code>_06_chay.png",
-        // where <code> is CodeOf("abc") or HardcoreCode when that is empty.
+        // where <code> is CodeOf("abc") or FallbackRigCode when that is empty.
         var fileName = ToRigCode(Path.GetFileNameWithoutExtension(picture))
             + "_" + kind.Key + ".png";
         var png = Path.Combine(poses, fileName);
@@ -109,10 +109,10 @@ public static class ChannelMascot
         // poses.json.
         SafeFile.WriteAtomic(ChannelMascot.PosesFile(channel), PlanJson.Write(catalog));
 
-        var guns = NodeTool.CreateToolStartInfo(nodeEnv, "gun-rig.ts",
+        var si = NodeTool.CreateToolStartInfo(nodeEnv, "gun-rig.ts",
             Path.Combine(StringTable.CachedText308(), "mascot", "poses"));
-        guns.Environment["XAC_MINH_RIG_SO_PLAY"] = XacMinhBridge.PreviousMode(channel);
-        await NodeTool.RunAsync(guns, onLine, ct);
+        si.Environment["XAC_MINH_RIG_SO_PLAY"] = XacMinhBridge.PreviousMode(channel);
+        await NodeTool.RunAsync(si, onLine, ct);
 
         // The hash is taken from the PNG that the pose tool wrote. RigGood looks up both rig files
         // by this same hash, so a regenerated image with different bytes has no rig entry until

@@ -21,7 +21,7 @@ public static class ChannelStore {
     public const string FileName = "kenh.json";
     public const string Schema = "ixtavel-kenh/1";
     /// <summary>The rig code when a picture's name gives none.</summary>
-    public const string HardcoreCode = "pose";
+    public const string FallbackRigCode = "pose";
 
     /// <summary>ASCII slug for a channel name: "Sổ tay Lịch sử" → "so-tay-lich-su".</summary>
     public static string CodeOf(string name) {
