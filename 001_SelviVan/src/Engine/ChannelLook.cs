@@ -12,7 +12,7 @@ public static class ChannelLook {
     /// Builds the eight-role map in fixed order: role.0 through role.7 take the arguments left to
     /// right.
     /// </summary>
-    static Dictionary<string, string> P(
+    static Dictionary<string, string> RoleColors(
         string navy, string navyDeep, string white, string sky, string gold, string violet, string rose, string olive)
         => new() {
             ["role.0"] = navy, ["role.1"] = navyDeep, ["role.2"] = white,
@@ -65,10 +65,10 @@ public static class ChannelLook {
     /// <summary>0 = "Theo edit" — colors left to the template.</summary>
     public static readonly IReadOnlyList<Palette> Palettes = new[] {
         new Palette("Theo edit", new Dictionary<string, string>()),
-        new Palette("Sổ tay Lịch sử", P("#0F2A47", "#0C2440", "#F6F4EE", "#4A6FA5", "#9C8246", "#5E5190", "#B06A7B", "#3F8F7E")),
-        new Palette("Trà sen & gỗ quế", P("#2B1E14", "#22170F", "#F2E8D8", "#B08968", "#D4A373", "#8B5E3C", "#A4654A", "#3F8F7E")),
-        new Palette("Xanh đậm công nghệ", P("#0B1020", "#070B16", "#E8EDF5", "#3B5B9E", "#C19A2E", "#5B4B8A", "#9E4A5A", "#2E7D6E")),
-        new Palette("Nâu mực cổ", P("#1C1615", "#130E0E", "#ECE3D6", "#8A7152", "#9C8246", "#5E5190", "#B06A7B", "#3D7267")),
+        new Palette("Sổ tay Lịch sử", RoleColors("#0F2A47", "#0C2440", "#F6F4EE", "#4A6FA5", "#9C8246", "#5E5190", "#B06A7B", "#3F8F7E")),
+        new Palette("Trà sen & gỗ quế", RoleColors("#2B1E14", "#22170F", "#F2E8D8", "#B08968", "#D4A373", "#8B5E3C", "#A4654A", "#3F8F7E")),
+        new Palette("Xanh đậm công nghệ", RoleColors("#0B1020", "#070B16", "#E8EDF5", "#3B5B9E", "#C19A2E", "#5B4B8A", "#9E4A5A", "#2E7D6E")),
+        new Palette("Nâu mực cổ", RoleColors("#1C1615", "#130E0E", "#ECE3D6", "#8A7152", "#9C8246", "#5E5190", "#B06A7B", "#3D7267")),
     };
 
     /// <summary>

@@ -61,7 +61,7 @@ public static class ChannelRuntime
         // Tokens are rewritten on every call, after theme files are copied, so they always reflect
         // the current channel.
         Theme.WriteTokens(channel, TokensFile(engine, channel));
-        File.Copy(channel.File_, Path.Combine(kho, StringTable.CachedText699(), StringTable.CachedText702()), true);
+        File.Copy(channel.ManifestFile, Path.Combine(kho, StringTable.CachedText699(), StringTable.CachedText702()), true);
         return render;
     }
 

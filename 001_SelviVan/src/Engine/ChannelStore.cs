@@ -10,7 +10,7 @@ public sealed record Channel(string Dir, string Code, string Name, JsonObject Da
 
     public string MascotDir => Path.Combine(Dir, "sources");
     public string FontsDir => Path.Combine(Dir, "fonts");
-    public string File_ => Path.Combine(Dir, ChannelStore.FileName);
+    public string ManifestFile => Path.Combine(Dir, ChannelStore.FileName);
 
     public string EpisodeDir(string slug) => Path.Combine(EpisodesDir, slug);
 }
@@ -112,7 +112,7 @@ public static class ChannelStore {
 
     public static void Save(Channel channel) {
         // Written atomically so an interrupted save does not leave a truncated kenh.json.
-        SafeFile.WriteAtomic(channel.File_, PlanJson.Write(channel.Data, pretty: true));
+        SafeFile.WriteAtomic(channel.ManifestFile, PlanJson.Write(channel.Data, pretty: true));
     }
 
     /// <summary>The channel responsible for an episode folder, found by walking up
