@@ -10,7 +10,7 @@ public static class ErrorReport
     {
         Directory.CreateDirectory(outDir);
         var zip = Path.Combine(outDir, $"bao-loi-{DateTime.Now:yyyyMMdd-HHmmss}.zip");
-        using var ms = ZipFile.Open(zip, ZipArchiveMode.Create);
+        using var archive = ZipFile.Open(zip, ZipArchiveMode.Create);
 
         // RAM is rounded down to whole gigabytes, so 16,800,000,000 bytes shows as 16.
         Add("info.txt",
@@ -45,7 +45,7 @@ public static class ErrorReport
         {
             // Writes UTF-8 without a BOM. Each entry's writer is closed before the next entry is
             // created.
-            using var w = new StreamWriter(ms.CreateEntry(name).Open(), new System.Text.UTF8Encoding(false));
+            using var w = new StreamWriter(archive.CreateEntry(name).Open(), new System.Text.UTF8Encoding(false));
             w.Write(text);
         }
     }
@@ -61,7 +61,7 @@ public static class ErrorReport
         return string.Join('\n', lines);
     }
 
-    private static readonly string?[] SecretRoots =
+    private static readonly string[] SecretRoots =
         { "WebSceneId", "UploadDataId", "reporting_id", "game_token", "presenter_token", "api_key" };
 
     private static void Masked(JsonNode? n)
@@ -71,7 +71,7 @@ public static class ErrorReport
         // Only scalar values under a secret key are replaced; an object or array under such a key
         // is kept and searched instead.
         foreach (var root in SecretRoots)
-            if (o[root!] is JsonValue) o[root!] = "***";
+            if (o[root] is JsonValue) o[root] = "***";
         // Keep iteration over a snapshot: assigning o[k] inside foreach(o)
         // is "collection modified".
         foreach (var kv in o.ToList()) Masked(kv.Value);

@@ -83,7 +83,7 @@ public sealed class VoiceProfile
 	{
 		// Storing a value equal to the template's is dropped instead of saved, so the tweak list
 		// holds only real differences and follows later template changes.
-		if (catalog.Template(Mau)?.ThamSo.TryGetValue(key, out var base_) == true && base_ == value) ThamSo.Remove(key);
+		if (catalog.Template(Mau)?.ThamSo.TryGetValue(key, out var templateValue) == true && templateValue == value) ThamSo.Remove(key);
 		else ThamSo[key] = value;
 	}
 
