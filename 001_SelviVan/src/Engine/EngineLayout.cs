@@ -7,19 +7,19 @@ public static class EngineLayout
 {
     // Sample channel (SampleChannel).
     /// <summary>Stamp in the machine folder: the sample was shipped once.</summary>
-    public const string SampleManifest = "sample.stamp";
+    public const string SampleStamp = "sample.stamp";
     /// <summary>The sample channel's folder under the engine's samples.</summary>
-    public const string ChannelFile = "channel";
+    public const string ChannelFolder = "channel";
     /// <summary>The sample's folder among the user's channels.</summary>
     public const string SampleChannel = Engine.SampleChannel.Name;
     public const string RenderScript = "scripts/render-sample.ts";
     public const string SpeakScript = "scripts/speak-sample.ts";
-    public const string SamplesMarker = "samples";
+    public const string SamplesFolder = "samples";
     public const string PlanFolder = "plan";
     public const string PlanFile = "plan.json";
     public const string OutputFolder = "out";
     public const string OutputFile = "video.mp4";
-    public const string SampleFile = "sample";
+    public const string SampleName = "sample";
     /// <summary>The environment variable that carries the render key, and the sample's key.</summary>
     public const string KeyEnv = "SELVIVAN_RENDER_KEY";
     public const string SampleKey = "sample";
@@ -30,7 +30,7 @@ public static class EngineLayout
     public const string PackageJson = "package.json";
     /// <summary>Five characters: the build prints this, then the percentage, e.g. "Build 42%".</summary>
     public const string BundlePhase = "Build";
-    public const string SitePack = SiteJoin.PackFile;
+    public const string EnginePackFile = SiteJoin.PackFile;
     public const string SiteBuildScript = "build-site";
     public const string SiteFolder = "dist";
 }

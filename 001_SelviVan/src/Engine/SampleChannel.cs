@@ -17,10 +17,10 @@ public static class SampleChannel
 
 		// The stamp lives in the machine folder, not among the channels, so deleting the sample
 		// channel does not bring it back.
-		var stamp = Path.Combine(engine.MachineDir, EngineLayout.SampleManifest);
+		var stamp = Path.Combine(engine.MachineDir, EngineLayout.SampleStamp);
 		if (File.Exists(stamp))
 			return Task.CompletedTask; // Already shipped; the user may since have edited or removed it.
-		var source = Path.Combine(engine.SamplesRoot, EngineLayout.ChannelFile);
+		var source = Path.Combine(engine.SamplesRoot, EngineLayout.ChannelFolder);
 		if (Directory.Exists(source))
 		{
 			var target = Path.Combine(engine.ChannelsDir, EngineLayout.SampleChannel);
@@ -43,13 +43,13 @@ public static class SampleChannel
 		{
 			ActiveChannel.Set(engine, sample);
 			var runtime = ChannelRuntime.Ensure(engine, sample);
-			var startInfo = NodeTool.CreateToolStartInfo(runtime, EngineLayout.RenderScript, Path.Combine(EngineLayout.SamplesMarker, EngineLayout.PlanFolder, EngineLayout.PlanFile), Path.Combine(EngineLayout.SamplesMarker, EngineLayout.OutputFolder, EngineLayout.SampleFile, EngineLayout.OutputFile));
+			var startInfo = NodeTool.CreateToolStartInfo(runtime, EngineLayout.RenderScript, Path.Combine(EngineLayout.SamplesFolder, EngineLayout.PlanFolder, EngineLayout.PlanFile), Path.Combine(EngineLayout.SamplesFolder, EngineLayout.OutputFolder, EngineLayout.SampleName, EngineLayout.OutputFile));
 			// The sample render is given the sample's own key through the environment, not the
 			// user's.
 			startInfo.Environment[EngineLayout.KeyEnv] = EngineLayout.SampleKey;
 			await NodeTool.RunAsync(startInfo, null, CancellationToken.None);
 			// The speak step runs only after the render finishes, in that order.
-			await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(runtime, EngineLayout.SpeakScript, EngineLayout.SampleFile), null, CancellationToken.None);
+			await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(runtime, EngineLayout.SpeakScript, EngineLayout.SampleName), null, CancellationToken.None);
 		}
 	}
 

@@ -16,7 +16,7 @@ namespace SelviVan.Engine;
 public sealed class SiteJoin(EngineContext engine)
 {
 	public const string PackFile = "scenes.enc";
-	const string Container = "ixtavel-ghep-";
+	const string BuildFolderPrefix = "ixtavel-ghep-";
 
 	public string SiteFile => Path.Combine(engine.RuntimeDir, EngineLayout.Site);
 	string StampFile => Path.Combine(engine.RuntimeDir, EngineLayout.SiteStamp);
@@ -50,7 +50,7 @@ public sealed class SiteJoin(EngineContext engine)
 	/// <summary>Abandoned builds leave the unsealed engine files on disk. Take away any build folder older than an hour, including one from a run killed before its own cleanup would have happened.</summary>
 	public static void RemoveStale(string tempDir)
 	{
-		foreach (var directory in Directory.EnumerateDirectories(tempDir, Container + "*"))
+		foreach (var directory in Directory.EnumerateDirectories(tempDir, BuildFolderPrefix + "*"))
 		{
 			try
 			{
@@ -83,13 +83,13 @@ public sealed class SiteJoin(EngineContext engine)
 		RemoveStale(Path.GetTempPath());
 		// Six random bytes give a twelve-character lowercase hex suffix, so concurrent builds get
 		// separate folders that still match the stale-folder pattern.
-		string? build = Path.Combine(Path.GetTempPath(), Container + Convert.ToHexString(RandomNumberGenerator.GetBytes(6)).ToLowerInvariant());
+		string? build = Path.Combine(Path.GetTempPath(), BuildFolderPrefix + Convert.ToHexString(RandomNumberGenerator.GetBytes(6)).ToLowerInvariant());
 		Directory.CreateDirectory(build);
 		try
 		{
 			progress?.Report(new(SetupWork.Install, 0.02, SetupWork.Preparing));
 			var engineSource = engine.EngineDir ?? throw new InvalidOperationException("The engine source is not present in this build.");
-			foreach (var (file, contents) in EnginePack.Load(Path.Combine(engineSource, EngineLayout.SitePack), key))
+			foreach (var (file, contents) in EnginePack.Load(Path.Combine(engineSource, EngineLayout.EnginePackFile), key))
 			{
 				// Pack paths use forward slashes and are turned into the platform separator here.
 				var destination = Path.GetFullPath(Path.Combine(build, file.Replace('/', '\\')));
@@ -97,7 +97,7 @@ public sealed class SiteJoin(EngineContext engine)
 				await File.WriteAllBytesAsync(destination, contents, ct);
 			}
 
-			await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(build, EngineLayout.SiteBuildScript, build), new Action<string>(ReportOutput), ct);
+			await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(build, EngineLayout.SiteBuildScript, build), ReportOutput, ct);
 			progress?.Report(new(SetupWork.Install, 0.96, SetupWork.Packing));
 
 			using var memory = new MemoryStream();
@@ -109,9 +109,9 @@ public sealed class SiteJoin(EngineContext engine)
 			}
 			// Written to a side file and then moved over the site, so a failed write never leaves
 			// a half-written site in place.
-			var attempt = SiteFile + ".new";
-			await File.WriteAllBytesAsync(attempt, EnginePack.Seal(memory.ToArray(), key), ct);
-			File.Move(attempt, SiteFile, overwrite: true);
+			var sideFile = SiteFile + ".new";
+			await File.WriteAllBytesAsync(sideFile, EnginePack.Seal(memory.ToArray(), key), ct);
+			File.Move(sideFile, SiteFile, overwrite: true);
 
 			// The stamp is written only after the site is in place; IsFresh needs both, so a crash
 			// between them forces a rebuild.
