@@ -62,11 +62,11 @@ public sealed class EngineTests
         var line = Assert.Single(ClaudeExchange.ReadProgress(channel));
         Assert.Equal(("viet", "phần 1 xong"), (line.Buoc, line.ThongDiep));
         Assert.True(ClaudeExchange.IsDone(channel));
-        Assert.Equal(Path.Combine(channel, ChannelPaths.Proj), ClaudeExchange.DirOf(channel));
+        Assert.Equal(Path.Combine(channel, ChannelPaths.ExchangeDir), ClaudeExchange.DirOf(channel));
         // A folder that is no channel keeps its exchange files in a hidden folder.
         var plain = Directory.CreateDirectory(Path.Combine(box.Root, "plain")).FullName;
         BanHangTools.BaoTienDo(plain, "viet", "x");
-        Assert.True(File.Exists(Path.Combine(plain, ChannelPaths.HiddenDir, ChannelPaths.Proj, ChannelPaths.ProgressFile)));
+        Assert.True(File.Exists(Path.Combine(plain, ChannelPaths.HiddenDir, ChannelPaths.ExchangeDir, ChannelPaths.ProgressFile)));
     }
 
     [Fact]

@@ -42,8 +42,8 @@ public static class ClaudeExchange
         // file inside it.
         string root = Path.GetFullPath(folder).TrimEnd('\\', '/');
         return IsChannel(root)
-            ? Path.Combine(root, ChannelPaths.Proj)
-            : Path.Combine(root, ChannelPaths.HiddenDir, ChannelPaths.Proj);
+            ? Path.Combine(root, ChannelPaths.ExchangeDir)
+            : Path.Combine(root, ChannelPaths.HiddenDir, ChannelPaths.ExchangeDir);
     }
 
     /// <summary>Phiên Claude — trong kênh thì nằm ở gốc kênh.</summary>
@@ -68,7 +68,7 @@ public static class ClaudeExchange
     /// The question id is part of the answer file name, so each question has its own answer file
     /// and a stale answer cannot satisfy a newer question.
     /// </summary>
-    private static string AnswerFile(string folder, string id) => Path.Combine(DirOf(folder), ChannelPaths.Answers + id + ChannelPaths.Ext);
+    private static string AnswerFile(string folder, string id) => Path.Combine(DirOf(folder), ChannelPaths.AnswerPrefix + id + ChannelPaths.Ext);
     private static string DoneFile(string folder) => Path.Combine(DirOf(folder), ChannelPaths.DoneFile);
 
     /// <summary>Xác thực thư mục kênh trong lệnh CLI: trả về đường dẫn đầy đủ hoặc ném lỗi.</summary>

@@ -102,7 +102,7 @@ public sealed class EngineContext
         // an install only if it contains engine.json.
         if (string.IsNullOrEmpty(engine))
         {
-            var customer = Path.Combine(baseDir ?? AppContext.BaseDirectory, ChannelPaths.GameDir);
+            var customer = Path.Combine(baseDir ?? AppContext.BaseDirectory, ChannelPaths.EngineFolder);
             engine = File.Exists(Path.Combine(customer, EngineFile)) ? customer : null;
         }
 

@@ -26,7 +26,7 @@ public static class ChannelPaths
     public const string FolderProject = "project";
     public const string Samples = "samples";
     /// <summary>The engine folder beside the program, the one holding engine.json.</summary>
-    public const string GameDir = "SelviVan";
+    public const string EngineFolder = "SelviVan";
     public const string HomeFolder = "SelviVan";
 
     // Settings that override the three parts.
@@ -38,14 +38,14 @@ public static class ChannelPaths
     public const string WorkDir = "content";
 
     // Exchange folder (ClaudeExchange).
-    public const string Proj = "claude";
+    public const string ExchangeDir = "claude";
     public const string HiddenDir = ".ixtavel";
     public const string SessionFile = "claude-session.json";
     /// <summary>A channel folder is one that holds its kenh.json.</summary>
     public const string ManifestFile = ChannelStore.FileName;
     public const string ProgressFile = "progress.jsonl";
     public const string AskFile = "ask.json";
-    public const string Answers = "answer-";
+    public const string AnswerPrefix = "answer-";
     public const string Ext = ".json";
     public const string DoneFile = "done.json";
     public const string SaveTmp = ".tmp";
