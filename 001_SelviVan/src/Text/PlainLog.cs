@@ -44,7 +44,7 @@ public sealed partial class PlainLog
 
     /// <summary>A bare progress percentage.</summary>
     [GeneratedRegex(@"^(?:Nghe tiếng|Đang nghe lời đọc|Tiến độ)\s*:?\s*(\d{1,3})\s*%$", RegexOptions.IgnoreCase)]
-    private static partial Regex ListingFraction();
+    private static partial Regex PercentLine();
 
     /// <summary>"rig: 50 detected, 0 reused".</summary>
     [GeneratedRegex(@"^rig:\s+(\d+)\s+detected,\s+(\d+)\s+reused")]
@@ -61,7 +61,7 @@ public sealed partial class PlainLog
     string? _step;
     int _active = -1;
     readonly HashSet<int> _done = [];
-    bool _live;
+    bool _replaying;
     DateTime _stepStarted;
     readonly Func<DateTime> _now;
 
@@ -120,11 +120,11 @@ public sealed partial class PlainLog
                 var done = Commit();
                 // While the flag is set, every later line up to the closing check line is dropped
                 // as noise.
-                _live = true;
+                _replaying = true;
                 _active = i;
                 return done is null ? null : new PlainUpdate(null, done, null, Progress(i, 1), null);
             }
-            _live = false;
+            _replaying = false;
 
             // A step not in the table is captioned with its own plain text, given the shared
             // prefix and a lower-case first letter. If even that is noise, a bare marker stands
@@ -135,27 +135,27 @@ public sealed partial class PlainLog
                 : "▶ …";
             // Commit must run before _active and _step are replaced, or the finished step would be
             // credited to the wrong index and timed from the wrong start.
-            var done2 = Commit();
+            var finished = Commit();
             _active = i;
             _step = caption;
             _stepStarted = _now();
 
-            return new PlainUpdate(caption + StringTable.CachedText117(), done2, caption,
+            return new PlainUpdate(caption + StringTable.CachedText117(), finished, caption,
                 i >= 0 ? Progress(i, 0) : double.NaN,
                 i >= 0 ? (StringTable.CachedText118() + (i + 1) + StringTable.CachedText119() + StepTable.Length) : null);
         }
 
-        if (_live && !line.StartsWith(StringTable.CachedText120(), StringComparison.Ordinal))
+        if (_replaying && !line.StartsWith(StringTable.CachedText120(), StringComparison.Ordinal))
         {
             return null;
         }
 
-        var align = ListingFraction().Match(line);
-        if (align.Success && _step != null)
+        var percentLine = PercentLine().Match(line);
+        if (percentLine.Success && _step != null)
         {
             // A captured value above 100 is capped at 100 %. Lines with more than three digits
             // never match the pattern at all.
-            var percent = Math.Clamp(int.Parse(align.Groups[1].Value) / 100.0, 0, 1);
+            var percent = Math.Clamp(int.Parse(percentLine.Groups[1].Value) / 100.0, 0, 1);
             // Inside a known step, the percentage is mapped into that step's slice of the whole
             // run. Outside one, it stands as the overall fraction.
             return new PlainUpdate(null, _step + StringTable.CachedText121() + (int)Math.Round(percent * 100) + StringTable.CachedText122(), null,
@@ -165,7 +165,7 @@ public sealed partial class PlainLog
         // and reports completion as 1.0.
         if (line.StartsWith(StringTable.CachedText120(), StringComparison.Ordinal))
         {
-            _live = false;
+            _replaying = false;
             var done = Commit();
             _active = -1;
             var headline = Plainly(line.TrimStart('✓', ' '));
