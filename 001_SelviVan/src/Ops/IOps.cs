@@ -9,7 +9,7 @@ namespace SelviVan.Ops;
 /// <param name="index">著者遭拒之條目索引(自 0 始)。</param>
 /// <param name="op">著者遭拒之条目改路。</param>
 /// <param name="reason">著者遭拒之因。</param>
-public sealed class OpBatchException(int index, Op op, string reason) : Exception($"batch rejected at op[{index}] {op.Tok}: {reason}")
+public sealed class OpBatchException(int index, Op op, string reason) : Exception($"batch rejected at op[{index}] {op.OneLine}: {reason}")
 {
     /// <summary>著者遭拒之條目索引(自 0 始)。</summary>
     public int Index { get; } = index;

@@ -29,7 +29,7 @@ public sealed class Op
 
     /// <summary>The op's name and arguments on one line, for messages.</summary>
     [JsonIgnore]
-    public string Tok => Args.Count == 0 ? Name : $"{Name} {Args.ToJsonString(PlanJson.Options)}";
+    public string OneLine => Args.Count == 0 ? Name : $"{Name} {Args.ToJsonString(PlanJson.Options)}";
 
     public Op Copy() => new(Name, Args.DeepClone().AsObject());
 

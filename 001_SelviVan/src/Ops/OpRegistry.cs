@@ -79,12 +79,12 @@ public static partial class OpRegistry
         Chk(def, op.Args);
 
         // REQ‑OP3⑤: 適用前の状態を保存しておく
-        var undoArgs = op.Copy();
+        var appliedOp = op.Copy();
         // Snapshots every scene with its id before Apply runs, because Apply mutates work in place
         // and the prior state cannot be recovered afterwards.
         var before = work.Scenes.Select(s => (PlanDoc.SceneId(s), s.DeepClone())).ToList();
 
-        var summary = def.Apply(new OpCall(work, undoArgs.Args, ctx));
+        var summary = def.Apply(new OpCall(work, appliedOp.Args, ctx));
 
         var undoOps = new JsonArray();
         // 既存の画面を書き換えたものは差し替えで戻す
@@ -103,7 +103,7 @@ public static partial class OpRegistry
         }
         // The undo op restores only scenes whose content changed; when nothing changed it still
         // returns an undo op, with an empty array.
-        return new AppliedOp(undoArgs, new Op(Resources.StringTable.CachedText923(), new JsonObject
+        return new AppliedOp(appliedOp, new Op(Resources.StringTable.CachedText923(), new JsonObject
         {
             [Resources.StringTable.CachedText850()] = undoOps,
         }), summary);
