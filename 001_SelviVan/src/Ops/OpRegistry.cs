@@ -5,7 +5,7 @@ using SelviVan.Plan;
 namespace SelviVan.Ops;
 
 /// <summary>
-/// 登録済み操作のレジストリ。変更は登録済み操作だけから成る（REQ‑OP2）。操作を列挙可能なデータとして
+/// 登録済み操作のレジストリ。変更は登録済み操作だけから成る。操作を列挙可能なデータとして
 /// 保持することで、ガイドはこのレジストリから生成され、コードと食い違わない。
 /// </summary>
 public static partial class OpRegistry
@@ -32,7 +32,7 @@ public static partial class OpRegistry
     public static IEnumerable<OpDefinition> Public => All.Where(d => !d.Internal);
 
     /// <summary>
-    /// 操作の列を調整する。REQ‑OP4: 列が返るのは全体が受理されたときだけで、どれか一つでも却下
+    /// 操作の列を調整する。列が返るのは全体が受理されたときだけで、どれか一つでも却下
     /// されたら何も返さない。
     /// </summary>
     public static (PlanDoc Plan, IReadOnlyList<AppliedOp> Applied) ApplyBatch(
@@ -78,7 +78,7 @@ public static partial class OpRegistry
         // Arguments are checked before any snapshot or mutation, so a bad argument costs no work.
         Chk(def, op.Args);
 
-        // REQ‑OP3⑤: 適用前の状態を保存しておく
+        // 適用前の状態を保存しておく
         var appliedOp = op.Copy();
         // Snapshots every scene with its id before Apply runs, because Apply mutates work in place
         // and the prior state cannot be recovered afterwards.
@@ -123,7 +123,7 @@ public static partial class OpRegistry
     };
 
     /// <summary>
-    /// plans/guide（REQ‑OP7）を操作定義から組み立てて返す。
+    /// plans/guide を操作定義から組み立てて返す。
     /// </summary>
     public static string Doc()
     {
