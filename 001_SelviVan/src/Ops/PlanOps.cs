@@ -442,34 +442,34 @@ public static class PlanOps {
         if (PlanDoc.Str(row, StringTable.CachedText975()) != StringTable.CachedText976()
             || row[StringTable.CachedText455()] == null)
             return;
-        double syllableTime = PlanDoc.Num(row, StringTable.CachedText455(), 0d);
+        double rowTime = PlanDoc.Num(row, StringTable.CachedText455(), 0d);
         // The cue is the last one starting no later than 0.06 after the row's time, which
         // tolerates a row placed slightly before its cue's recorded start.
-        Cue matchedCue = call.Ctx.Cues.LastOrDefault(c => c.Start <= syllableTime + 0.06);
+        Cue matchedCue = call.Ctx.Cues.LastOrDefault(c => c.Start <= rowTime + 0.06);
         if (matchedCue == null)
             return;
         List<Syllable> syllables = call.Ctx.Words.Where(s => s.Cue == matchedCue.Index).ToList();
         string[] words = PlanDoc.Str(row, StringTable.CachedText969())
             .Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         JsonArray timed = new();
-        double last = syllableTime;
+        double last = rowTime;
         int matched = 0;
         int from = 0;
         foreach (string word in words) {
-            string syllableKey = Fold(word);
+            string wordKey = Fold(word);
             // A caption word matches a syllable whose folded text is equal, or, for words of four
             // or more characters, one that starts with the word's first four folded characters.
             // Search resumes after the last hit, so matches keep spoken order and a syllable is
             // never used twice.
-            int hit = syllableKey.Length == 0 ? -1 : syllables.FindIndex(from, s => {
+            int hit = wordKey.Length == 0 ? -1 : syllables.FindIndex(from, s => {
                 string folded = Fold(s.Text);
-                return folded == syllableKey
-                    || syllableKey.Length > 3 && folded.StartsWith(syllableKey.Substring(0, 4), StringComparison.Ordinal);
+                return folded == wordKey
+                    || wordKey.Length > 3 && folded.StartsWith(wordKey.Substring(0, 4), StringComparison.Ordinal);
             });
             // A matched word never starts before the row's own time; an unmatched word is placed
             // FallbackStep after the previous word, so three misses after a row at 2.0 land at
             // 2.08, 2.16 and 2.24.
-            double at = hit >= 0 ? Math.Max(syllableTime, syllables[hit].Start) : last + FallbackStep;
+            double at = hit >= 0 ? Math.Max(rowTime, syllables[hit].Start) : last + FallbackStep;
             if (hit >= 0) {
                 matched++;
                 from = hit + 1;
@@ -637,7 +637,7 @@ public static class PlanOps {
         List<string> items;
         if (from == StringTable.CachedText1018())
             items = ((panel[StringTable.CachedText1022()] as JsonArray) ?? new JsonArray())
-                .OfType<JsonObject>().Select(ReadIdOrDefault).ToList();
+                .OfType<JsonObject>().Select(ReadText).ToList();
         else if (from == StringTable.CachedText1019())
             items = [PlanDoc.Str(panel, StringTable.CachedText325()) ?? StringTable.CachedText66()];
         else if (from == StringTable.CachedText1020())
@@ -673,7 +673,7 @@ public static class PlanOps {
 
     static string ReadIdOf(JsonObject entry) => PlanDoc.Str(entry, StringTable.CachedText322());
 
-    static string ReadIdOrDefault(JsonObject entry) =>
+    static string ReadText(JsonObject entry) =>
         PlanDoc.Str(entry, StringTable.CachedText325()) ?? StringTable.CachedText66();
 
     static string ReadLabel(JsonObject entry) =>
@@ -686,14 +686,14 @@ public static class PlanOps {
     static bool IsPendingSelector(JsonObject entry) =>
         PlanDoc.Str(entry, StringTable.CachedText975()) == StringTable.CachedText2197();
 
-    static bool IsDoneSelector(JsonObject entry) =>
+    static bool IsSideCut(JsonObject entry) =>
         PlanDoc.Str(entry, StringTable.CachedText975()) == StringTable.CachedText1036();
 
     static string BackgroundKey(CodeBackground background) => background.Key;
 
     static string BackgroundVariant(CodeBackground background) => background.Variant;
 
-    static IEnumerable<JsonObject> ReadSceneActions(JsonObject scene) =>
+    static IEnumerable<JsonObject> ReadSceneNotes(JsonObject scene) =>
         ((scene[StringTable.CachedText870()] as JsonArray) ?? new JsonArray()).OfType<JsonObject>();
 
     // ---- ops --------------------------------------------------------------
@@ -840,10 +840,10 @@ public static class PlanOps {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         Cue cue = call.CueIn(scene, StringTable.CachedText958());
         string kind = call.ReqStr(StringTable.CachedText975());
-        double endTime = OpCall.AtOf(cue, scene);
+        double moveTime = OpCall.AtOf(cue, scene);
         JsonObject rig = scene[StringTable.CachedText766()].AsObject();
         JsonObject move = new() {
-            [StringTable.CachedText455()] = endTime,
+            [StringTable.CachedText455()] = moveTime,
             [StringTable.CachedText975()] = kind };
         // For these two move kinds the horizontal shift is computed from the mascot image in
         // effect at the move time and the boxes of the captions that are not flagged, so the
@@ -852,7 +852,7 @@ public static class PlanOps {
             // The latest pose starting at or before the move time wins, with 1e-06 slack for
             // rounding; without one, the rig's own image is used.
             JsonObject lastPose = (rig[StringTable.CachedText1032()] as JsonArray)?.OfType<JsonObject>()
-                .LastOrDefault(p => PlanDoc.Num(p, StringTable.CachedText455(), 0d) <= endTime + 1e-06);
+                .LastOrDefault(p => PlanDoc.Num(p, StringTable.CachedText455(), 0d) <= moveTime + 1e-06);
             string file = (lastPose != null ? PlanDoc.Str(lastPose, StringTable.CachedText454()) : null)
                 ?? PlanDoc.Str(rig, StringTable.CachedText454());
             call.Check(file != null, StringTable.CachedText2238());
@@ -928,7 +928,7 @@ public static class PlanOps {
                 // Existing side-change cuts at a boundary are removed before deciding afresh, so
                 // repeated calls never stack duplicate cuts.
                 if (rig[StringTable.CachedText866()] is JsonArray moves) {
-                    foreach (JsonObject cut in moves.OfType<JsonObject>().Where(IsDoneSelector).ToList())
+                    foreach (JsonObject cut in moves.OfType<JsonObject>().Where(IsSideCut).ToList())
                         moves.Remove(cut);
                     DropIfEmpty(rig, StringTable.CachedText866());
                 }
@@ -945,7 +945,7 @@ public static class PlanOps {
 
     static string OpSetCastAct(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
-        JsonObject targetScene = CastRow(call, scene);
+        JsonObject row = CastRow(call, scene);
         string mode = call.ReqStr(StringTable.CachedText1115());
         // Carrying a cast member over is allowed only when the previous scene has the same member
         // and the same media source, so the carry-over continues a shot unchanged.
@@ -953,21 +953,21 @@ public static class PlanOps {
             JsonObject before = Neighbour(call.Document, scene, -1);
             JsonArray cast = before?[StringTable.CachedText960()] as JsonArray;
             bool carried = cast != null && cast.OfType<JsonObject>().Any(c =>
-                PlanDoc.Str(c, StringTable.CachedText322()) == PlanDoc.Str(targetScene, StringTable.CachedText322()));
+                PlanDoc.Str(c, StringTable.CachedText322()) == PlanDoc.Str(row, StringTable.CachedText322()));
             call.Check(carried && PlanDoc.Str(before[StringTable.CachedText249()], StringTable.CachedText454())
                 == PlanDoc.Str(scene[StringTable.CachedText249()], StringTable.CachedText454()), StringTable.CachedText2243());
-            targetScene.Remove(StringTable.CachedText1117());
+            row.Remove(StringTable.CachedText1117());
         } else if (mode == StringTable.CachedText1005() || mode == StringTable.CachedText1006()) {
             // With no side given, the side is inferred from horizontal position: below 0.5 of the
             // frame means the left-hand side value, otherwise the other one.
-            targetScene[StringTable.CachedText1117()] = call.Str(StringTable.CachedText1117())
-                ?? (PlanDoc.Num(targetScene, StringTable.CachedText327(), 0d) < 0.5
+            row[StringTable.CachedText1117()] = call.Str(StringTable.CachedText1117())
+                ?? (PlanDoc.Num(row, StringTable.CachedText327(), 0d) < 0.5
                     ? StringTable.CachedText986() : StringTable.CachedText167());
         } else {
-            targetScene.Remove(StringTable.CachedText1117());
+            row.Remove(StringTable.CachedText1117());
         }
-        targetScene[StringTable.CachedText1115()] = mode;
-        return $"{PlanDoc.Str(targetScene, StringTable.CachedText322())}{StringTable.CachedText2244()}{PlanDoc.SceneId(scene)}{StringTable.CachedText2245()}{EnterVi(mode)}";
+        row[StringTable.CachedText1115()] = mode;
+        return $"{PlanDoc.Str(row, StringTable.CachedText322())}{StringTable.CachedText2244()}{PlanDoc.SceneId(scene)}{StringTable.CachedText2245()}{EnterVi(mode)}";
     }
 
     static string OpSetCastExit(OpCall call) {
@@ -1002,14 +1002,14 @@ public static class PlanOps {
     static string OpDropCast(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject row = CastRow(call, scene);
-        string sceneIdValue = PlanDoc.Str(row, StringTable.CachedText322());
+        string memberId = PlanDoc.Str(row, StringTable.CachedText322());
         scene[StringTable.CachedText960()].AsArray().Remove(row);
         DropIfEmpty(scene, StringTable.CachedText960());
         // If the next scene carried this member over, that carry-over can no longer continue, so
         // it becomes a fresh entrance with a side inferred from its position.
         if (Neighbour(call.Document, scene, 1)?[StringTable.CachedText960()] is JsonArray nextCast) {
             JsonObject next = nextCast.OfType<JsonObject>().FirstOrDefault(c =>
-                PlanDoc.Str(c, StringTable.CachedText322()) == sceneIdValue
+                PlanDoc.Str(c, StringTable.CachedText322()) == memberId
                 && PlanDoc.Str(c, StringTable.CachedText1115()) == StringTable.CachedText1008());
             if (next != null) {
                 next[StringTable.CachedText1115()] = StringTable.CachedText1005();
@@ -1020,7 +1020,7 @@ public static class PlanOps {
         JsonObject previous = Neighbour(call.Document, scene, -1);
         if (previous != null && previous[StringTable.CachedText960()] is JsonArray previousCast) {
             JsonObject prior = previousCast.OfType<JsonObject>()
-                .FirstOrDefault(c => PlanDoc.Str(c, StringTable.CachedText322()) == sceneIdValue);
+                .FirstOrDefault(c => PlanDoc.Str(c, StringTable.CachedText322()) == memberId);
             // The previous scene's copy of the member gains an exit at that scene's end, unless it
             // already has an exit or the flag that suppresses one.
             if (prior != null && prior[StringTable.CachedText2246()] == null && prior[StringTable.CachedText1033()] == null)
@@ -1028,7 +1028,7 @@ public static class PlanOps {
                     [StringTable.CachedText975()] = StringTable.CachedText1010(),
                     [StringTable.CachedText853()] = PlanDoc.End(previous) };
         }
-        return StringTable.CachedText2250() + sceneIdValue + StringTable.CachedText2251() + PlanDoc.SceneId(scene);
+        return StringTable.CachedText2250() + memberId + StringTable.CachedText2251() + PlanDoc.SceneId(scene);
     }
 
     static string OpSetPropAct(OpCall call) {
@@ -1111,7 +1111,7 @@ public static class PlanOps {
 
     static string OpAddCastEntry(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
-        JsonObject actScene = CastRow(call, scene);
+        JsonObject row = CastRow(call, scene);
         string actCode = call.ReqStr(StringTable.CachedText1152());
         ActChoice act = call.Ctx.Choices.Acts.FirstOrDefault(a => a.Code == actCode);
         call.Check(act != null, StringTable.CachedText927() + actCode + StringTable.CachedText2265());
@@ -1122,39 +1122,39 @@ public static class PlanOps {
         if (prop != null)
             call.Check(call.Ctx.Choices.ActProps.Contains(prop),
                 StringTable.CachedText2268() + prop + StringTable.CachedText912());
-        string actLabel = call.Str(StringTable.CachedText1157());
-        if (actLabel != null) {
+        string partner = call.Str(StringTable.CachedText1157());
+        if (partner != null) {
             // The named partner must be another cast member of the same scene; naming the member
             // itself fails.
             bool present = ((scene[StringTable.CachedText960()] as JsonArray) ?? new JsonArray()).OfType<JsonObject>()
-                .Any(c => PlanDoc.Str(c, StringTable.CachedText322()) == actLabel && !ReferenceEquals(c, actScene));
+                .Any(c => PlanDoc.Str(c, StringTable.CachedText322()) == partner && !ReferenceEquals(c, row));
             call.Check(present,
-                $"{StringTable.CachedText965()}{PlanDoc.SceneId(scene)}{StringTable.CachedText2269()}{actLabel}{StringTable.CachedText912()}");
+                $"{StringTable.CachedText965()}{PlanDoc.SceneId(scene)}{StringTable.CachedText2269()}{partner}{StringTable.CachedText912()}");
         }
-        double actEnd = OpCall.AtOf(call.CueIn(scene, StringTable.CachedText958()), scene);
+        double entryTime = OpCall.AtOf(call.CueIn(scene, StringTable.CachedText958()), scene);
         JsonObject entry = new() {
-            [StringTable.CachedText455()] = actEnd,
+            [StringTable.CachedText455()] = entryTime,
             [StringTable.CachedText1152()] = actCode };
         foreach (string key in new[] { StringTable.CachedText1155(), StringTable.CachedText1157(), StringTable.CachedText1159() }) {
             string value = call.Str(key);
             if (value != null)
                 entry[key] = value;
         }
-        JsonArray acts = ArrayOf(actScene, StringTable.CachedText795());
+        JsonArray acts = ArrayOf(row, StringTable.CachedText795());
         int? replace = call.Int(StringTable.CachedText962());
         // When an index is given the entry at that index is replaced: it is removed before the
         // sorted insert, so the replacement may land at a different position.
         if (replace.HasValue) {
             int index = replace.Value;
             call.Check(index < acts.Count,
-                $"{PlanDoc.Str(actScene, StringTable.CachedText322())}{StringTable.CachedText2236()}{index}");
+                $"{PlanDoc.Str(row, StringTable.CachedText322())}{StringTable.CachedText2236()}{index}");
             acts.RemoveAt(index);
         }
         // The new entry is inserted after every entry with an equal or earlier time, keeping the
         // list sorted by time and placing ties after existing entries.
         acts.Insert(acts.OfType<JsonObject>()
-            .TakeWhile(a => PlanDoc.Num(a, StringTable.CachedText455(), 0d) <= actEnd).Count(), entry);
-        return $"{PlanDoc.Str(actScene, StringTable.CachedText322())}{StringTable.CachedText2244()}{PlanDoc.SceneId(scene)}{StringTable.CachedText171()}{act.Name}";
+            .TakeWhile(a => PlanDoc.Num(a, StringTable.CachedText455(), 0d) <= entryTime).Count(), entry);
+        return $"{PlanDoc.Str(row, StringTable.CachedText322())}{StringTable.CachedText2244()}{PlanDoc.SceneId(scene)}{StringTable.CachedText171()}{act.Name}";
     }
 
     static string OpRemoveCastEntry(OpCall call) {
@@ -1208,7 +1208,7 @@ public static class PlanOps {
         FxChoice fx = call.Ctx.Choices.FindFx(fxName);
         call.Check(fx != null, StringTable.CachedText927() + fxName + StringTable.CachedText2273());
         JsonArray effects = ArrayOf(scene, StringTable.CachedText2274());
-        double fxEnd;
+        double fxTime;
         // Only one effect of this kind is allowed per scene, and it needs a preceding scene whose
         // media is an image; it is timed at the scene start rather than at a cue.
         if (fx.Kind == StringTable.CachedText2275()) {
@@ -1220,16 +1220,16 @@ public static class PlanOps {
             call.Check(before != null
                 && PlanDoc.Str(before[StringTable.CachedText249()], StringTable.CachedText250()) == StringTable.CachedText326(),
                 StringTable.CachedText2277() + PlanDoc.SceneId(scene) + StringTable.CachedText2278());
-            fxEnd = PlanDoc.Start(scene);
+            fxTime = PlanDoc.Start(scene);
         } else {
             // Every other effect kind needs a cue, since its time comes from that cue.
             call.Check(call.Has(StringTable.CachedText958()), StringTable.CachedText2279());
-            fxEnd = OpCall.AtOf(call.CueIn(scene, StringTable.CachedText958()), scene);
+            fxTime = OpCall.AtOf(call.CueIn(scene, StringTable.CachedText958()), scene);
         }
         string target = call.Str(StringTable.CachedText1157());
         JsonObject entry = new() {
             [StringTable.CachedText1171()] = fxName,
-            [StringTable.CachedText455()] = fxEnd };
+            [StringTable.CachedText455()] = fxTime };
         JsonObject props = call.Obj(StringTable.CachedText1174());
         if (props != null)
             entry[StringTable.CachedText1174()] = props.DeepClone();
@@ -1238,7 +1238,7 @@ public static class PlanOps {
         // Effects stay sorted by time, with a new effect going after any existing effect at the
         // same time.
         int at = effects.OfType<JsonObject>()
-            .TakeWhile(e => PlanDoc.Num(e, StringTable.CachedText455(), 0d) <= fxEnd).Count();
+            .TakeWhile(e => PlanDoc.Num(e, StringTable.CachedText455(), 0d) <= fxTime).Count();
         effects.Insert(at, entry);
         return $"{StringTable.CachedText2280()}{fxName}{StringTable.CachedText177()}{fx.Name}{StringTable.CachedText2281()}{PlanDoc.SceneId(scene)}";
     }
@@ -1419,11 +1419,11 @@ public static class PlanOps {
     }
 
     static string OpSetCredit(OpCall call) {
-        string sceneIdKey = call.ReqStr(StringTable.CachedText332());
+        string noteId = call.ReqStr(StringTable.CachedText332());
         // Notes are searched across all scenes, and the first note with the id is used.
-        JsonObject note = call.Document.Scenes.SelectMany(ReadSceneActions)
-            .FirstOrDefault(n => PlanDoc.Str(n, StringTable.CachedText322()) == sceneIdKey);
-        call.Check(note != null, StringTable.CachedText2317() + sceneIdKey + StringTable.CachedText912());
+        JsonObject note = call.Document.Scenes.SelectMany(ReadSceneNotes)
+            .FirstOrDefault(n => PlanDoc.Str(n, StringTable.CachedText322()) == noteId);
+        call.Check(note != null, StringTable.CachedText2317() + noteId + StringTable.CachedText912());
         note[StringTable.CachedText989()] = StringTable.CachedText2318();
         return StringTable.CachedText2319() + Clip(PlanDoc.Str(note, StringTable.CachedText325()) ?? StringTable.CachedText66())
             + StringTable.CachedText912();
