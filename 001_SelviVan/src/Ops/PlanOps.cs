@@ -74,7 +74,7 @@ public static class PlanOps {
         Description = StringTable.CachedText1072(), Internal = true,
         Params = [new ParamSpec(StringTable.CachedText850(), ParamType.Array, true,
             StringTable.CachedText1073(), null, null, null, null)],
-        Apply = RenderPlanArgs };
+        Apply = OpRestore };
 
     public static readonly IReadOnlyList<OpDefinition> Definitions = [
         new OpDefinition {
@@ -83,7 +83,7 @@ public static class PlanOps {
             Params = [SceneArg, TagArg,
                 new ParamSpec(StringTable.CachedText325(), ParamType.String, true,
                     StringTable.CachedText1077(), null, null, 120, null)],
-            Apply = OpAddSceneLine },
+            Apply = OpSetCaptionText },
         new OpDefinition {
             Name = StringTable.CachedText1078(), Group = StringTable.CachedText1075(),
             Description = StringTable.CachedText1079(),
@@ -93,14 +93,14 @@ public static class PlanOps {
             Name = StringTable.CachedText1080(), Group = StringTable.CachedText1075(),
             Description = StringTable.CachedText1081(),
             Params = [SceneArg, TagArg, CueArg],
-            Apply = OpAddCueLine },
+            Apply = OpSetCaptionCue },
         new OpDefinition {
             Name = StringTable.CachedText1082(), Group = StringTable.CachedText1075(),
             Description = StringTable.CachedText1083(),
             Params = [SceneArg, TagArg,
                 new ParamSpec(StringTable.CachedText967(), ParamType.String, true,
                     StringTable.CachedText1084(), null, null, null, AnchorChoices)],
-            Apply = OpSetCaption },
+            Apply = OpSetCaptionAnchor },
         new OpDefinition {
             Name = StringTable.CachedText1085(), Group = StringTable.CachedText1086(),
             Description = StringTable.CachedText1087(),
@@ -130,7 +130,7 @@ public static class PlanOps {
             Params = [SceneArg, CueArg,
                 new ParamSpec(StringTable.CachedText975(), ParamType.String, true,
                     StringTable.CachedText1100(), null, null, null, ActKinds)],
-            Apply = OpAddActLine },
+            Apply = OpAddAct },
         new OpDefinition {
             Name = StringTable.CachedText1101(), Group = StringTable.CachedText1095(),
             Description = StringTable.CachedText1102(),
@@ -142,7 +142,7 @@ public static class PlanOps {
             Params = [SceneArg, CueArg,
                 new ParamSpec(StringTable.CachedText975(), ParamType.String, true,
                     StringTable.CachedText1105(), null, null, null, MoveKinds)],
-            Apply = OpMoveAct },
+            Apply = OpAddMove },
         new OpDefinition {
             Name = StringTable.CachedText1106(), Group = StringTable.CachedText1095(),
             Description = StringTable.CachedText1107(),
@@ -163,7 +163,7 @@ public static class PlanOps {
                     StringTable.CachedText1116(), null, null, null, EnterModes),
                 new ParamSpec(StringTable.CachedText1117(), ParamType.String, false,
                     StringTable.CachedText1118(), null, null, null, Sides)],
-            Apply = OpSetCastAct },
+            Apply = OpSetCastEnter },
         new OpDefinition {
             Name = StringTable.CachedText1119(), Group = StringTable.CachedText1113(),
             Description = StringTable.CachedText1120(),
@@ -189,7 +189,7 @@ public static class PlanOps {
             Params = [SceneArg,
                 new ParamSpec(StringTable.CachedText1130(), ParamType.String, true,
                     StringTable.CachedText1131(), null, null, null, FitModes)],
-            Apply = OpSetPropAct },
+            Apply = OpSetFit },
         new OpDefinition {
             Name = StringTable.CachedText1132(), Group = StringTable.CachedText1128(),
             Description = StringTable.CachedText1133(),
@@ -203,7 +203,7 @@ public static class PlanOps {
             Params = [SceneArg,
                 new ParamSpec(StringTable.CachedText975(), ParamType.String, true,
                     StringTable.CachedText1137(), null, null, null, PanelKinds)],
-            Apply = OpRemoveCast },
+            Apply = OpSetPanelKind },
         new OpDefinition {
             Name = StringTable.CachedText1138(), Group = StringTable.CachedText1139(),
             Description = StringTable.CachedText1140(),
@@ -352,13 +352,13 @@ public static class PlanOps {
                     StringTable.CachedText1221(), null, null, null, null),
                 new ParamSpec(StringTable.CachedText322(), ParamType.String, false,
                     StringTable.CachedText1222(), null, null, null, null)],
-            Apply = OpInsertScene },
+            Apply = OpAddNote },
         new OpDefinition {
             Name = StringTable.CachedText331(), Group = StringTable.CachedText1215(),
             Description = StringTable.CachedText1223(),
             Params = [new ParamSpec(StringTable.CachedText332(), ParamType.String, true,
                 StringTable.CachedText1224(), null, null, null, null)],
-            Apply = OpSetCredit },
+            Apply = OpResolveRegeneration },
         new OpDefinition {
             Name = StringTable.CachedText320(), Group = StringTable.CachedText1225(),
             Description = StringTable.CachedText1226(),
@@ -375,7 +375,7 @@ public static class PlanOps {
                     StringTable.CachedText1221(), null, null, null, null),
                 new ParamSpec(StringTable.CachedText322(), ParamType.String, false,
                     StringTable.CachedText1229(), null, null, null, null)],
-            Apply = OpAppendScene },
+            Apply = OpRequestRegeneration },
     ];
 
     // ---- helpers ----------------------------------------------------------
@@ -698,14 +698,14 @@ public static class PlanOps {
 
     // ---- ops --------------------------------------------------------------
 
-    static string RenderPlanArgs(OpCall call) =>
+    static string OpRestore(OpCall call) =>
         RestoreScenes(call.Document, call.Args[StringTable.CachedText850()].AsArray());
 
     /// <summary>
     /// Changing the text drops the old word timing and re-times the words, so timing never belongs
     /// to a previous text.
     /// </summary>
-    static string OpAddSceneLine(OpCall call) {
+    static string OpSetCaptionText(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject row = TagRow(call, scene);
         string text = call.ReqStr(StringTable.CachedText325()).Trim();
@@ -735,7 +735,7 @@ public static class PlanOps {
         return $"{(on ? StringTable.CachedText2206() : StringTable.CachedText2205())}{StringTable.CachedText2207()}{Clip(PlanDoc.Str(row, StringTable.CachedText969()) ?? StringTable.CachedText66())}{StringTable.CachedText2208()}{PlanDoc.SceneId(scene)}";
     }
 
-    static string OpAddCueLine(OpCall call) {
+    static string OpSetCaptionCue(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject row = TagRow(call, scene);
         // Moving a row to a new cue drops any word timing and resets the timing mode, since word
@@ -748,7 +748,7 @@ public static class PlanOps {
         return $"{StringTable.CachedText2210()}{Clip(PlanDoc.Str(row, StringTable.CachedText969()) ?? StringTable.CachedText66())}{StringTable.CachedText2211()}{cue.Index}{StringTable.CachedText2212()}{Clip(cue.Text)}{StringTable.CachedText2213()}";
     }
 
-    static string OpSetCaption(OpCall call) {
+    static string OpSetCaptionAnchor(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject row = TagRow(call, scene);
         call.Check(PlanDoc.Str(row[StringTable.CachedText956()], StringTable.CachedText967())
@@ -814,7 +814,7 @@ public static class PlanOps {
         return StringTable.CachedText965() + PlanDoc.SceneId(scene) + StringTable.CachedText2232() + mascotFile;
     }
 
-    static string OpAddActLine(OpCall call) {
+    static string OpAddAct(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         Cue cue = call.CueIn(scene, StringTable.CachedText958());
         ArrayOf(scene[StringTable.CachedText766()].AsObject(), StringTable.CachedText795()).Add(new JsonObject {
@@ -836,7 +836,7 @@ public static class PlanOps {
         return StringTable.CachedText2237() + kind + StringTable.CachedText2208() + PlanDoc.SceneId(scene);
     }
 
-    static string OpMoveAct(OpCall call) {
+    static string OpAddMove(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         Cue cue = call.CueIn(scene, StringTable.CachedText958());
         string kind = call.ReqStr(StringTable.CachedText975());
@@ -943,7 +943,7 @@ public static class PlanOps {
         return $"{StringTable.CachedText1037()}{sceneGroup}{StringTable.CachedText177()}{group.Count}{StringTable.CachedText1038()}{(side == StringTable.CachedText986() ? StringTable.CachedText1040() : StringTable.CachedText1039())}";
     }
 
-    static string OpSetCastAct(OpCall call) {
+    static string OpSetCastEnter(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject row = CastRow(call, scene);
         string mode = call.ReqStr(StringTable.CachedText1115());
@@ -1031,7 +1031,7 @@ public static class PlanOps {
         return StringTable.CachedText2250() + memberId + StringTable.CachedText2251() + PlanDoc.SceneId(scene);
     }
 
-    static string OpSetPropAct(OpCall call) {
+    static string OpSetFit(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         Media(call, scene, StringTable.CachedText326())[StringTable.CachedText1130()] = call.ReqStr(StringTable.CachedText1130());
         return StringTable.CachedText965() + PlanDoc.SceneId(scene) + StringTable.CachedText2252() + call.ReqStr(StringTable.CachedText1130());
@@ -1054,7 +1054,7 @@ public static class PlanOps {
         return StringTable.CachedText965() + PlanDoc.SceneId(scene) + StringTable.CachedText2254() + image;
     }
 
-    static string OpRemoveCast(OpCall call) {
+    static string OpSetPanelKind(OpCall call) {
         JsonObject scene = call.Scene(StringTable.CachedText323());
         JsonObject panelMedia = Media(call, scene, StringTable.CachedText2255());
         JsonObject panel = panelMedia[StringTable.CachedText2256()].AsObject();
@@ -1410,7 +1410,7 @@ public static class PlanOps {
             + StringTable.CachedText2314() + PlanDoc.SceneId(scene);
     }
 
-    static string OpInsertScene(OpCall call) {
+    static string OpAddNote(OpCall call) {
         (JsonObject scene, int frame) = NoteTarget(call);
         // Fill supplies a new short id only when the caller gave none.
         call.Fill(StringTable.CachedText322(), NewId.Short(StringTable.CachedText2315()));
@@ -1418,7 +1418,7 @@ public static class PlanOps {
         return $"{StringTable.CachedText2316()}{PlanDoc.SceneId(scene)}{StringTable.CachedText2202()}{Clip(call.ReqStr(StringTable.CachedText325()))}{StringTable.CachedText912()}";
     }
 
-    static string OpSetCredit(OpCall call) {
+    static string OpResolveRegeneration(OpCall call) {
         string noteId = call.ReqStr(StringTable.CachedText332());
         // Notes are searched across all scenes, and the first note with the id is used.
         JsonObject note = call.Document.Scenes.SelectMany(ReadSceneNotes)
@@ -1429,7 +1429,7 @@ public static class PlanOps {
             + StringTable.CachedText912();
     }
 
-    static string OpAppendScene(OpCall call) {
+    static string OpRequestRegeneration(OpCall call) {
         (JsonObject scene, int frame) = NoteTarget(call);
         call.Fill(StringTable.CachedText322(), NewId.Short(StringTable.CachedText1309()));
         // The scene id and frame actually used are written back into the arguments, so the call
