@@ -96,9 +96,9 @@ public sealed class PlanChoices
             if (!File.Exists(Path.Combine(publicDir, StringTable.CachedText757(), "Backgrounds", parts[0] + "_" + parts[1] + StringTable.CachedText761()))) continue;   // skip combos without an image
             // Unmapped scene or mood parts fall back to the raw key part, so a background is never
             // dropped for lacking a display name.
-            var who = (s_scenes.GetValueOrDefault(parts[0], parts[0]) + "?" + s_moods.GetValueOrDefault(parts[1], parts[1]));
+            var name = (s_scenes.GetValueOrDefault(parts[0], parts[0]) + "?" + s_moods.GetValueOrDefault(parts[1], parts[1]));
             // Position values fall back to 0 when the combo object lacks them.
-            backdrops.Add(new CodeBackground(parts[0], parts[1], who, PlanDoc.Num(v, "PositionX", 0), PlanDoc.Num(v, "PositionY", 0)));
+            backdrops.Add(new CodeBackground(parts[0], parts[1], name, PlanDoc.Num(v, "PositionX", 0), PlanDoc.Num(v, "PositionY", 0)));
         }
 
         // the "Picture" tab's extra images (files starting with '_' are skipped)
@@ -116,13 +116,13 @@ public sealed class PlanChoices
         // differing only in case keep just the last one.
         if (File.Exists(mascotMeta))
             foreach (var (file, md) in PlanJson.ParseObject(File.ReadAllText(mascotMeta)))
-                mascots[file] = new MascotPicture(file, PlanDoc.Str(md, StringTable.CachedText768()), PlanDoc.Str(md, "Bgm"), md?["ImageName"] is not JsonValue v || !v.TryGetValue<bool>(out bool im) || im, PlanDoc.Str(md, "HanhVi"));
+                mascots[file] = new MascotPicture(file, PlanDoc.Str(md, StringTable.CachedText768()), PlanDoc.Str(md, "Bgm"), md?["ImageName"] is not JsonValue v || !v.TryGetValue<bool>(out bool mirrorable) || mirrorable, PlanDoc.Str(md, "HanhVi"));
 
         // the cast pictures, keyed in the cast metadata
-        var cast = Path.Combine(pictureDir, "GRAPHIC_CODE", "_Metadata.json");
+        var castMeta = Path.Combine(pictureDir, "GRAPHIC_CODE", "_Metadata.json");
         // The cast metadata doubles as the cast ink and as the source of the cast picture names,
         // so only keys listed there become cast pictures, whether or not a file exists.
-        JsonObject castInk = File.Exists(cast) ? PlanJson.ParseObject(File.ReadAllText(cast)) : new JsonObject();
+        JsonObject castInk = File.Exists(castMeta) ? PlanJson.ParseObject(File.ReadAllText(castMeta)) : new JsonObject();
         var castPictures = castInk.Select(kv => kv.Key).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList();
         var sfxDir = Path.Combine(publicDir, StringTable.CachedText773(), "SoundFX");
         var sfx = Directory.Exists(sfxDir)
@@ -130,7 +130,7 @@ public sealed class PlanChoices
                        .OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList()
             : new List<string>();
 
-        var rigs = Path.Combine(publicDir, "rigs.json");
+        var rigsFile = Path.Combine(publicDir, "rigs.json");
 
         // the overlay / filter / animation library, the action library, the device kinds and the photo shelf
         var (fx, fxTabs, fxSituations) = LoadFx(publicDir);
@@ -152,7 +152,7 @@ public sealed class PlanChoices
         {
             PublicDir = publicDir, Slug = slug, Backgrounds = backdrops, Images = images, Mascots = mascots,
             CastPictures = castPictures, Sfx = sfx,
-            Rigs = File.Exists(rigs) ? PlanJson.ParseObject(File.ReadAllText(rigs)) : new JsonObject(),
+            Rigs = File.Exists(rigsFile) ? PlanJson.ParseObject(File.ReadAllText(rigsFile)) : new JsonObject(),
             CastInk = castInk,
             Fx = fx, FxTabs = fxTabs, FxSituations = fxSituations,
             Captures = captures,
