@@ -150,7 +150,7 @@ public sealed class PseudoConsole : IDisposable
   {
     public nint ProcessHandle;
     public nint ThreadHandle;
-    public int ProcessId2;
+    public int ProcessId;
     public int ThreadId;
   }
 
@@ -277,11 +277,11 @@ public sealed class PseudoConsole : IDisposable
       }
 
       _processHandle = info.ProcessHandle;
-      ProcessId = info.ProcessId2;
+      ProcessId = info.ProcessId;
 
       try
       {
-        using Process child = Process.GetProcessById(info.ProcessId2);
+        using Process child = Process.GetProcessById(info.ProcessId);
         ChildJobs.Adopt(child, false);
       }
       catch (ArgumentException)
