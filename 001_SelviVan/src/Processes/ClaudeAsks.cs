@@ -193,20 +193,20 @@ public static partial class ClaudeAsks
         // Primary: Claude's own numbering — the distance between the target's number and the
         // number the second pattern finds.
         Match targetNo = Regex.Match(screen, $@"(?:^|[^\d])(\d+)[.)]\s*{Regex.Escape(target)}(?=\s|$)");
-        Match lastNo = Regex.Match(screen, @"(?:^|[^\d])(\d+)[.)]\s+");
-        if (targetNo.Success && lastNo.Success)
+        Match firstNo = Regex.Match(screen, @"(?:^|[^\d])(\d+)[.)]\s+");
+        if (targetNo.Success && firstNo.Success)
         {
-            int delta = int.Parse(targetNo.Groups[1].Value) - int.Parse(lastNo.Groups[1].Value);
+            int delta = int.Parse(targetNo.Groups[1].Value) - int.Parse(firstNo.Groups[1].Value);
             // Delta 0 repeats nothing, so only Enter is sent.
             return string.Concat(Enumerable.Repeat(delta > 0 ? CDown : CUp, Math.Abs(delta))) + "\r";
         }
 
         // Fallback: order the options by their position on screen and count from the one the "❯"
         // cursor stands right before; without a cursor, from the first option.
-        var hits = new List<(string Opt, int NoLet)>();
+        var hits = new List<(string Opt, int At)>();
         foreach (string opt in options)
         {
-            int i = Space(screen, opt);
+            int i = LabelAt(screen, opt);
             if (i >= 0)
             {
                 hits.Add((opt, i));
@@ -214,9 +214,9 @@ public static partial class ClaudeAsks
         }
 
         // Option order on screen decides the arrow count, not the order of the options array.
-        hits.Sort((x, y) => x.NoLet.CompareTo(y.NoLet));
-        int trueIdx = hits.FindIndex(h => h.Opt == target);
-        if (trueIdx < 0)
+        hits.Sort((x, y) => x.At.CompareTo(y.At));
+        int targetIdx = hits.FindIndex(h => h.Opt == target);
+        if (targetIdx < 0)
         {
             // The target is an option but its label isn't on screen, so only Enter is sent.
             return "\r";
@@ -224,7 +224,7 @@ public static partial class ClaudeAsks
 
         // A row counts as under the cursor when a "❯" sits at most 6 characters before its label;
         // the first such row in screen order wins, and row 0 is the start position otherwise.
-        int cursor = hits.FindIndex(h => h.NoLet > 0 && screen.LastIndexOf('❯', h.NoLet - 1) is var c && c >= 0 && h.NoLet - c <= 6);
+        int cursor = hits.FindIndex(h => h.At > 0 && screen.LastIndexOf('❯', h.At - 1) is var c && c >= 0 && h.At - c <= 6);
         if (cursor < 0)
         {
             cursor = 0;
@@ -232,17 +232,17 @@ public static partial class ClaudeAsks
 
         // Example: cursor on row 2 and target on row 0 gives steps -2, so two up arrows and then
         // Enter.
-        int steps = trueIdx - cursor;
+        int steps = targetIdx - cursor;
         return string.Concat(Enumerable.Repeat(steps > 0 ? CDown : CUp, Math.Abs(steps))) + "\r";
     }
 
     // A label's position on screen: not glued to a letter, digit or the "❯" cursor before it, and
     // followed by whitespace or the end; -1 when it isn't there.
-    private static int Space(string d, string opt)
+    private static int LabelAt(string screen, string opt)
     {
         // The lookbehind keeps "Yes" from matching inside "1.Yes" or "❯Yes". The lookahead keeps a
         // label from matching the front of a longer label.
-        Match m = Regex.Match(d, @"(?<![\p{L}\p{N}❯])" + Regex.Escape(opt) + @"(?=\s|$)");
+        Match m = Regex.Match(screen, @"(?<![\p{L}\p{N}❯])" + Regex.Escape(opt) + @"(?=\s|$)");
         return m.Success ? m.Index : -1;
     }
 
