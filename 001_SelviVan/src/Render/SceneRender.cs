@@ -40,9 +40,9 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
     /// Every character that is not a word character, dot or dash becomes '-', so scene ids are
     /// always usable in file names.
     /// </summary>
-    private static string Slug(string i) => FileSlug().Replace(i, "-");
+    private static string Slug(string id) => FileSlug().Replace(id, "-");
 
-    public async Task<(string VoiceFile, string VoiceHash)> BundleAsync(CancellationToken ct)
+    public async Task<(string VoiceFile, string BuildKey)> BundleAsync(CancellationToken ct)
     {
         var ctx = EngineContext.Current;
         if (ctx.IsCustomer)
@@ -201,14 +201,14 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
         // does no work.
         var watermark = TicketWatermark(store, plan);
         progress?.Report(new RenderProgress(Loc.Vi.PackingVoice, 0));
-        var (voiceFile, voiceHash) = await BundleAsync(ct);
+        var (voiceFile, buildKey) = await BundleAsync(ct);
         // The salt is added only when the ticket is a trial and not a sample, matching
         // TicketWatermark's result.
-        if (watermark) voiceHash += EngineContext.WatermarkSalt;   // never cache a clean clip's file name
-        voiceHash += HostKey(store);                               // nor a branded one with a clean clip's
+        if (watermark) buildKey += EngineContext.WatermarkSalt;    // never cache a clean clip's file name
+        buildKey += HostKey(store);                                // nor a branded one with a clean clip's
 
         var totalFrames = await TotalFramesAsync(plan, ct);
-        var segments = Segments(plan, store.Paths, voiceHash, totalFrames);
+        var segments = Segments(plan, store.Paths, buildKey, totalFrames);
         Directory.CreateDirectory(store.Paths.Segments);
 
         var miss = segments.Where(Missing).ToList();
@@ -319,10 +319,10 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
                 if (ParseProgress(line) is not { } p) return;
                 // Progress stops at 0.93 here, leaving room for the split and join steps that
                 // follow.
-                var fraction = (double)p.Done / Math.Max(1, p.ETotal);
+                var fraction = (double)p.Done / Math.Max(1, p.Total);
                 progress?.Report(new RenderProgress(
-                    $"{StringTable.CachedText2108()}{p.Done}{StringTable.CachedText2109()}{p.ETotal}",
-                    fraction * 0.93, EtaOf(sw.Elapsed, fraction), p.Done, p.Done, p.ETotal));
+                    $"{StringTable.CachedText2108()}{p.Done}{StringTable.CachedText2109()}{p.Total}",
+                    fraction * 0.93, EtaOf(sw.Elapsed, fraction), p.Done, p.Done, p.Total));
             }, ct);
 
             progress?.Report(new RenderProgress(StringTable.CachedText2136(), 0.94));
@@ -454,7 +454,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
     /// <summary>
     /// Remotion's "Rendered done/total" progress line, as numbers.
     /// </summary>
-    private static (int Done, int ETotal)? ParseProgress(string line)
+    private static (int Done, int Total)? ParseProgress(string line)
     {
         var m = RenderedRegex().Match(line);
         return m.Success
