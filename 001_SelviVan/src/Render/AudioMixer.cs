@@ -235,14 +235,14 @@ public static partial class AudioMixer
         return new(ExtractValue(summary, Integrated()), ExtractValue(summary, Peak()), ExtractValue(summary, Range()));
     }
 
-    private static System.Text.Json.Nodes.JsonObject? ExtractJson(string d)
+    private static System.Text.Json.Nodes.JsonObject? ExtractJson(string text)
     {
-        var e = d.LastIndexOf('{');
-        var f = d.LastIndexOf('}');
+        var open = text.LastIndexOf('{');
+        var close = text.LastIndexOf('}');
         // This returns null when there is no brace, or when the last closing brace comes before
         // the last opening brace.
-        if (e < 0 || f <= e) return null;
-        try { return System.Text.Json.Nodes.JsonNode.Parse(d[e..(f + 1)]) as System.Text.Json.Nodes.JsonObject; }
+        if (open < 0 || close <= open) return null;
+        try { return System.Text.Json.Nodes.JsonNode.Parse(text[open..(close + 1)]) as System.Text.Json.Nodes.JsonObject; }
         catch (System.Text.Json.JsonException) { return null; }
     }
 
@@ -254,12 +254,12 @@ public static partial class AudioMixer
 
     private static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
 
-    internal static double ExtractValue(string d, System.Text.RegularExpressions.Regex e)
+    internal static double ExtractValue(string text, System.Text.RegularExpressions.Regex pattern)
     {
-        var f = e.Match(d);
+        var m = pattern.Match(text);
         // A missing match or an unparseable value, such as -inf, gives -70 rather than an
         // exception.
-        return f is { Success: true } && double.TryParse(f.Groups[1].Value, System.Globalization.NumberStyles.Float, Inv, out var g) ? g : -70;
+        return m is { Success: true } && double.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.Float, Inv, out var value) ? value : -70;
     }
 
     private static async Task RunFfmpegAsync(FfmpegTools tools, List<string> args, string label, CancellationToken ct)
