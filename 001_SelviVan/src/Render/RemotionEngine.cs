@@ -77,7 +77,7 @@ public sealed class RemotionEngine : IRenderEngine
     public Task<ExportResult> Dung(PlanStore tap, RenderOptions tuyChon, IProgress<RenderProgress> tienDo, CancellationToken huy)
     {
         DamBao();
-        return _export.ExportAsync(tap, tuyChon.Enabled, tienDo, huy);
+        return _export.ExportAsync(tap, tuyChon.Full, tienDo, huy);
     }
 
     public Task<string> PreviewAsync(PlanStore tap, string maCanh, double tiLe, CancellationToken huy)

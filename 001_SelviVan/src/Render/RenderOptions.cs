@@ -3,6 +3,6 @@ namespace SelviVan.Render;
 /// <summary>
 /// Tuỳ chọn render.
 /// </summary>
-public sealed record RenderOptions(bool Enabled)
+public sealed record RenderOptions(bool Full)
 {
 }

@@ -37,7 +37,7 @@ public sealed class RenderWork : IRenderWork
 
 		// Anything other than Thumbs renders; only Full asks for a full export, otherwise a
 		// preview.
-		var result = await EngineOf(store: store).Dung(tap: store, tuyChon: new RenderOptions(Enabled: job.Kind == RenderJobKind.Full), tienDo: progress, huy: ct);
+		var result = await EngineOf(store: store).Dung(tap: store, tuyChon: new RenderOptions(Full: job.Kind == RenderJobKind.Full), tienDo: progress, huy: ct);
 		job.Result = result;
 		job.Output = result.File;
 	}
