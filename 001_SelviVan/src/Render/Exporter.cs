@@ -82,8 +82,7 @@ public sealed class Exporter
         // 4) Tự kiểm tra (QC) trên file vừa xuất ra.
         var qc = await RunQcAsync(outPath, voiceSeconds, ct);
 
-        var result = new ExportResult(outPath, built, loud, qc, sw.Elapsed);
-        return result;
+        return new ExportResult(outPath, built, loud, qc, sw.Elapsed);
     }
 
     // RunQcAsync chạy các bài kiểm tra vào file đã xuất: probe thời lượng/độ phân giải/fps/codec/audio, đo LUFS, và chạy FFmpeg để dò khung đóng băng.
