@@ -11,9 +11,9 @@ public static class Layout
     public const string Words = "words";
     public const string Text = "text";
     /// <summary>A syllable's start in seconds.</summary>
-    public const string StartMs = "start";
+    public const string Start = "start";
     /// <summary>The number of the cue a syllable belongs to.</summary>
-    public const string EndMs = "cue";
+    public const string Cue = "cue";
 
     public static class Dir
     {

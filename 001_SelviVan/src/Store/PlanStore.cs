@@ -101,8 +101,8 @@ public sealed class PlanStore : IDisposable
         var doc = PlanJson.ParseObject(File.ReadAllText(Path.Combine(PublicDir, file)));
         return (doc[Layout.Words] as JsonArray ?? []).OfType<JsonObject>().Select(o => new Syllable(
             PlanDoc.Str(o, Layout.Text) ?? "",
-            PlanDoc.Num(o, Layout.StartMs, 0),
-            (int)PlanDoc.Num(o, Layout.EndMs, 0))).ToList();
+            PlanDoc.Num(o, Layout.Start, 0),
+            (int)PlanDoc.Num(o, Layout.Cue, 0))).ToList();
     }
 
     // ── Write paths ─────────────────────────────────────────────────────────
