@@ -20,7 +20,7 @@ public sealed class PlanStore : IDisposable
     private readonly bool ownsTool;
     private PlanChoices? choices;
     private IReadOnlyList<Cue>? cues;
-    private (long Rev, HashSet<string> Ids)? baselineErrors;
+    private (long Rev, HashSet<string> Errors)? baselineErrors;
 
     private PlanStore(PlanPaths paths, string renderDir, IPlanTool tool, bool ownsTool)
     {
@@ -235,21 +235,21 @@ public sealed class PlanStore : IDisposable
     /// </summary>
     public void CheckOrThrow(PlanDoc current, PlanDoc candidate)
     {
-        var problems = CheckIds(candidate);
+        var problems = CheckErrors(candidate);
         if (problems.Count == 0) return;
 
         // The baseline is computed only when the candidate has problems, and it is cached per
         // revision. A new revision recomputes it.
         if (baselineErrors is not { } baseline || baseline.Rev != current.Rev)
-            baselineErrors = (current.Rev, CheckIds(current).ToHashSet());
+            baselineErrors = (current.Rev, CheckErrors(current).ToHashSet());
 
         // Problems are compared as exact strings. One whose text changes counts as newly
         // introduced.
-        var introduced = problems.Where(p => !baselineErrors.Value.Ids.Contains(p)).ToList();
+        var introduced = problems.Where(p => !baselineErrors.Value.Errors.Contains(p)).ToList();
         if (introduced.Count > 0) throw new PlanCheckException(introduced);
     }
 
-    private IReadOnlyList<string> CheckIds(PlanDoc doc)
+    private IReadOnlyList<string> CheckErrors(PlanDoc doc)
     {
         // The process id in the name keeps concurrent processes from overwriting each other's
         // candidate file.
