@@ -132,10 +132,10 @@ public static class VoiceLibrary
                 [Props.AtKey] = e.At.ToString(Props.InstantFormat),
                 [Props.VoiceSecondsKey] = Math.Round(e.Seconds, 2),
             });
-        File.WriteAllText(Index(root), new JsonObject { [Props.VoicesKey] = list }.ToJsonString(Immutable));
+        File.WriteAllText(Index(root), new JsonObject { [Props.VoicesKey] = list }.ToJsonString(IndexJsonOptions));
     }
 
-    private static readonly System.Text.Json.JsonSerializerOptions Immutable = new()
+    private static readonly System.Text.Json.JsonSerializerOptions IndexJsonOptions = new()
     {
         Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         WriteIndented = true,
