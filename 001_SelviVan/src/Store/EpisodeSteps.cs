@@ -34,7 +34,7 @@ public static partial class EpisodeSteps
             catch (Exception ex) when (ex is IOException or System.Text.Json.JsonException or InvalidDataException) { }
         }
         // The last step counts as done once any matching file exists in script/renders.
-        var spotted = Directory.Exists(Path.Combine(scriptDir, "renders"))
+        var hasRenders = Directory.Exists(Path.Combine(scriptDir, "renders"))
             && Directory.EnumerateFiles(Path.Combine(scriptDir, "renders"), StringTable.CachedText207()).Any();
 
         // Order matters: Next returns the first step not done, so a later step finished early is
@@ -56,7 +56,7 @@ public static partial class EpisodeSteps
                 Has("script", StringTable.CachedText221(), StringTable.CachedText222()),
                 StringTable.CachedText223()),
             new StepState(StepKey.LapPlan, StringTable.CachedText224(), hasMarks, StringTable.CachedText225()),
-            new StepState(StepKey.Dung, StringTable.CachedText226(), spotted, StringTable.CachedText227()),
+            new StepState(StepKey.Dung, StringTable.CachedText226(), hasRenders, StringTable.CachedText227()),
         ];
 
         // Has is true only when every given path part exists as one file, not when any part does.
