@@ -1,12 +1,12 @@
 namespace SelviVan.Store;
 
 /// <summary>
-/// the episode's source — <c>episode.json</c> (§06, §16).
+/// the episode's source — <c>episode.json</c>.
 /// Carries no game state; it is a bundle artifact.
 /// </summary>
 public sealed class EpisodeSource
 {
-    public string Plan { get; set; } = "";          // the full plan (§06)
+    public string Plan { get; set; } = "";          // the full plan
     /// <summary>
     /// No initializer, so this stays null until set, unlike Plan.
     /// </summary>

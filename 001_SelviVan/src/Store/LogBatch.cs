@@ -4,9 +4,9 @@ using SelviVan.Plan;
 namespace SelviVan.Store;
 
 /// <summary>
-/// One entry in the log (§06) — a batch of mutations from one actor, applying
+/// One entry in the log — a batch of mutations from one actor, applying
 /// as a single revision, diffable and undoable. <see cref="UndoOf"/>/<see cref="RedoOf"/>
-/// mark batches that undo/redo others (slack #29 — undo is a visible, undoable act).
+/// mark batches that undo/redo others (undo is a visible, undoable act).
 /// </summary>
 public sealed record LogBatch(
     long Rev,
@@ -18,7 +18,7 @@ public sealed record LogBatch(
     long? UndoOf = null,
     long? RedoOf = null)
 {
-    // ── human-readable rendering (Invariant 10) ──
+    // ── human-readable rendering ──
     public string Text => $"{ActorText(Actor)}: {string.Join("; ", Entries.Select(e => e.Text))}" +
                           (Note is { Length: > 0 } ? " — " + Note : "");
 
