@@ -117,7 +117,7 @@ public sealed class Exporter
         // Đo LUFS.
         var loud = await AudioMixer.MeasureAsync(ffmpeg.Ffmpeg, file, ct);
         // Integrated loudness must fall within -15 to -13 LUFS inclusive.
-        items.Add(new QcItem(StringTable.Uc(), Math.Abs(loud.Integrated - (-14.0)) <= 1.0,
+        items.Add(new QcItem(StringTable.Uc(), Math.Abs(loud.Integrated - AudioMixer.TargetLufs) <= 1.0,
             loud.Text));
         // True peak must be at or below -0.9; -0.8 fails.
         items.Add(new QcItem(StringTable.UD(), loud.TruePeak <= -0.9,
