@@ -99,5 +99,5 @@ public sealed class PlanDoc
         Scenes.LastOrDefault(s => FrameOf(Start(s)) <= frame && frame < FrameOf(End(s)));
 
     /// <summary>Indented with text left readable, or compact for a tool to read.</summary>
-    public string ToJson(bool naturalTextLayout = true) => PlanJson.Write(Root, naturalTextLayout);
+    public string ToJson(bool indented = true) => PlanJson.Write(Root, indented);
 }

@@ -256,7 +256,7 @@ public sealed class PlanStore : IDisposable
         var path = Path.Combine(Paths.Dir, $".candidate.{Environment.ProcessId}.json");
         try
         {
-            SafeFile.WriteAtomic(path, doc.ToJson(naturalTextLayout: false));
+            SafeFile.WriteAtomic(path, doc.ToJson(indented: false));
             return Tool.Check(path).Errors;
         }
         finally
