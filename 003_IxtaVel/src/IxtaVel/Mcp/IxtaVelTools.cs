@@ -188,10 +188,10 @@ public static class IxtaVelTools
                 // Cues may start up to 0.06 s before the scene's start and still count as its
                 // first line, so a cue timed just ahead of the cut is not lost. The same window is
                 // used in get_scene, and the two should be kept in step.
-                string first1 = store.Cues
+                string firstCue = store.Cues
                     .FirstOrDefault(c => c.Start >= start - 0.06 && c.Start < end)?.Text;
 
-                return (object)new { id, start, end, first, last, type, cell, bg, texts, chars, firstCue = first1 };
+                return (object)new { id, start, end, first, last, type, cell, bg, texts, chars, firstCue };
             })
             .ToList(),
         });
@@ -289,7 +289,7 @@ public static class IxtaVelTools
                 {
                     backgrounds = store.Choices.Backgrounds.Select(x => new { key = x.Key, name = x.Name }).ToList(),
                     mascot = store.Choices.SameAction(file).Select(x => new { file = x.File, bieuCam = x.Expression}).ToList(),
-                    cast = ((JsonArray)(scene["chars"] as JsonArray ?? new JsonArray())).Select(name =>
+                    cast = (scene["chars"] as JsonArray ?? new JsonArray()).Select(name =>
                     {
                         string personage = PlanDoc.Str(name, "type");
                         return new
