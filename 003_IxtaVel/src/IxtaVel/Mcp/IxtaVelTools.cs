@@ -254,8 +254,8 @@ public static class IxtaVelTools
             JsonObject scene = doc.FindScene(scene_id)
                 ?? throw new KeyNotFoundException($"Không có cảnh «{scene_id}» trong tập này.");
 
-            double a = PlanDoc.Start(scene);
-            double b = PlanDoc.End(scene);
+            double start = PlanDoc.Start(scene);
+            double end = PlanDoc.End(scene);
             string bg = PlanDoc.Str(scene["bg"], "type");
 
             string plate = bg?.Split('/').Last();
@@ -270,13 +270,13 @@ public static class IxtaVelTools
             // 0.06, end), so a cue starting exactly at end goes to the next scene. Example: scene
             // 10.0–14.0 takes cues starting at 9.95 or 13.99 but not at 14.0.
             var cues = store.Cues
-                .Where(c => c.Start >= a - 0.06 && c.Start < b)
+                .Where(c => c.Start >= start - 0.06 && c.Start < end)
                 .Select(c => new { order = c.Index, time = c.Start, text = c.Text })
                 .ToList();
 
             long rev = doc.Rev;
-            int firstFrame = doc.FrameOf(a);
-            int lastFrame = doc.FrameOf(b);
+            int firstFrame = doc.FrameOf(start);
+            int lastFrame = doc.FrameOf(end);
 
             return J(new
             {
