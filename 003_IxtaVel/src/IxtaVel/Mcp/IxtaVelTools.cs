@@ -181,10 +181,8 @@ public static class IxtaVelTools
                 string bg = background is null
                     ? null
                     : PlanDoc.Str(background, "type") + ":" + PlanDoc.Str(background, "name");
-                JsonArray lines = s["texts"] as JsonArray ?? new JsonArray();
-                List<string> texts = lines.Select(x => PlanDoc.Str(x, "text")).ToList();
-                JsonArray names = s["chars"] as JsonArray ?? new JsonArray();
-                List<string> chars = names.Select(x => PlanDoc.Str(x, "type")).ToList();
+                List<string> texts = (s["texts"] as JsonArray ?? new JsonArray()).Select(x => PlanDoc.Str(x, "text")).ToList();
+                List<string> chars = (s["chars"] as JsonArray ?? new JsonArray()).Select(x => PlanDoc.Str(x, "type")).ToList();
                 // Cues may start up to 0.06 s before the scene's start and still count as its
                 // first line, so a cue timed just ahead of the cut is not lost. The same window is
                 // used in get_scene, and the two should be kept in step.
