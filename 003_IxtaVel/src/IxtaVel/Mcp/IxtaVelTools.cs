@@ -287,9 +287,9 @@ public static class IxtaVelTools
                 {
                     backgrounds = store.Choices.Backgrounds.Select(x => new { key = x.Key, name = x.Name }).ToList(),
                     mascot = store.Choices.SameAction(file).Select(x => new { file = x.File, bieuCam = x.Expression}).ToList(),
-                    cast = (scene["chars"] as JsonArray ?? new JsonArray()).Select(name =>
+                    cast = (scene["chars"] as JsonArray ?? new JsonArray()).Select(character =>
                     {
-                        string personage = PlanDoc.Str(name, "type");
+                        string personage = PlanDoc.Str(character, "type");
                         return new
                         {
                             personage,
