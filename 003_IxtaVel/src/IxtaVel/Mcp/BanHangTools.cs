@@ -188,14 +188,14 @@ public static class BanHangTools
         try
         {
             string dir = Path.GetFullPath(tap);
-            string tsx = RenderLocator.FindOrThrow(dir);
+            string renderDir = RenderLocator.FindOrThrow(dir);
             // One step value selects the second check script; every other value, including unknown
             // steps, falls through to the default script.
             string check = buoc == StringTable.GetString180() ? StringTable.GetString182() : StringTable.GetString181();
             var lois = new List<string>();
             try
             {
-                string kq = await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, check, [Path.GetFileName(dir)]),
+                string kq = await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(renderDir, check, [Path.GetFileName(dir)]),
                     s => { lock (lois) lois.Add(s); }, ct);
                 // An empty result from the check script counts as passing and is replaced by the
                 // pass message.
@@ -220,13 +220,13 @@ public static class BanHangTools
         try
         {
             var dir = Path.GetFullPath(tap);
-            var tsx = RenderLocator.FindOrThrow(dir);
+            var renderDir = RenderLocator.FindOrThrow(dir);
             // With no keywords the fallback string is split, and repeated or edge spaces produce
             // no empty entries.
             var kw = (tu_khoa ?? StringTable.GetString91()).Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             // Arguments go in this order: episode folder name, url, then each keyword as its own
             // argument.
-            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString197(), [Path.GetFileName(dir), url, .. kw]), ct: ct);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(renderDir, StringTable.GetString197(), [Path.GetFileName(dir), url, .. kw]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }
@@ -264,8 +264,8 @@ public static class BanHangTools
         try
         {
             var dir = Path.GetFullPath(tap);
-            var tsx = RenderLocator.FindOrThrow(dir);
-            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString176(), [StringTable.GetString177(), Path.GetFileName(dir)]), ct: ct);
+            var renderDir = RenderLocator.FindOrThrow(dir);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(renderDir, StringTable.GetString176(), [StringTable.GetString177(), Path.GetFileName(dir)]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }
@@ -276,8 +276,8 @@ public static class BanHangTools
         try
         {
             var dir = Path.GetFullPath(tap);
-            var tsx = RenderLocator.FindOrThrow(dir);
-            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(tsx, StringTable.GetString175(), [Path.GetFileName(dir)]), ct: ct);
+            var renderDir = RenderLocator.FindOrThrow(dir);
+            return await NodeTool.RunAsync(NodeTool.CreateToolStartInfo(renderDir, StringTable.GetString175(), [Path.GetFileName(dir)]), ct: ct);
         }
         catch (Exception ex) when (ex is InvalidOperationException) { throw Wrap(ex); }
     }
