@@ -22,7 +22,7 @@ public sealed class IxtaVelServer : IDisposable
     /// store.
     /// </summary>
     private readonly ConcurrentDictionary<string, PlanStore> stores = new(StringComparer.OrdinalIgnoreCase);
-    private readonly ConcurrentDictionary<string, NodePlanTool> trees = new(StringComparer.OrdinalIgnoreCase);
+    private readonly ConcurrentDictionary<string, NodePlanTool> planTools = new(StringComparer.OrdinalIgnoreCase);
 
     public PlanStore Open(string episode)
     {
@@ -32,16 +32,16 @@ public sealed class IxtaVelServer : IDisposable
 
     public Stills Stills(PlanStore store) => new Stills(tools.Value ?? throw new McpException("No ffmpeg/ffprobe was found (set IXTAVEL_FFMPEG_DIR or put them on PATH)."), store.RenderDir);
 
-    public void Dispose() { foreach (var tree in trees.Values) tree.Dispose(); }
+    public void Dispose() { foreach (var tool in planTools.Values) tool.Dispose(); }
 
     private PlanStore Create(string root)
     {
         var renderDir = RenderLocator.FindOrThrow(root);
         // Episodes rendering into the same directory share one tool; GetOrAdd may build a spare
         // under contention.
-        var tool = trees.GetOrAdd(renderDir, NodeTool);
+        var tool = planTools.GetOrAdd(renderDir, CreatePlanTool);
         return PlanStore.Open(root, tool, renderDir);
     }
 
-    private static NodePlanTool NodeTool(string renderDir) => new NodePlanTool(renderDir);
+    private static NodePlanTool CreatePlanTool(string renderDir) => new NodePlanTool(renderDir);
 }
