@@ -125,12 +125,12 @@ public partial class App : Application
         var emulated = Screenshots.ParseScreen(FindArgValue("--screen"), FindArgValue("--client"));
         // Emulated screen runs take a read-only default layout and no player, so screenshots do
         // not depend on or change stored settings.
-        if (emulated is { } plan)
+        if (emulated is { } screen)
         {
             _vm.Settings.ReadOnly = true;
             _vm.Settings.UseDefaultLayout();
             window.ReviewPanel.NoPlayer = true;
-            var (width, height) = Screenshots.ClientSize(plan);
+            var (width, height) = Screenshots.ClientSize(screen);
             WindowPlacement.AttachEmulated(window, width, height);
         }
         else
@@ -145,8 +145,8 @@ public partial class App : Application
         if (engine.IsCustomer)
         {
             _vm.StartLicense();
-            _vm.RigEditorWanted += (channel, _, watch, rig) =>
-                WebWindow.ShowRigEditor(window, channel, watch, rig, () => _vm.Channels.Reload());
+            _vm.RigEditorWanted += (channel, _, sha1, src) =>
+                WebWindow.ShowRigEditor(window, channel, sha1, src, () => _vm.Channels.Reload());
             _vm.Steps.Reload();
             _vm.TabIndex = 0;
             _vm.Start.BeginAsync();
