@@ -22,7 +22,7 @@ public partial class MainWindow : FluentWindow
     /// Set only after the user confirms closing, so the second Close passes through the closing
     /// check.
     /// </summary>
-    private bool _okayClosed;
+    private bool _closeConfirmed;
     private double _claudeHeight;
 
     public MainWindow()
@@ -32,8 +32,8 @@ public partial class MainWindow : FluentWindow
         {
             if (DataContext is not MainViewModel vm) return;
             vm.Claude.PropertyChanged += Claude_Changed;
-            vm.Claude.Attention += claudeRing;
-            vm.Attention += claudeRing;
+            vm.Claude.Attention += FlashUntilActive;
+            vm.Attention += FlashUntilActive;
         };
         Closing += onClosing;
     }
@@ -43,7 +43,7 @@ public partial class MainWindow : FluentWindow
     {
         // Closing is cancelled only while Claude is running; the confirmation runs later because
         // an async dialog cannot be awaited inside Closing.
-        if (_okayClosed || DataContext is not MainViewModel { Claude.Running: true } vm) return;
+        if (_closeConfirmed || DataContext is not MainViewModel { Claude.Running: true } vm) return;
         e.Cancel = true;
         Dispatcher.BeginInvoke(new Func<Task>(async () =>
         {
@@ -57,7 +57,7 @@ public partial class MainWindow : FluentWindow
             if (answer == Wpf.Ui.Controls.MessageBoxResult.Primary)
             {
                 vm.Claude.Shutdown();
-                _okayClosed = true;
+                _closeConfirmed = true;
                 Close();
             }
         }));
@@ -90,7 +90,7 @@ public partial class MainWindow : FluentWindow
     }
 
     // Blinkt, bis das Fenster wieder im Vordergrund ist.
-    private void claudeRing()
+    private void FlashUntilActive()
     {
         if (IsActive) return;
         // A minimized window is restored first so the flash can draw attention to it.
