@@ -36,7 +36,7 @@ public static class ClaudeSteps
             && Directory.EnumerateFiles(Path.Combine(folder, Wiring.CayBang, CStep.ChopHinh), Wiring.SecondClipPattern).Any(),
 
         // Any other step never reads as done
-        _ => EndOfLine,
+        _ => NeverDone,
     };
 
     /// <summary>
@@ -45,5 +45,5 @@ public static class ClaudeSteps
     /// re-reads the disk every time it is called, so the answer follows files as they appear or
     /// vanish.
     /// </summary>
-    private static bool EndOfLine() => false;
+    private static bool NeverDone() => false;
 }
