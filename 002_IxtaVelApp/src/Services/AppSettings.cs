@@ -32,14 +32,14 @@ public sealed class AppSettings
     public bool ReadOnly { get; set; }
 
     public static string Dir => SelviVan.Engine.EngineContext.Current.MachineDir;
-    private static string File_ => Path.Combine(Dir, "app-settings.json");
+    private static string SettingsFile => Path.Combine(Dir, "app-settings.json");
 
     public static AppSettings Load()
     {
         try
         {
-            return File.Exists(File_)
-                ? PlanJson.Deserialize<AppSettings>(File.ReadAllText(File_))
+            return File.Exists(SettingsFile)
+                ? PlanJson.Deserialize<AppSettings>(File.ReadAllText(SettingsFile))
                 : new AppSettings();
         }
         catch (Exception ex) when (ex is System.Text.Json.JsonException or IOException or InvalidDataException)
@@ -63,6 +63,6 @@ public sealed class AppSettings
         if (ReadOnly) return;
         // The machine folder may not exist yet on first save.
         Directory.CreateDirectory(Dir);
-        SafeFile.WriteAtomic(File_, PlanJson.Serialize(this, true));
+        SafeFile.WriteAtomic(SettingsFile, PlanJson.Serialize(this, true));
     }
 }
