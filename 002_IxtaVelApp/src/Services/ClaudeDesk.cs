@@ -117,14 +117,14 @@ public static class ClaudeDesk
             using var proc = Process.Start(info) ?? throw new InvalidOperationException();
             // Uses its own 15 second timeout. No caller token is taken.
             using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
-            var readerOut = proc.StandardError.ReadToEndAsync(cts.Token);
-            var o = await proc.StandardOutput.ReadToEndAsync(cts.Token);
+            var errTask = proc.StandardError.ReadToEndAsync(cts.Token);
+            var output = await proc.StandardOutput.ReadToEndAsync(cts.Token);
             await proc.WaitForExitAsync(cts.Token);
-            await readerOut;
+            await errTask;
             // Keeps the first space-separated token, e.g. "1.2.3 (build)" gives "1.2.3". Blank
             // output leaves the default.
-            var ver = o.Trim().Split(' ')[0];
-            if (ver.Length > 0) LastVersion = ver;
+            var version = output.Trim().Split(' ')[0];
+            if (version.Length > 0) LastVersion = version;
         }
         catch (Exception ex) when (ex is OperationCanceledException or IOException or System.ComponentModel.Win32Exception or InvalidOperationException) { }
     }
