@@ -433,9 +433,9 @@ public static class Screenshots
         var dpi = VisualTreeHelper.GetDpi(w);
         // With an explicit scale the image is rendered at that emulated scale instead of the
         // monitor's; e.g. 1280 DIP at 1.5 gives a 1920 px wide image.
-        double dipPerPx = scale ?? dpi.DpiScaleX;
-        int captureWidth = (int)Math.Ceiling(content.ActualWidth * dipPerPx);
-        int captureHeight = (int)Math.Ceiling(content.ActualHeight * dipPerPx);
+        double pxPerDip = scale ?? dpi.DpiScaleX;
+        int captureWidth = (int)Math.Ceiling(content.ActualWidth * pxPerDip);
+        int captureHeight = (int)Math.Ceiling(content.ActualHeight * pxPerDip);
 
         var drawing = new DrawingVisual();
         using (var context = drawing.RenderOpen())
@@ -455,10 +455,10 @@ public static class Screenshots
             }, null, rect);
         }
 
-        // Setting the DPI to 96 times the scale makes one DIP map to dipPerPx pixels, matching the
+        // Setting the DPI to 96 times the scale makes one DIP map to pxPerDip pixels, matching the
         // computed pixel size.
         var bitmap = new RenderTargetBitmap(
-            captureWidth, captureHeight, 96 * dipPerPx, 96 * dipPerPx, PixelFormats.Pbgra32);
+            captureWidth, captureHeight, 96 * pxPerDip, 96 * pxPerDip, PixelFormats.Pbgra32);
         bitmap.Render(drawing);
 
         var encoder = new PngBitmapEncoder();
@@ -471,7 +471,7 @@ public static class Screenshots
     public static async Task CaptureWpfWithWebAsync(Window w, string file)
     {
         var content = FindContentRoot(w);
-        double dipPerPx = VisualTreeHelper.GetDpi(w).DpiScaleX;
+        double pxPerDip = VisualTreeHelper.GetDpi(w).DpiScaleX;
         var pages = new List<(Rect Area, BitmapSource Image)>();
         foreach (var web in Descendants<WebView2>(content).Where(v => v.IsVisible && v.CoreWebView2 is not null && v.ActualWidth > 0))
         {
@@ -494,8 +494,8 @@ public static class Screenshots
             }
         }
 
-        int captureWidth = (int)Math.Ceiling(content.ActualWidth * dipPerPx);
-        int captureHeight = (int)Math.Ceiling(content.ActualHeight * dipPerPx);
+        int captureWidth = (int)Math.Ceiling(content.ActualWidth * pxPerDip);
+        int captureHeight = (int)Math.Ceiling(content.ActualHeight * pxPerDip);
 
         var drawing = new DrawingVisual();
         using (var context = drawing.RenderOpen())
@@ -516,7 +516,7 @@ public static class Screenshots
         }
 
         var bitmap = new RenderTargetBitmap(
-            captureWidth, captureHeight, 96 * dipPerPx, 96 * dipPerPx, PixelFormats.Pbgra32);
+            captureWidth, captureHeight, 96 * pxPerDip, 96 * pxPerDip, PixelFormats.Pbgra32);
         bitmap.Render(drawing);
 
         var encoder = new PngBitmapEncoder();
