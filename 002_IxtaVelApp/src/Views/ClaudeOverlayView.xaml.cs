@@ -43,8 +43,8 @@ public partial class ClaudeOverlayView : System.Windows.Controls.UserControl {
 			Serilog.Log.Warning(e, AppText.LT());
 		}
 	}
-	private void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs b)
-		{ string c = b.PropertyName; if (c == AppText.aL() || c == AppText.ah()) UpdateOverlay(); }
+	private void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{ string name = e.PropertyName; if (name == AppText.aL() || name == AppText.ah()) UpdateOverlay(); }
 	private void UpdateOverlay() {
 		// Comparing against shownHtml skips reloading identical HTML. A reload would reset the
 		// page's state and cause a visible flash.
