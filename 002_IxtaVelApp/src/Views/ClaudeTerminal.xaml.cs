@@ -40,19 +40,19 @@ public partial class ClaudeTerminal : System.Windows.Controls.UserControl {
 			if (!System.IO.File.Exists(System.IO.Path.Combine(folder, AppText.LV()))) { throw new System.IO.FileNotFoundException(AppText.Lv(), folder); }
 			var environment = await IxtaVel.App.Services.WebEnvironment.GetAsync();
 			await webView.EnsureCoreWebView2Async(environment);
-			var mapTerm = webView.CoreWebView2;
+			var core = webView.CoreWebView2;
 			// Deny blocks other origins from loading files through the mapped host. Only the page
 			// on that host can read them.
-			mapTerm.SetVirtualHostNameToFolderMapping(AppText.LW(), folder, Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.Deny);
-			mapTerm.Settings.AreDefaultContextMenusEnabled = false; mapTerm.Settings.AreDevToolsEnabled = false; mapTerm.Settings.IsStatusBarEnabled = false;
-			mapTerm.WebMessageReceived += this.OnWebMessageReceived;
-			mapTerm.NavigationStarting += static delegate (object _, Microsoft.Web.WebView2.Core.CoreWebView2NavigationStartingEventArgs e) {
+			core.SetVirtualHostNameToFolderMapping(AppText.LW(), folder, Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.Deny);
+			core.Settings.AreDefaultContextMenusEnabled = false; core.Settings.AreDevToolsEnabled = false; core.Settings.IsStatusBarEnabled = false;
+			core.WebMessageReceived += this.OnWebMessageReceived;
+			core.NavigationStarting += static delegate (object _, Microsoft.Web.WebView2.Core.CoreWebView2NavigationStartingEventArgs e) {
 				// Only the mapped local host may load. Links are opened through NewWindowRequested
 				// or the page's link message instead.
 				if (!e.Uri.StartsWith(AppText.Lt(), System.StringComparison.OrdinalIgnoreCase)) e.Cancel = true;
 			};
-			mapTerm.NewWindowRequested += static delegate (object _, Microsoft.Web.WebView2.Core.CoreWebView2NewWindowRequestedEventArgs e) { e.Handled = true; if (e.Uri.StartsWith(AppText.DL(), System.StringComparison.OrdinalIgnoreCase)) SelviVan.Processes.WebLink.Open(e.Uri); };
-			mapTerm.Navigate(AppText.Lw());
+			core.NewWindowRequested += static delegate (object _, Microsoft.Web.WebView2.Core.CoreWebView2NewWindowRequestedEventArgs e) { e.Handled = true; if (e.Uri.StartsWith(AppText.DL(), System.StringComparison.OrdinalIgnoreCase)) SelviVan.Processes.WebLink.Open(e.Uri); };
+			core.Navigate(AppText.Lw());
 			flushTimer.Start();
 		}
 		catch (System.Exception e) when (e is System.IO.FileNotFoundException or Microsoft.Web.WebView2.Core.WebView2RuntimeNotFoundException or System.InvalidOperationException or System.Runtime.InteropServices.COMException or System.UnauthorizedAccessException) {
