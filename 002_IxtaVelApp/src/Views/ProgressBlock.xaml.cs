@@ -44,7 +44,7 @@ public partial class ProgressBlock : UserControl
         nameof(RetryCommand), typeof(ICommand), typeof(ProgressBlock));
 
     public static readonly DependencyProperty IsRunningProperty = DependencyProperty.Register(
-        nameof(IsRunning), typeof(bool), typeof(ProgressBlock), new PropertyMetadata(false, (_, e) => ((ProgressBlock)_).OnRunning((bool)e.NewValue)));
+        nameof(IsRunning), typeof(bool), typeof(ProgressBlock), new PropertyMetadata(false, (d, e) => ((ProgressBlock)d).OnRunning((bool)e.NewValue)));
 
     /// <summary>
     /// Stacked layout for panes too narrow for the two-column form (the docked Corrector), where
