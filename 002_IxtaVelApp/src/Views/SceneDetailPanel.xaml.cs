@@ -15,23 +15,23 @@ public partial class SceneDetailPanel : UserControl
 
     // Each dropdown writes its choice through its matching SceneDetail command
     // from its SelectionChanged.
-    private void ActJudge_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void SceneKind_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // Fires on deselect too; an empty AddedItems or a non-string item is ignored, so clearing
         // the box never runs the command.
         if (DataContext is SceneDetail scene && e.AddedItems.Count > 0 &&
-            e.AddedItems[0] is string judge)
-            scene.SetSceneKindCommand.Execute(judge);
+            e.AddedItems[0] is string kind)
+            scene.SetSceneKindCommand.Execute(kind);
     }
 
     /// <summary>
-    /// The transition shape box feeds the card variant command, not a separate shape setting.
+    /// The card variant box feeds the card variant command, not a separate shape setting.
     /// </summary>
-    private void TransitionShape_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void CardVariant_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (DataContext is SceneDetail scene && e.AddedItems.Count > 0 &&
-            e.AddedItems[0] is string shape)
-            scene.SetCardVariantCommand.Execute(shape);
+            e.AddedItems[0] is string variant)
+            scene.SetCardVariantCommand.Execute(variant);
     }
 
     private void CardCapture_SelectionChanged(object sender, SelectionChangedEventArgs e)
