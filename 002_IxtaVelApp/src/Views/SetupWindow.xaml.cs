@@ -27,8 +27,8 @@ public partial class SetupWindow : FluentWindow
     public SetupWindow(SetupPlan plan)
     {
         InitializeComponent();
-        var wa = System.Windows.SystemParameters.WorkArea;
-        (double w, double h) = WindowGeometry.Dialog(wa.Width, wa.Height, 820, 0.9);
+        var workArea = System.Windows.SystemParameters.WorkArea;
+        (double w, double h) = WindowGeometry.Dialog(workArea.Width, workArea.Height, 820, 0.9);
 
         Width = w;
         MaxHeight = h;
