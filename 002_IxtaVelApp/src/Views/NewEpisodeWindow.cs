@@ -17,10 +17,10 @@ namespace IxtaVel.App.Views;
 public sealed class NewEpisodeWindow : FluentWindow
 {
     private readonly string renderDir;
-    private readonly System.Windows.Controls.TextBox slug = new() { Margin = new Thickness(0, 0, 0, 8) };
+    private readonly System.Windows.Controls.TextBox slugBox = new() { Margin = new Thickness(0, 0, 0, 8) };
     private readonly System.Windows.Controls.TextBlock scriptText = new() { TextTrimming = TextTrimming.CharacterEllipsis };
     private readonly System.Windows.Controls.TextBlock voiceText = new() { TextTrimming = TextTrimming.CharacterEllipsis };
-    private readonly System.Windows.Controls.TextBox log = new()
+    private readonly System.Windows.Controls.TextBox logBox = new()
     {
         IsReadOnly = true,
         Height = 220,
@@ -28,7 +28,7 @@ public sealed class NewEpisodeWindow : FluentWindow
         VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
         Margin = new Thickness(0, 8, 0, 8),
     };
-    private readonly WpfButton create = new() { Content = "Tạo tập", IsEnabled = false };
+    private readonly WpfButton createButton = new() { Content = "Tạo tập", IsEnabled = false };
     private CancellationTokenSource? cancellation;
     private string? script;
     private string? voice;
@@ -45,17 +45,17 @@ public sealed class NewEpisodeWindow : FluentWindow
         pickScript.Click += (_, _) => Pick(ref script, scriptText, Strings.ScriptFilter);
         var pickVoice = new WpfButton { Content = "Giọng đọc…", Margin = new Thickness(0, 0, 8, 0) };
         pickVoice.Click += (_, _) => Pick(ref voice, voiceText, Strings.VideoAudioFilter);
-        slug.TextChanged += (_, _) => Recalc();
-        create.Click += async (_, _) => await CreateAsync();
+        slugBox.TextChanged += (_, _) => Recalc();
+        createButton.Click += async (_, _) => await CreateAsync();
         Closing += (_, _) => cancellation?.Cancel();
 
         var panel = new StackPanel { Margin = new Thickness(16) };
         panel.Children.Add(new System.Windows.Controls.TextBlock { Text = "Slug (a-z, 0-9, -)" });
-        panel.Children.Add(slug);
+        panel.Children.Add(slugBox);
         panel.Children.Add(Row(pickScript, scriptText));
         panel.Children.Add(Row(pickVoice, voiceText));
-        panel.Children.Add(log);
-        panel.Children.Add(create);
+        panel.Children.Add(logBox);
+        panel.Children.Add(createButton);
         Content = panel;
     }
 
@@ -78,17 +78,17 @@ public sealed class NewEpisodeWindow : FluentWindow
     }
 
     private void Recalc()
-        => create.IsEnabled = cancellation is null && slug.Text.Trim().Length > 0 && script is not null && voice is not null;
+        => createButton.IsEnabled = cancellation is null && slugBox.Text.Trim().Length > 0 && script is not null && voice is not null;
 
     private async Task CreateAsync()
     {
         cancellation = new CancellationTokenSource();
         Recalc();
-        log.Clear();
-        var lines = new Progress<string>(line => log.AppendText(line + Environment.NewLine));
+        logBox.Clear();
+        var lines = new Progress<string>(line => logBox.AppendText(line + Environment.NewLine));
         try
         {
-            await NewEpisode.RunAsync(renderDir, slug.Text.Trim(), script!, voice!, ((IProgress<string>)lines).Report, cancellation.Token);
+            await NewEpisode.RunAsync(renderDir, slugBox.Text.Trim(), script!, voice!, ((IProgress<string>)lines).Report, cancellation.Token);
             DialogResult = true;
         }
         catch (OperationCanceledException)
@@ -97,7 +97,7 @@ public sealed class NewEpisodeWindow : FluentWindow
         catch (Exception error) when (error is InvalidOperationException or IOException or ArgumentException or InvalidDataException)
         {
             Log.Error(error, "new episode failed");
-            log.AppendText(FriendlyErrors.Explain(error) + Environment.NewLine);
+            logBox.AppendText(FriendlyErrors.Explain(error) + Environment.NewLine);
         }
         finally
         {
