@@ -109,21 +109,21 @@ public static class TabUnderline {
         // Both animations start from the current animated value, so a click during a slide
         // continues smoothly from where the indicator is.
         var ease = new CubicEase { EasingMode = EasingMode.EaseOut };
-        TimeSpan d = TimeSpan.FromMilliseconds(180);
+        TimeSpan duration = TimeSpan.FromMilliseconds(180);
 
-        DoubleAnimation aL = new(x0, d) { EasingFunction = ease };
-        aL.Completed += (_, _) => {
+        DoubleAnimation slideLeft = new(x0, duration) { EasingFunction = ease };
+        slideLeft.Completed += (_, _) => {
             // The completed animation would keep holding its end value. Removing it and writing
             // the same value locally lets later snaps and size changes take effect.
             ind.BeginAnimation(Canvas.LeftProperty, null);
             Canvas.SetLeft(ind, x0);
         };
-        DoubleAnimation aW = new(w0, d) { EasingFunction = ease };
-        aW.Completed += (_, _) => {
+        DoubleAnimation slideWidth = new(w0, duration) { EasingFunction = ease };
+        slideWidth.Completed += (_, _) => {
             ind.BeginAnimation(FrameworkElement.WidthProperty, null);
             ind.Width = w0;
         };
-        ind.BeginAnimation(Canvas.LeftProperty, aL);
-        ind.BeginAnimation(FrameworkElement.WidthProperty, aW);
+        ind.BeginAnimation(Canvas.LeftProperty, slideLeft);
+        ind.BeginAnimation(FrameworkElement.WidthProperty, slideWidth);
     }
 }
