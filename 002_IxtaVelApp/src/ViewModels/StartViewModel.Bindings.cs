@@ -136,14 +136,14 @@ public sealed partial class StartViewModel : ObservableObject
     /// </summary>
     private async Task CutVoiceAsync()
     {
-        if (activeScript == null || Main2.Steps.CurrentRoot is not { } root) return;
+        if (activeScript == null || main.Steps.CurrentRoot is not { } root) return;
         try
         {
             // The save must come first: the step refresh and Recompute below read what was just
             // written.
             EpisodeSteps.SaveScript(root, TrialCut.WithSpoken(channelHint, NewEpisode.SpokenPart(channelHint), activeScript.Kept));
             CutOpen = false;
-            Main2.Steps.Refresh();
+            main.Steps.Refresh();
             Recompute();
             // Playback runs only after the cut is saved and the view recomputed, so it uses the
             // new spoken part.

@@ -22,7 +22,7 @@ public sealed partial class StartViewModel : ObservableObject
     /// </summary>
     private async Task BuildAsync(string voicePath, string? voiceSource, string? voiceName)
     {
-        string? root = this.Main2.Steps.CurrentRoot;
+        string? root = this.main.Steps.CurrentRoot;
         if (root == null) return;
         global::SelviVan.Engine.Channel? channel = ActiveChannel.Get(this.engineContext);
         if (channel == null) return;
@@ -155,7 +155,7 @@ public sealed partial class StartViewModel : ObservableObject
             string prompt = EpisodeFor(Topic);
             ShowMessage(StringTable.DK(), false);
             // Trial scripts are always requested at three minutes.
-            await Main2.Steps.WriteAsync(prompt, Topic, IsTrial ? 3 : Minutes);
+            await main.Steps.WriteAsync(prompt, Topic, IsTrial ? 3 : Minutes);
             HasWritten = File.Exists(EpisodeSteps.WrittenScript(prompt));
         }
         catch (Exception e) when (e is InvalidOperationException or IOException)

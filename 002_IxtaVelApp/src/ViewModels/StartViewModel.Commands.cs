@@ -32,11 +32,11 @@ public sealed partial class StartViewModel : ObservableObject
         // Error text and empty text never replace the running job's title.
         if (Busy && !error && text.Length > 0)
         {
-            Main2.Steps.Work.Title = text.TrimEnd('…', '.');
+            main.Steps.Work.Title = text.TrimEnd('…', '.');
         }
     }
 
-    private void WriteLog(string line) => Main2.Steps.Logger?.Invoke(line);
+    private void WriteLog(string line) => main.Steps.Logger?.Invoke(line);
 
     private static void OpenWeb(string url) => WebLink.Open(url);
 
@@ -52,7 +52,7 @@ public sealed partial class StartViewModel : ObservableObject
     public void GoNewEpisode()
     {
         Started = true;
-        Main2.Steps.Episode = null;
+        main.Steps.Episode = null;
         Recompute();
     }
 
@@ -123,25 +123,25 @@ public sealed partial class StartViewModel : ObservableObject
     public void ShowAction(HubException ex)
     {
         var msg = FriendlyErrors.Explain(ex);
-        if (ex.ChuKyDen is { } ed1)
-            msg += AppText.RenewPrefix() + ed1.ToLocalTime().ToString(AppText.RenewDateFormat()) + AppText.RenewSuffix();
+        if (ex.ChuKyDen is { } renewsAt)
+            msg += AppText.RenewPrefix() + renewsAt.ToLocalTime().ToString(AppText.RenewDateFormat()) + AppText.RenewSuffix();
 
         ShowMessage(msg, true);
         switch (ex.Action)
         {
             case HubAction.NewCode or HubAction.SignIn:
                 LicenseSession.Current.ApplyHubError(ex);
-                Main2.TabIndex = 0;
+                main.TabIndex = 0;
                 break;
             case HubAction.TrialOrBuy:
-                Main2.TabIndex = 0;
+                main.TabIndex = 0;
                 // Renewal returns early so the plan step and title set here are kept and Recompute
                 // is skipped.
                 Started = true; Step = StartStep.Goi; PlanTitle = msg;
                 return;
             case HubAction.BuyBigger or HubAction.Support:
                 // Purchase errors and problem reports both lead to tab 7.
-                Main2.TabIndex = 7;
+                main.TabIndex = 7;
                 break;
             case HubAction.UploadMp3:
                 VoiceQuotaOut = true;
@@ -162,7 +162,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void CustomMascot() => Main2.TabIndex = 1;
+    private void CustomMascot() => main.TabIndex = 1;
 
     private string EpisodeFor(string title)
     {
@@ -175,7 +175,7 @@ public sealed partial class StartViewModel : ObservableObject
             : AppText.NewEpisodePrefix() + DateTime.Now.ToString(AppText.NewEpisodeStampFormat());
 
         // Tập hiện tại chưa có script lẫn giọng thì dùng lại tập đó.
-        var current = Main2.Steps.CurrentRoot;
+        var current = main.Steps.CurrentRoot;
         // An episode with neither a script nor a voice file is reused instead of creating another
         // folder.
         if (current != null && !File.Exists(EpisodeSteps.ScriptFile(current))
@@ -189,7 +189,7 @@ public sealed partial class StartViewModel : ObservableObject
 
         Directory.CreateDirectory(ch.EpisodeDir(dir));
         EpisodeTitle.Save(ch.EpisodeDir(dir), title);
-        Main2.Steps.UseEpisode(dir);
+        main.Steps.UseEpisode(dir);
         return ch.EpisodeDir(dir);
     }
 
@@ -197,7 +197,7 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private Task UseWritten()
     {
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         if (root != null && File.Exists(EpisodeSteps.WrittenScript(root)))
             SaveScriptText(root, File.ReadAllText(EpisodeSteps.WrittenScript(root)));
         return Task.CompletedTask;
@@ -310,7 +310,7 @@ public sealed partial class StartViewModel : ObservableObject
         // The saved text is the stripped and trimmed input, not the wrapped form used to measure
         // length.
         EpisodeSteps.SaveScript(canyen, canh3);
-        Main2.Steps.Refresh();
+        main.Steps.Refresh();
         Recompute();
     }
 
@@ -350,14 +350,14 @@ public sealed partial class StartViewModel : ObservableObject
         mediaPlayer.Stop();
         mediaPlayer.Close();
         VoiceCutOpen = false;
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         // The voice file is deleted only while no plan file exists for the episode, so a voice
         // already used by a plan is kept.
         if (root != null && File.Exists(EpisodeSteps.VoiceFile(root)) && !File.Exists(new PlanPaths(root).Plan))
         {
             File.Delete(EpisodeSteps.VoiceFile(root));
         }
-        var current = Main2.Steps.CurrentRoot;
+        var current = main.Steps.CurrentRoot;
         if (current != null)
         {
             var ch = ActiveChannel.Get(engineContext);
@@ -400,22 +400,22 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // The step command's own CanExecute gate is honoured, so this does nothing when review is
         // not yet allowed.
-        if (Main2.Steps.GoReviewCommand.CanExecute(null))
+        if (main.Steps.GoReviewCommand.CanExecute(null))
         {
-            Main2.Steps.GoReviewCommand.Execute(null);
+            main.Steps.GoReviewCommand.Execute(null);
         }
     }
 
     [RelayCommand]
     private void Export()
     {
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         if (root != null)
         {
             // The current episode is opened first so the full render works on it.
-            Main2.Open(root);
+            main.Open(root);
         }
-        Main2.RenderFull();
+        main.RenderFull();
         ShowMessage(AppText.RenderStarted());
     }
 
@@ -441,7 +441,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void OpenExports() => Main2.ShowExportsTabCommand.Execute(null);
+    private void OpenExports() => main.ShowExportsTabCommand.Execute(null);
 
     public ObservableCollection<VoiceRow> Voices => voiceRows;
 
@@ -486,7 +486,7 @@ public sealed partial class StartViewModel : ObservableObject
     public void RefreshVoices()
     {
         Voices.Clear();
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         HasVoice = root != null && File.Exists(EpisodeSteps.VoiceFile(root));
         if (root != null)
         {
@@ -565,13 +565,13 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void ReportProblem() => Main2.TabIndex = 7;
+    private void ReportProblem() => main.TabIndex = 7;
 
     public bool HasScript
     {
         get
         {
-            var root = Main2.Steps.CurrentRoot;
+            var root = main.Steps.CurrentRoot;
             // A script counts as present when either the saved script or the written script file
             // exists.
             return root != null && (File.Exists(EpisodeSteps.ScriptFile(root)) || File.Exists(EpisodeSteps.WrittenScript(root)));
@@ -582,7 +582,7 @@ public sealed partial class StartViewModel : ObservableObject
     {
         get
         {
-            var root = Main2.Steps.CurrentRoot;
+            var root = main.Steps.CurrentRoot;
             return root != null && File.Exists(Path.Combine(root, AppText.OutlineDir(), AppText.OutlineFile()));
         }
     }

@@ -108,7 +108,7 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void ShowEpisodeScript()
     {
-        string? root = Main2.Steps.CurrentRoot;
+        string? root = main.Steps.CurrentRoot;
         // With no episode open there is no root folder, so the command does nothing.
         if (root is null)
         {
@@ -119,14 +119,14 @@ public sealed partial class StartViewModel : ObservableObject
         string file = File.Exists(EpisodeSteps.ScriptFile(root)) ? EpisodeSteps.ScriptFile(root) : EpisodeSteps.WrittenScript(root);
         if (File.Exists(file))
         {
-            Main2.Claude.ShowDocument(AppText.EpisodeScriptTitle(), File.ReadAllText(file));
+            main.Claude.ShowDocument(AppText.EpisodeScriptTitle(), File.ReadAllText(file));
         }
     }
 
     [RelayCommand]
     private void ShowGuideDocument()
     {
-        string? root = Main2.Steps.CurrentRoot;
+        string? root = main.Steps.CurrentRoot;
         if (root is null)
         {
             return;
@@ -136,7 +136,7 @@ public sealed partial class StartViewModel : ObservableObject
         string file = Path.Combine(root, AppText.GuideFolder(), AppText.GuideFileName());
         if (File.Exists(file))
         {
-            Main2.Claude.ShowDocument(AppText.GuideTitle(), File.ReadAllText(file));
+            main.Claude.ShowDocument(AppText.GuideTitle(), File.ReadAllText(file));
         }
     }
 
@@ -148,13 +148,13 @@ public sealed partial class StartViewModel : ObservableObject
             // The status bar reuses the current message as the work label, trimmed of a trailing
             // ellipsis or dots, unless it is empty or an error, in which case the generic working
             // label is used.
-            Main2.Steps.BeginWork(!string.IsNullOrEmpty(text) && !MessageError ? text.TrimEnd('…', '.') : AppText.WorkingLabel());
+            main.Steps.BeginWork(!string.IsNullOrEmpty(text) && !MessageError ? text.TrimEnd('…', '.') : AppText.WorkingLabel());
             return;
         }
         // Every change of Busy to true begins work and every change to false ends it, so Busy must
         // not be set to the same value twice expecting two calls; the generated setter only fires
         // on a real change.
-        Main2.Steps.EndWork();
+        main.Steps.EndWork();
     }
 
     partial void OnPlayerPositionChanged(double value)

@@ -40,8 +40,8 @@ public sealed partial class StartViewModel : ObservableObject
         // Cleared after a build that finished, so a note about a voice from earlier does not stay
         // on screen beside the new episode.
         VoiceNote = null;
-        Main2.LoadEpisodes();
-        Main2.Steps.Refresh();
+        main.LoadEpisodes();
+        main.Steps.Refresh();
         ShowMessage(AppText.DK(), false);
         Recompute();
     }
@@ -65,8 +65,8 @@ public sealed partial class StartViewModel : ObservableObject
         ClaudeNotSignedIn = detail == AppText.jn();
         // Any failure that is not a sign-in problem is shown as the assistant being missing.
         ClaudeMissing = !ClaudeOk && !ClaudeNotSignedIn;
-        if (ClaudeOk) Main2.ClaudeBecameReady();
-        Main2.Steps.ClaudeChanged();
+        if (ClaudeOk) main.ClaudeBecameReady();
+        main.Steps.ClaudeChanged();
         Recompute();
     }
 
@@ -86,7 +86,7 @@ public sealed partial class StartViewModel : ObservableObject
         ClaudeState = AppText.mU();
         await ClaudeDesk.EnsureMcpAsync(engineContext,
             Path.Combine(AppContext.BaseDirectory, AppText.gs()));
-        Main2.Steps.ClaudeChanged();
+        main.Steps.ClaudeChanged();
         Recompute();
     }
 
@@ -137,10 +137,10 @@ public sealed partial class StartViewModel : ObservableObject
         }
         // The quota is refreshed before CanCreate is read, so the check uses current numbers and
         // not a value saved earlier.
-        Main2.Channels.RefreshQuota();
-        if (!Main2.Channels.CanCreate)
+        main.Channels.RefreshQuota();
+        if (!main.Channels.CanCreate)
         {
-            ShowMessage(Main2.Channels.QuotaText ?? AppText.DK(), true);
+            ShowMessage(main.Channels.QuotaText ?? AppText.DK(), true);
             return;
         }
 
@@ -151,8 +151,8 @@ public sealed partial class StartViewModel : ObservableObject
         busyCancellation = new CancellationTokenSource();
         try
         {
-            await Main2.Channels.QuickAsync(ChannelName, Sample.Ma, busyCancellation.Token, VoiceChoice?.Ma);
-            Main2.ChannelSwitched();
+            await main.Channels.QuickAsync(ChannelName, Sample.Ma, busyCancellation.Token, VoiceChoice?.Ma);
+            main.ChannelSwitched();
             ShowMessage(AppText.DK(), false);
             Recompute();
         }
@@ -167,7 +167,7 @@ public sealed partial class StartViewModel : ObservableObject
     private async Task DeleteVoiceAsync(VoiceRow? voice)
     {
         if (voice is null) return;
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         if (root is null) return;
 
         if (!await CheckLoginAsync(AppText.mX(), AppText.mx() + voice.Label + AppText.mY(),
@@ -230,7 +230,7 @@ public sealed partial class StartViewModel : ObservableObject
                 LicenseSession.Current.Client.PriceJsonAsync, DateTime.UtcNow,
                 CancellationToken.None, () => tooOld = true);
             if (tooOld)
-                Main2.HubAsksForUpdate();
+                main.HubAsksForUpdate();
             // With no prices the offer list is emptied, so offers from an earlier load are not
             // shown.
             if (prices is null)
@@ -251,7 +251,7 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private async Task LoginClaudeAsync()
     {
-        await Main2.Claude.LoginAsync();
+        await main.Claude.LoginAsync();
     }
 
     [RelayCommand]

@@ -28,7 +28,7 @@ public sealed partial class StartViewModel : ObservableObject
 
     private async Task ReloadAsync()
     {
-        string? root = Main2.Steps.CurrentRoot;
+        string? root = main.Steps.CurrentRoot;
         // Nothing is reloaded without an open episode and an existing voice file, or while busy.
         if (root == null || !File.Exists(EpisodeSteps.VoiceFile(root)) || Busy)
             return;
@@ -47,9 +47,9 @@ public sealed partial class StartViewModel : ObservableObject
         try
         {
             if (key == StepKey.LapPlan)
-                await Main2.Steps.MakePlanFromStartAsync();
+                await main.Steps.MakePlanFromStartAsync();
             else
-                await Main2.Steps.RunRowAsync(key);
+                await main.Steps.RunRowAsync(key);
         }
         finally
         {
@@ -64,7 +64,7 @@ public sealed partial class StartViewModel : ObservableObject
 
     private async Task ExportAsync()
     {
-        string? root = Main2.Steps.CurrentRoot;
+        string? root = main.Steps.CurrentRoot;
         if (root == null)
             return;
 
@@ -174,7 +174,7 @@ public sealed partial class StartViewModel : ObservableObject
                     {
                         LoginWaiting = false;
                         LoginCode = AppText.DK();
-                        Main2.OpenedFromWeb();
+                        main.OpenedFromWeb();
                         Recompute();
                         return;
                     }
@@ -205,7 +205,7 @@ public sealed partial class StartViewModel : ObservableObject
                 LoginCode = AppText.DK();
             ShowMessage(FriendlyErrors.Explain(ex), true);
             if (ex.Action == HubAction.SignIn)
-                Main2.TabIndex = 7;
+                main.TabIndex = 7;
         }
     }
 
@@ -218,7 +218,7 @@ public sealed partial class StartViewModel : ObservableObject
         if (activeCut is null || lastError == null)
             return;
 
-        string? root = Main2.Steps.CurrentRoot;
+        string? root = main.Steps.CurrentRoot;
         if (root == null)
             return;
 

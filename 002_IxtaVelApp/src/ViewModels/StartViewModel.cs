@@ -14,12 +14,12 @@ namespace IxtaVel.App.ViewModels;
 /// </summary>
 public sealed partial class StartViewModel : ObservableObject
 {
-    private readonly MainViewModel Main2;
+    private readonly MainViewModel main;
     private readonly EngineContext engineContext = EngineContext.Current;
 
     public StartViewModel(MainViewModel main)
     {
-        Main2 = main;
+        this.main = main;
 
         stepChips =
         [
@@ -44,7 +44,7 @@ public sealed partial class StartViewModel : ObservableObject
     public IReadOnlyList<StepChip> Chips => stepChips;
     public ObservableCollection<SampleCard> Samples => sampleCards;
 
-    public MainViewModel Main => Main2;
+    public MainViewModel Main => main;
 
     #region Các chú đi theo tôi
 
@@ -81,21 +81,21 @@ public sealed partial class StartViewModel : ObservableObject
 
 
     public IReadOnlyList<VoiceTemplate> VoiceChoices =>
-        Main2.Channels.Voice.Catalog?.Templates ?? [];
+        main.Channels.Voice.Catalog?.Templates ?? [];
 
     public bool HasVoiceChoices => VoiceChoices.Count > 0;
 
     /// <summary>Giọng kênh này giữ.</summary>
-    public string VoiceLine => $"{Resources.AppText.Jh()}{Main2.Channels.Voice.TemplateOf(ActiveChannel.Get(engineContext))}";
+    public string VoiceLine => $"{Resources.AppText.Jh()}{main.Channels.Voice.TemplateOf(ActiveChannel.Get(engineContext))}";
 
     [RelayCommand]
     private void SuggestVoiceTopic()
     {
         // The section is set before the tab so the channels page opens already on the voice
         // section when the tab switches.
-        Main2.Channels.Section = 1;
-        Main2.TabIndex = 1;
-        Main2.Channels.Voice.SuggestTopic(Topic);
+        main.Channels.Section = 1;
+        main.TabIndex = 1;
+        main.Channels.Voice.SuggestTopic(Topic);
     }
 
     [ObservableProperty] private string voiceHint = Resources.AppText.DK();
@@ -221,7 +221,7 @@ public sealed partial class StartViewModel : ObservableObject
         if (s.State is LicenseState.ChuaCoGoi or LicenseState.AttemptsExceeded)
             return StartStep.Goi;
 
-        var root = Main2.Steps.CurrentRoot;
+        var root = main.Steps.CurrentRoot;
         var ch = ActiveChannel.Get(engineContext);
         // No channel, or the channel whose name matches that resource text, counts as not yet
         // picked. A plan with zero tickets left still takes priority and routes to the plan step.
@@ -260,9 +260,9 @@ public sealed partial class StartViewModel : ObservableObject
         // The active channel is set first so the reloads below read the new channel, not the old
         // one.
         ActiveChannel.Set(engineContext, k);
-        Main2.UseChannel(k);
-        Main2.Channels.Reload();
-        Main2.Steps.Reload();
+        main.UseChannel(k);
+        main.Channels.Reload();
+        main.Steps.Reload();
     }
 
     /// <summary>Dẫn bước kế tiếp và đổ nội dung.</summary>
@@ -307,7 +307,7 @@ public sealed partial class StartViewModel : ObservableObject
 
         if (Step == StartStep.PhanTich)
         {
-            var dir = Main2.Steps.CurrentRoot;
+            var dir = main.Steps.CurrentRoot;
             if (dir != null)
             {
                 var steps = EpisodeSteps.Read(dir);
@@ -337,7 +337,7 @@ public sealed partial class StartViewModel : ObservableObject
         Recompute();
         // The join prompt is held back while busy, so a licence change during a running job does
         // not interrupt it.
-        if (engineContext.IsCustomer && EngineHost.NeedsJoin(engineContext) && !Busy) Main2.JoinNeeded();
+        if (engineContext.IsCustomer && EngineHost.NeedsJoin(engineContext) && !Busy) main.JoinNeeded();
     }
 
     #endregion
