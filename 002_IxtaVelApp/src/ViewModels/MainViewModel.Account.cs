@@ -182,7 +182,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // A reminder counts as snoozed only when its stored stamp equals today's date stamp. A
         // snooze therefore lapses when the day changes.
         foreach (Reminder reminder in SelviVan.Hub.Reminders.For(session.Info, session.State, session.Now(),
-                     key => Settings.NhacTat.TryGetValue(key, out string? day) && day == today, isBusy))
+                     key => Settings.NhacTat.TryGetValue(key, out string? day) && day == today, hubTooNew))
         {
             Reminders.Add(reminder);
         }
@@ -190,9 +190,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public void HubAsksForUpdate()
     {
-        // Once the hub asks for an update, isBusy stays set. Every later rebuild passes it to the
+        // Once the hub asks for an update, hubTooNew stays set. Every later rebuild passes it to the
         // reminder list.
-        isBusy = true;
+        hubTooNew = true;
         RebuildReminders();
     }
 
@@ -242,25 +242,25 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         EngineContext engine = EngineContext.Current;
         // This returns early while a join dialog is already open, so nested calls cannot stack a
         // second modal window.
-        if (!EngineHost.NeedsJoin(engine) || isLoaded)
+        if (!EngineHost.NeedsJoin(engine) || isJoinDialogOpen)
         {
             return;
         }
-        isLoaded = true;
+        isJoinDialogOpen = true;
         try
         {
             // The join window is shown only when the plan reports the join step as done.
             if (new SetupPlan(engine).StepDone(AppText.JoinStep()))
             {
-                Window close = new JoinWindow(engine) { Owner = Application.Current.MainWindow };
-                close.ShowDialog();
+                Window joinWindow = new JoinWindow(engine) { Owner = Application.Current.MainWindow };
+                joinWindow.ShowDialog();
             }
         }
         finally
         {
             // The flag is cleared in finally, so a failed or closed dialog does not block later
             // joins.
-            isLoaded = false;
+            isJoinDialogOpen = false;
         }
     }
 
@@ -330,8 +330,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void OpenSetupWindow()
     {
         EngineContext engine = EngineContext.Current;
-        Window close = new SetupWindow(new SetupPlan(engine)){ Owner = Application.Current.MainWindow };
-        close.ShowDialog();
+        Window setupWindow = new SetupWindow(new SetupPlan(engine)){ Owner = Application.Current.MainWindow };
+        setupWindow.ShowDialog();
     }
 
     // ---------- tech ----------
@@ -503,7 +503,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             if (!Playing)
             {
                 // The detail view is refreshed only on pause, not on every frame during playback.
-                UpdateDetail2();
+                RefreshDetail();
             }
         }
         else if (cmd == AppText.MarkedMessage())

@@ -31,7 +31,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             if (scene != null) scene.IsCurrent = true;
             ReloadCues();
             // While playing, the detail pane is not rebuilt on every scene change.
-            if (!Playing) UpdateDetail2();
+            if (!Playing) RefreshDetail();
         }
         // The current cue is the last one whose frame is at or before the playhead. With no such
         // cue, none is marked current.
@@ -322,14 +322,13 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     }
     public bool Busy
     {
-        get => isBusy2;
-        private set => isBusy2 = value;
+        get => isBusy;
+        private set => isBusy = value;
     }
-    private void RefreshDetail() => UpdateDetail2();
     public Op? SideConflict
     {
-        get => pendingOp;
-        private set => pendingOp = value;
+        get => sideConflict;
+        private set => sideConflict = value;
     }
     private void ReloadScenes()
     {
@@ -387,7 +386,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                        ?? Scenes.FirstOrDefault();
         if (CurrentScene != null) CurrentScene.IsCurrent = true;
         ReloadCues();
-        UpdateDetail2();
+        RefreshDetail();
         PushPlanRoot();
         PushSceneList();
         ReloadLog();
@@ -426,7 +425,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         foreach (var item in Store.Cues.Where(x => x.Start >= st - 1e-3 && x.Start < en - 1e-3))
             Cues.Add(new CueItem { Index = item.Index, Frame = Math.Max(CurrentScene.FromFrame, currentPlan.FrameOf(item.Start)), Text = item.Text });
     }
-    private void UpdateDetail2()
+    private void RefreshDetail()
     {
         if (Store == null || currentPlan == null || CurrentScene == null ||
             currentPlan.FindScene(CurrentScene.Id) is not { } s) { Detail = null; return; }

@@ -105,8 +105,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     private void RunRenderFull() => RenderFull();
 
-    private void ShowExportsTab2() => TabIndex = 5;
-
     private bool CanExecuteUndo() => CanUndo;
 
     private bool CanExecuteRedo() => CanRedo;

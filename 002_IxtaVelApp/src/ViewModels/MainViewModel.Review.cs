@@ -143,7 +143,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         PendingRegion = region;
         if (Comparing is not null && CurrentScene is not null) JumpScene(CurrentScene);
         // Opens the notes panel and takes the marked part of the picture as the note's image.
-        return SendFilesSnoozeAsync(region);
+        return CaptureNoteImageAsync(region);
     }
 
     private JsonObject BuildNoteJson()

@@ -114,7 +114,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         await Claude.LoginAsync();
     }
 
-    public async Task SendFilesSnoozeAsync(NoteRegion region)
+    public async Task CaptureNoteImageAsync(NoteRegion region)
     {
         PendingRegion = region;
         PanelOpen = true;

@@ -62,10 +62,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     [ObservableProperty]
     private string statusLine;
-    private bool isBusy;
+    private bool hubTooNew;
     [ObservableProperty]
     private bool hasChanges;
-    private bool isLoaded;
+    private bool isJoinDialogOpen;
     [ObservableProperty]
     private bool isRendering;
     private UpdateInfo updateInfo;
@@ -94,8 +94,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private (double, double, double, double, double) cropRect;
     private bool isDragging;
     private bool isZoomed;
-    private bool isBusy2;
-    private Op pendingOp;
+    private bool isBusy;
+    private Op sideConflict;
     /// <summary>
     /// Measured in the same units as the drag coordinates it is compared with.
     /// </summary>
