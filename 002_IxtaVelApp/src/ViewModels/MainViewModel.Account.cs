@@ -386,8 +386,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public ObservableCollection<SceneItem>   Scenes         => sceneItems;
     public ObservableCollection<CueItem>     Cues           => cueItems;
     public ObservableCollection<NoteItem>    Notes          => noteItems;
-    public ObservableCollection<LogItem>     Log_           => logEntries;
-    public ObservableCollection<ProposalItem> Proposals_    => proposalItems;
+    public ObservableCollection<LogItem>     LogEntries     => logEntries;
+    public ObservableCollection<ProposalItem> ProposalItems => proposalItems;
     public ObservableCollection<InboxRow>    InboxRows      => inboxItems;
     public ObservableCollection<ExportRow>   Exports        => exportItems;
 

@@ -435,10 +435,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (Store == null) return;
         var batches = Store.Batches();
-        Log_.Clear();
+        LogEntries.Clear();
         // Batches are shown newest first, capped at the 200 most recent.
         foreach (var b in batches.AsEnumerable().Reverse().Take(200))
-            Log_.Add(new LogItem(b.Rev, b.Text, b.Ts.ToLocalTime().ToString(StringTable.gA()),
+            LogEntries.Add(new LogItem(b.Rev, b.Text, b.Ts.ToLocalTime().ToString(StringTable.gA()),
                 string.Join(StringTable.en(), b.Scenes), b.Actor == StringTable.Fk() ? StringTable.Fk() : null));
         CanUndo = Store.CanUndo;
         CanRedo = Store.CanRedo;

@@ -23,7 +23,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void RefreshProposals()
     {
         if (Store is null) return;
-        Proposals_.Clear();
+        ProposalItems.Clear();
         // Every flag is cleared before relisting, so a scene whose proposals were all accepted or
         // rejected loses its marker.
         foreach (var s in Scenes) s.HasProposal = false;
@@ -35,7 +35,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // to one entry, and FirstScene is the first scene in op order.
             var ids = pr.Ops.Select(o => o.SceneId).Where(id => id is not null).Distinct().ToList();
             foreach (var s in Scenes.Where(sc => ids.Contains(sc.Id))) s.HasProposal = true;
-            Proposals_.Add(new()
+            ProposalItems.Add(new()
             {
                 Id = pr.Id, Why = pr.Why,
                 Meta = $"{pr.Ops.Count}{Strings.ProposalOpsSuffix}{(ids.Count > 0 ? Strings.ProposalScenesPrefix + string.Join(Strings.ListSeparator, ids) : "")}{Strings.ProposalBaseRev}{pr.BaseRev}",
@@ -47,7 +47,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         OnPropertyChanged(nameof(PendingCount));
     }
 
-    public int PendingCount => Proposals_.Count;
+    public int PendingCount => ProposalItems.Count;
 
     private void RefreshInbox()
     {
@@ -79,9 +79,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void UpdateNextStep()
     {
         if (Store is null) return;
-        if (Proposals_.Count > 0)
+        if (ProposalItems.Count > 0)
         {
-            SetNextStep(Strings.ProposalWaiting(Proposals_.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowSceneTab);
+            SetNextStep(Strings.ProposalWaiting(ProposalItems.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowSceneTab);
             return;
         }
         if (OpenInboxCount > 0)
