@@ -145,17 +145,17 @@ public sealed partial class SceneDetail : ObservableObject
         var imageList = new List<Choice>();
         imageList.AddRange(choices.Images.Select(k => new Choice(k, k)));
         images = imageList;
-        var bk = content?["Scene"] as JsonObject;
+        var backgroundNode = content?["Scene"] as JsonObject;
         // A background matches only when its key equals Path and caption joined by the separator
         // from AppText; with no Scene node nothing is selected.
-        background = bk == null ? null : Backgrounds.FirstOrDefault(k =>
-            k.Key == PlanDoc.Str(bk, "Path") + AppText.fc() + PlanDoc.Str(bk, "caption"));
+        background = backgroundNode == null ? null : Backgrounds.FirstOrDefault(k =>
+            k.Key == PlanDoc.Str(backgroundNode, "Path") + AppText.fc() + PlanDoc.Str(backgroundNode, "caption"));
         // The image choice is only looked up when there is no Scene node, and it is matched on the
         // last segment of the public path.
-        if (bk == null)
-            image = PlanDoc.Str(content, "ImageInPublicPath") is { } bp
+        if (backgroundNode == null)
+            image = PlanDoc.Str(content, "ImageInPublicPath") is { } publicPath
                 ? Images.FirstOrDefault(k =>
-                    k.Key == bp.Split('/')[^1])
+                    k.Key == publicPath.Split('/')[^1])
                 : null;
         effect = EffectChoices.FirstOrDefault(k => k.Key == PlanDoc.Str(content, "EffectInDefaultPath"));
         graphic = GraphicChoices.FirstOrDefault(k => k.Key == PlanDoc.Str(content?["GraphicKind"], "ActionName"));
@@ -163,14 +163,14 @@ public sealed partial class SceneDetail : ObservableObject
         var n = 0;
         foreach (var t in (scene["TagList"] as JsonArray ?? new()).OfType<JsonObject>())
         {
-            var cid = PlanDoc.Num(t, "StartTime", 0);
+            var tagStart = PlanDoc.Num(t, "StartTime", 0);
             // A tag is tied to the last cue in this scene starting no later than 0.06 seconds
             // after the tag's start time; a tag without a CueIDList is shown with no cue at all.
-            var cue = t["CueIDList"] == null ? null : here.LastOrDefault(k => k.Start <= cid + 0.06);
-            var kind2 = PlanDoc.Str(t[AppText.hK()], "TagHTMLType") ?? "";
+            var cue = t["CueIDList"] == null ? null : here.LastOrDefault(k => k.Start <= tagStart + 0.06);
+            var tagType = PlanDoc.Str(t[AppText.hK()], "TagHTMLType") ?? "";
             var row = new TagEdit(this, n++, PlanDoc.Str(t, "Code") ?? "",
                 t["autoRemoved"] != null,
-                kind2, kind2.StartsWith("clser-", StringComparison.Ordinal),
+                tagType, tagType.StartsWith("clser-", StringComparison.Ordinal),
                 CueChoices,
                 cue == null ? null : CueChoices.FirstOrDefault(k => k.Key == cue.Index.ToString()));
             row.Ready();
@@ -178,14 +178,14 @@ public sealed partial class SceneDetail : ObservableObject
         }
 
         var graphicNode = scene["GraphicContent"] as JsonObject;
-        var img = PlanDoc.Str(graphicNode, "ImageInPublicPath");
-        var img1 = img?.Split('/')[^1];
+        var imagePath = PlanDoc.Str(graphicNode, "ImageInPublicPath");
+        var imageFile = imagePath?.Split('/')[^1];
         // A picked file name starting with "og_" (any case) has its first three characters dropped
         // before looking up poses of the same action. Example: "og_wave.png" is looked up as
         // "wave.png", since the slice starts at index 3.
-        var pickedName = img1 != null && img1.StartsWith("og_", StringComparison.OrdinalIgnoreCase)
-            ? img1[3..]
-            : img1;
+        var pickedName = imageFile != null && imageFile.StartsWith("og_", StringComparison.OrdinalIgnoreCase)
+            ? imageFile[3..]
+            : imageFile;
         foreach (var k in choices.SameAction(pickedName))
         {
             MascotPictures.Add(new MascotChoice(
@@ -195,7 +195,7 @@ public sealed partial class SceneDetail : ObservableObject
                 k.File.Equals(pickedName, StringComparison.OrdinalIgnoreCase)));
         }
 
-        hasMascotPicture = img1 != null;
+        hasMascotPicture = imageFile != null;
         // With no mascot picture the label is "-"; otherwise it depends on whether more than one
         // pose of the same action was found.
         currentAction = !HasMascotPicture
@@ -268,10 +268,10 @@ public sealed partial class SceneDetail : ObservableObject
         foreach (var raw in (scene["TextOverlayList"] as JsonArray ?? new()).OfType<JsonObject>())
         {
             var i = n++;
-            var kind2 = PlanDoc.Str(raw, "OverlayType") ?? "";
+            var overlayType = PlanDoc.Str(raw, "OverlayType") ?? "";
             Fx.Add(new LineEdit(() => Do(Op.Of("FxAct", new { SceneId, I = i })))
             {
-                Text = $"{kind2}, {choices.FindFx(kind2)?.Name}, {MainViewModel.TimeOf(plan.FrameOf(PlanDoc.Num(raw, "StartTime", 0)))}"
+                Text = $"{overlayType}, {choices.FindFx(overlayType)?.Name}, {MainViewModel.TimeOf(plan.FrameOf(PlanDoc.Num(raw, "StartTime", 0)))}"
             });
         }
 
@@ -389,7 +389,7 @@ public sealed partial class SceneDetail : ObservableObject
 
     private void RebuildCastActs()
     {
-        var old = castNodes.FirstOrDefault(k => PlanDoc.Str(k, "Character") == SelectedCast?.Key);
+        var selectedNode = castNodes.FirstOrDefault(k => PlanDoc.Str(k, "Character") == SelectedCast?.Key);
         // Remember the flag and clear it while rebuilding, so setting Presence below only shows
         // the cast member's current presence and does not send an edit; the flag is then restored
         // to what it was, which keeps it false during the constructor's own call.
@@ -397,11 +397,11 @@ public sealed partial class SceneDetail : ObservableObject
         ready = false;
         var rows = new List<LineEdit>();
         var i = 0;
-        foreach (var raw in (old?["Acts"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+        foreach (var raw in (selectedNode?["Acts"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
         {
             var j = i++;
-            // SelectedCast is not null here: a selected cast member is needed for old to be found
-            // and for this loop to have any rows.
+            // SelectedCast is not null here: a selected cast member is needed for selectedNode to be
+            // found and for this loop to have any rows.
             var castKey = SelectedCast.Key;
             var name = allActs.FirstOrDefault(k => k.Code == PlanDoc.Str(raw, "ActionName"))?.Name
                        ?? PlanDoc.Str(raw, "ActionName");
@@ -414,19 +414,19 @@ public sealed partial class SceneDetail : ObservableObject
         CastActs = rows;
         // A cast member cannot target itself, so every cast node except the selected one is
         // offered as a target.
-        ActTargets = castNodes.Where(k => !ReferenceEquals(k, old))
+        ActTargets = castNodes.Where(k => !ReferenceEquals(k, selectedNode))
             .Select(k => new Choice(PlanDoc.Str(k, "Character")!, "→ " + PlanDoc.Str(k, "Character"))).ToList();
         // The target is cleared on each rebuild so a target picked for one cast member is not
         // carried over to another.
         NewActTarget = null;
-        var tag = PlanDoc.Str(old, "TypeTag");
+        var tag = PlanDoc.Str(selectedNode, "TypeTag");
         // These cast types count as visible; together with whether the node has a Location or
         // Locations, they choose one of the four presence keys.
         var visible = tag == "clser-live2d"
                       || tag == "clser-spine"
                       || tag == "clser-taking"
                       || tag == "clser-react-seat";
-        var canMove = (old?["Location"] != null || old?["Locations"] != null);
+        var canMove = (selectedNode?["Location"] != null || selectedNode?["Locations"] != null);
         Presence = PresenceChoices.FirstOrDefault(k => k.Key ==
             (visible && canMove ? AppText.iZ() : visible ? AppText.iP() : canMove ? AppText.iy() : AppText.ix()));
         ready = shownBefore;
@@ -537,21 +537,21 @@ public sealed partial class SceneDetail : ObservableObject
     {
         if (k == null || SelectedCast == null || NewCastActCue == null) return;
         // Cue choice keys are built from cue indexes, so they always parse as integers.
-        var time = int.Parse(NewCastActCue.Key);
+        var cueIndex = int.Parse(NewCastActCue.Key);
         var target = NewActTarget?.Key;
         // Only acts with this prop kind send a prop, with NO_PROP when none is picked; the target
         // is added only when one is chosen.
         if (k.Prop == "UO_DAO")
         {
             Do(target == null
-                ? Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = time, k.Code, Prop = NewActProp?.Key ?? "NO_PROP" })
-                : Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = time, k.Code, Prop = NewActProp?.Key ?? "NO_PROP", Target = target }));
+                ? Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = cueIndex, k.Code, Prop = NewActProp?.Key ?? "NO_PROP" })
+                : Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = cueIndex, k.Code, Prop = NewActProp?.Key ?? "NO_PROP", Target = target }));
             return;
         }
 
         Do(target == null
-            ? Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = time, k.Code })
-            : Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = time, k.Code, Target = target }));
+            ? Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = cueIndex, k.Code })
+            : Op.Of("CastAct", new { SceneId, Cast = SelectedCast.Key, I = cueIndex, k.Code, Target = target }));
     }
 
     private void RefreshFxShown()
