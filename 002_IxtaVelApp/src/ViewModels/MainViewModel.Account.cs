@@ -24,13 +24,13 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public event Action<Channel, string, string, string>? RigEditorWanted
     {
-        add => channelSwitchHandler += value;
-        remove => channelSwitchHandler -= value;
+        add => rigEditorHandlers += value;
+        remove => rigEditorHandlers -= value;
     }
 
     public void OpenRigEditor(Channel channel, string file, string sha1, string src)
     {
-        channelSwitchHandler?.Invoke(channel, file, sha1, src);
+        rigEditorHandlers?.Invoke(channel, file, sha1, src);
     }
 
     public void UseChannel(Channel channel)
@@ -355,12 +355,12 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public bool ReportIdle => !ReportSending;
 
-    public bool HasReportFile => lastError != null && File.Exists(lastError);
+    public bool HasReportFile => reportFile != null && File.Exists(reportFile);
 
     [RelayCommand]
     private void RevealReportFile()
     {
-        string? path = lastError;
+        string? path = reportFile;
         if (path != null)
         {
             FileShow.Reveal(path);
@@ -423,8 +423,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public Action<JsonObject>? PostToPlayer
     {
-        get => onJsonReceived;
-        set => onJsonReceived = value;
+        get => postToPlayer;
+        set => postToPlayer = value;
     }
 
     public Func<NoteRegion, string, Task<bool>>? CaptureCrop
@@ -441,14 +441,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public bool PlayerLoaded
     {
-        get => isRefreshing;
-        private set => isRefreshing = value;
+        get => playerLoaded;
+        private set => playerLoaded = value;
     }
 
     public (double L, double T, double W, double H, double Native) PlayerRect
     {
-        get => cropRect;
-        private set => cropRect = value;
+        get => playerRect;
+        private set => playerRect = value;
     }
 
     private void SendToPlayer(string cmd, JsonObject? extra = null)
@@ -511,7 +511,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // Each marked frame is recorded, and it also completes any pending mark waiter. Later
             // marks are still recorded after the waiter is done.
             markedFrames.Add((int)PlanDoc.Num(m, AppText.MarkedFrameKey(), 0));
-            exitCodeSource?.TrySetResult((int)PlanDoc.Num(m, AppText.MarkedFrameKey(), 0));
+            markedFrameSource?.TrySetResult((int)PlanDoc.Num(m, AppText.MarkedFrameKey(), 0));
         }
         else if (cmd == AppText.RectMessage())
         {

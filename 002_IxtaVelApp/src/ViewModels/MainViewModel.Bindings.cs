@@ -13,138 +13,138 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 {
     public string NextButton
     {
-        get => searchText;
+        get => nextButton;
         set
         {
             // The equality guard means an unchanged value raises no change events. The same
             // pattern is used by every setter below.
-            if (!Equals(searchText, value)) { OnPropertyChanging(); searchText = value; OnPropertyChanged(); } }
+            if (!Equals(nextButton, value)) { OnPropertyChanging(); nextButton = value; OnPropertyChanged(); } }
     }
 
     public string NextLevel
     {
-        get => startLabel;
+        get => nextLevel;
         set
         {
-            if (!Equals(startLabel, value)) { OnPropertyChanging(); startLabel = value; OnPropertyChanged(); } }
+            if (!Equals(nextLevel, value)) { OnPropertyChanging(); nextLevel = value; OnPropertyChanged(); } }
     }
 
     public NoteRegion? PendingRegion
     {
-        get => selectedNoteRegion;
+        get => pendingRegion;
         set
         {
             // PendingRailVisible is derived from the selected region, so its changing and changed
             // events are raised alongside this property's. Otherwise the rail's visibility binding
             // would go stale.
-            if (!Equals(selectedNoteRegion, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(PendingRailVisible)); selectedNoteRegion = value; OnPropertyChanged(); OnPropertyChanged(nameof(PendingRailVisible)); OnPropertyChanged(nameof(ComposerWhere)); } }
+            if (!Equals(pendingRegion, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(PendingRailVisible)); pendingRegion = value; OnPropertyChanged(); OnPropertyChanged(nameof(PendingRailVisible)); OnPropertyChanged(nameof(ComposerWhere)); } }
     }
 
     public string? PendingImage
     {
-        get => noteText;
+        get => pendingImage;
         set
         {
-            if (!Equals(noteText, value)) { OnPropertyChanging(); noteText = value; OnPropertyChanged(); } }
+            if (!Equals(pendingImage, value)) { OnPropertyChanging(); pendingImage = value; OnPropertyChanged(); } }
     }
 
     public string ComposerText
     {
-        get => stepLabel;
+        get => composerText;
         set
         {
-            if (!Equals(stepLabel, value)) { OnPropertyChanging(); stepLabel = value; OnPropertyChanged(); } }
+            if (!Equals(composerText, value)) { OnPropertyChanging(); composerText = value; OnPropertyChanged(); } }
     }
 
     public string ClaudeLight
     {
-        get => fallbackText;
+        get => claudeLight;
         set
         {
-            if (!Equals(fallbackText, value)) { OnPropertyChanging(); fallbackText = value; OnPropertyChanged(); } }
+            if (!Equals(claudeLight, value)) { OnPropertyChanging(); claudeLight = value; OnPropertyChanged(); } }
     }
 
     public string ClaudeLevel
     {
-        get => promptText;
+        get => claudeLevel;
         set
         {
-            if (!Equals(promptText, value)) { OnPropertyChanging(); promptText = value; OnPropertyChanged(); } }
+            if (!Equals(claudeLevel, value)) { OnPropertyChanging(); claudeLevel = value; OnPropertyChanged(); } }
     }
 
     public ProposalItem? Comparing
     {
-        get => selectedProposal;
+        get => comparedProposal;
         set
         {
-            if (!Equals(selectedProposal, value)) { OnPropertyChanging(); selectedProposal = value; OnPropertyChanged(); } }
+            if (!Equals(comparedProposal, value)) { OnPropertyChanging(); comparedProposal = value; OnPropertyChanged(); } }
     }
 
     public int ChangedCount
     {
-        get => renderChangeCount;
+        get => changedCount;
         set
         {
             // The cached args 120 belong to a property that depends on this count, so both get
             // notified. TotalCount must raise the same pair so the dependent value stays in step.
-            if (!Equals(renderChangeCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); renderChangeCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
+            if (!Equals(changedCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); changedCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
     public int TotalCount
     {
-        get => renderPendingCount;
+        get => totalCount;
         set
         {
             // This mirrors ChangedCount. Both counts feed the property behind args 120.
-            if (!Equals(renderPendingCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); renderPendingCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
+            if (!Equals(totalCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); totalCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
     public bool JobRunning
     {
-        get => isComposerOpen;
+        get => jobRunning;
         set
         {
-            if (!Equals(isComposerOpen, value)) { OnPropertyChanging(); isComposerOpen = value; OnPropertyChanged(); } }
+            if (!Equals(jobRunning, value)) { OnPropertyChanging(); jobRunning = value; OnPropertyChanged(); } }
     }
 
     public double JobFraction
     {
-        get => zoomLevel;
+        get => jobFraction;
         set
         {
-            if (!Equals(zoomLevel, value)) { OnPropertyChanging(); zoomLevel = value; OnPropertyChanged(); } }
+            if (!Equals(jobFraction, value)) { OnPropertyChanging(); jobFraction = value; OnPropertyChanged(); } }
     }
 
     public string JobText
     {
-        get => noteLabel;
+        get => jobText;
         set
         {
-            if (!Equals(noteLabel, value)) { OnPropertyChanging(); noteLabel = value; OnPropertyChanged(); } }
+            if (!Equals(jobText, value)) { OnPropertyChanging(); jobText = value; OnPropertyChanged(); } }
     }
 
     public string JobTitle
     {
-        get => proposalLabel;
+        get => jobTitle;
         set
         {
-            if (!Equals(proposalLabel, value)) { OnPropertyChanging(); proposalLabel = value; OnPropertyChanged(); } }
+            if (!Equals(jobTitle, value)) { OnPropertyChanging(); jobTitle = value; OnPropertyChanged(); } }
     }
 
     public string JobStepText
     {
-        get => exportLabel;
+        get => jobStepText;
         set
         {
-            if (!Equals(exportLabel, value)) { OnPropertyChanging(); exportLabel = value; OnPropertyChanged(); } }
+            if (!Equals(jobStepText, value)) { OnPropertyChanging(); jobStepText = value; OnPropertyChanged(); } }
     }
 
     public string JobPreview
     {
-        get => aiPrompt;
+        get => jobPreview;
         set
         {
-            if (!Equals(aiPrompt, value)) { OnPropertyChanging(); aiPrompt = value; OnPropertyChanged(); } }
+            if (!Equals(jobPreview, value)) { OnPropertyChanging(); jobPreview = value; OnPropertyChanged(); } }
     }
 
     public bool JobPaused
@@ -159,50 +159,50 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public string LastVideo
     {
-        get => jobName;
+        get => lastVideo;
         set
         {
-            if (!Equals(jobName, value)) { OnPropertyChanging(); jobName = value; OnPropertyChanged(); } }
+            if (!Equals(lastVideo, value)) { OnPropertyChanging(); lastVideo = value; OnPropertyChanged(); } }
     }
 
     public string QueueLight
     {
-        get => hintText;
+        get => queueLight;
         set
         {
-            if (!Equals(hintText, value)) { OnPropertyChanging(); hintText = value; OnPropertyChanged(); } }
+            if (!Equals(queueLight, value)) { OnPropertyChanging(); queueLight = value; OnPropertyChanged(); } }
     }
 
     public string QueueLevel
     {
-        get => pathLabel;
+        get => queueLevel;
         set
         {
-            if (!Equals(pathLabel, value)) { OnPropertyChanging(); pathLabel = value; OnPropertyChanged(); } }
+            if (!Equals(queueLevel, value)) { OnPropertyChanging(); queueLevel = value; OnPropertyChanged(); } }
     }
 
     public string LastResult
     {
-        get => outputPath;
+        get => lastResult;
         set
         {
-            if (!Equals(outputPath, value)) { OnPropertyChanging(); outputPath = value; OnPropertyChanged(); } }
+            if (!Equals(lastResult, value)) { OnPropertyChanging(); lastResult = value; OnPropertyChanged(); } }
     }
 
     public string QcText
     {
-        get => inputPath;
+        get => qcText;
         set
         {
-            if (!Equals(inputPath, value)) { OnPropertyChanging(); inputPath = value; OnPropertyChanged(); } }
+            if (!Equals(qcText, value)) { OnPropertyChanging(); qcText = value; OnPropertyChanged(); } }
     }
 
     public string QcLevel
     {
-        get => statusLabel;
+        get => qcLevel;
         set
         {
-            if (!Equals(statusLabel, value)) { OnPropertyChanging(); statusLabel = value; OnPropertyChanged(); } }
+            if (!Equals(qcLevel, value)) { OnPropertyChanging(); qcLevel = value; OnPropertyChanged(); } }
     }
 
     /// <summary>FFmpeg 경로 — 바뀌면 설정에 저장한다(빈 값은 null 로 저장).</summary>
@@ -251,15 +251,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     partial void OnPanelOpenChanged(bool value)
     {
-        // Panel choices made while a drag is in progress are not forwarded to Layout.
-        if (!isDragging)
+        // Panel changes made by the layout default are not forwarded to Layout.
+        if (!applyingPanelDefault)
             Layout.PanelChosen(value);
     }
 
     partial void OnEpisodeChanged(EpisodeInfo? episode)
     {
-        // Opening is ignored while zoomed or when no episode is given.
-        if (isZoomed || episode is null)
+        // Opening is ignored while an episode is being selected in code or when no episode is given.
+        if (selectingEpisode || episode is null)
             return;
         // Without a plan file the episode cannot be opened directly. Its folder name goes to Steps
         // instead, and the view switches to tab 0.

@@ -125,9 +125,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public void LoadEpisodes()
     {
         string? root = Episode?.Root ?? Store?.Paths.Root ?? steps?.CurrentRoot;
-        // isZoomed is held true while Episode is changed programmatically, and the finally block
-        // always resets it, even on an early return.
-        isZoomed = true;
+        // selectingEpisode is held true while Episode is changed programmatically, and the finally
+        // block always resets it, even on an early return.
+        selectingEpisode = true;
         try
         {
             EpisodeList.Clear();
@@ -148,7 +148,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
         finally
         {
-            isZoomed = false;
+            selectingEpisode = false;
         }
     }
     /// <summary>plan.json のまだ無いエピソードを一覧に入れて選ぶ。</summary>
@@ -160,9 +160,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             (Store?.Paths.Root.Equals(root, StringComparison.OrdinalIgnoreCase) ?? false)) return;
         var found = EpisodeList.FirstOrDefault(e => e.Root.Equals(root, StringComparison.OrdinalIgnoreCase));
         if (found == null) EpisodeList.Insert(0, found = new EpisodeInfo(root, SelviVan.Store.EpisodeTitle.Of(root), 0, DateTime.Now));
-        isZoomed = true;
+        selectingEpisode = true;
         Episode = found;
-        isZoomed = false;
+        selectingEpisode = false;
     }
     /// <summary>エピソードを開く。</summary>
     public void Open(string root)
@@ -199,8 +199,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // It is null when no source plan file exists.
             basePlan = Store.Source?.Plan != null && File.Exists(Store.Source.Plan)
                 ? PlanDoc.Load(Store.Source.Plan) : null;
-            selectedPlanPath = null;
-            isZoomed = true;
+            engineKey = null;
+            selectingEpisode = true;
             Episode = EpisodeList.FirstOrDefault(IsStorePathsEpisode);
             if (Episode == null)
             {
@@ -210,7 +210,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 Episode = EpisodeList.FirstOrDefault(IsStoreRootEpisode)
                           ?? new EpisodeInfo(Store.Paths.Root, SelviVan.Store.EpisodeTitle.Of(Store.Paths.Root), Store.CurrentRev(), DateTime.Now);
             }
-            isZoomed = false;
+            selectingEpisode = false;
             // The step tracker is switched only when its root differs from the store root,
             // ignoring trailing backslashes and case.
             if (IsCustomer && steps != null && !string.Equals(steps.CurrentRoot?.TrimEnd('\\'), Store.Paths.Root.TrimEnd('\\'),
@@ -397,11 +397,11 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         RefreshRendersAsync();
         if (Scenes.Any(s => s.Thumb == null))
         {
-            // The status timer is restarted only when eight or fewer thumbnails are missing.
+            // The thumbnail timer is restarted only when eight or fewer thumbnails are missing.
             if (Scenes.Count(s => s.Thumb == null) <= 8)
             {
-                statusTimer.Stop();
-                statusTimer.Start();
+                thumbTimer.Stop();
+                thumbTimer.Start();
             }
         }
         OnPropertyChanged(StringTable.ac());

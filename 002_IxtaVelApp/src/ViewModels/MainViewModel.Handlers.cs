@@ -21,10 +21,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         RefreshIfChanged();
     }
 
-    private void OnSaveTick(object? sender, EventArgs e)
+    private void OnThumbTick(object? sender, EventArgs e)
     {
         // Stopped before queueing so each quiet period queues a single scene render.
-        statusTimer.Stop();
+        thumbTimer.Stop();
         EnqueueSceneRender();
     }
 

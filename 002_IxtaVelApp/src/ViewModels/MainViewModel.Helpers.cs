@@ -26,7 +26,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public async Task SeekAndWaitAsync(int frame)
     {
         var marked = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-        exitCodeSource = marked;
+        markedFrameSource = marked;
         Seek(frame);
         await Task.WhenAny(marked.Task, Task.Delay(TimeSpan.FromSeconds(5)));
     }

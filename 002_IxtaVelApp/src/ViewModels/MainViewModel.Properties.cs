@@ -223,10 +223,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public void OnPanelDefault(bool open)
     {
-        // isDragging is held true only while PanelOpen is assigned, so change handlers that read
-        // it can tell this default-driven change apart from a user action.
-        isDragging = true;
+        // applyingPanelDefault is held true only while PanelOpen is assigned, so change handlers that
+        // read it can tell this default-driven change apart from a user action.
+        applyingPanelDefault = true;
         PanelOpen = open;
-        isDragging = false;
+        applyingPanelDefault = false;
     }
 }

@@ -44,7 +44,7 @@ public sealed partial class MainViewModel
             var engine = EngineContext.Current;
             var episode = Store?.Paths.Root;
             var zip = await Task.Run(() => ErrorReport.Build(engine, episode, Path.Combine(engine.MachineDir, "reports")));
-            lastError = zip;
+            reportFile = zip;
             OnPropertyChanged(nameof(HasReportFile));
             await LicenseSession.Current.Client.ReportAsync(zip, ReportNote ?? "", cancelSource.Token);
             ReportNote = null;

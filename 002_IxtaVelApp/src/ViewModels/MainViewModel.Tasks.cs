@@ -162,10 +162,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         try
         {
             var render = new SceneRender(tools, RenderDir);
-            selectedPlanPath ??= await render.EngineKeyAsync(CancellationToken.None);
+            engineKey ??= await render.EngineKeyAsync(CancellationToken.None);
 
             var frames = await render.TotalFramesAsync(module, CancellationToken.None);
-            var key = selectedPlanPath;
+            var key = engineKey;
             var segments = await Task.Run(() => SceneRender.Segments(module, store.Paths, key, frames));   // 버벅이지 않도록
             // The store may have been swapped during the awaits; results for the old store are
             // discarded.

@@ -39,14 +39,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private RenderQueue renderQueue;
     private RenderWork renderWork;
     private PlanDoc currentPlan, basePlan;
-    private string selectedPlanPath;
+    private string engineKey;
     /// <summary>
     /// Batches rapid changes so OnDebounceTick runs only once input has paused for 300 ms, as long
     /// as each change restarts the timer.
     /// </summary>
     private readonly DispatcherTimer debounceTimer = new() { Interval = TimeSpan.FromMilliseconds(300) };
 
-    private TaskCompletionSource<int> exitCodeSource;
+    private TaskCompletionSource<int> markedFrameSource;
     private TaskCompletionSource<long> byteCountSource;
     private TaskCompletionSource<JsonObject> jsonResultSource;
     private readonly AppSettings appSettings;
@@ -58,7 +58,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private ClaudeViewModel claudeViewModel;
     private StepsViewModel steps;
     private Action channelChangedHandlers;
-    private Action<Channel, string, string, string> channelSwitchHandler;
+    private Action<Channel, string, string, string> rigEditorHandlers;
 
     [ObservableProperty]
     private string statusLine;
@@ -75,7 +75,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private double progressValue;
     [ObservableProperty]
     private string progressLabel;
-    private string lastError;
+    private string reportFile;
     [ObservableProperty]
     private int episodeIndex;
     [ObservableProperty]
@@ -86,43 +86,43 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private bool showSceneList;
     [ObservableProperty]
     private bool showCueList;
-    private Action<JsonObject> onJsonReceived;
+    private Action<JsonObject> postToPlayer;
     private Func<NoteRegion, string, Task<bool>> cropCapturer;
     private bool playerReady;
-    private bool isRefreshing;
+    private bool playerLoaded;
     private TaskCompletionSource playerLoadSource;
-    private (double, double, double, double, double) cropRect;
-    private bool isDragging;
-    private bool isZoomed;
+    private (double, double, double, double, double) playerRect;
+    private bool applyingPanelDefault;
+    private bool selectingEpisode;
     private bool isBusy;
     private Op sideConflict;
     /// <summary>
     /// Measured in the same units as the drag coordinates it is compared with.
     /// </summary>
     private const double snapDistance = 15d;
-    private string searchText;
+    private string nextButton;
     private Action nextAction;
-    private NoteRegion selectedNoteRegion;
-    private string noteText;
-    private ProposalItem selectedProposal;
-    private int renderChangeCount;
-    private int renderPendingCount;
-    private bool isComposerOpen;
-    private double zoomLevel;
-    private string aiPrompt;
+    private NoteRegion pendingRegion;
+    private string pendingImage;
+    private ProposalItem comparedProposal;
+    private int changedCount;
+    private int totalCount;
+    private bool jobRunning;
+    private double jobFraction;
+    private string jobPreview;
     private bool isJobPaused;
-    private string jobName;
+    private string lastVideo;
     private Action attentionHandler;
-    private string outputPath;
-    private string inputPath;
+    private string lastResult;
+    private string qcText;
     private string ffmpegPathValue;
     private bool openFolderAfterRender;
 
     /// <summary>
-    /// The status timer drives OnSaveTick every four seconds once started. The auto-refresh timer
+    /// The thumbnail timer drives OnThumbTick every four seconds once started. The auto-refresh timer
     /// is not subscribed to in the constructor.
     /// </summary>
-    private readonly DispatcherTimer statusTimer = new() { Interval = TimeSpan.FromSeconds(4) }, autoRefreshTimer = new() { Interval = TimeSpan.FromMinutes(5) };
+    private readonly DispatcherTimer thumbTimer = new() { Interval = TimeSpan.FromSeconds(4) }, autoRefreshTimer = new() { Interval = TimeSpan.FromMinutes(5) };
     private readonly List<int> markedFrames = new();
     private readonly ReferralViewModel referralViewModel = new();
 
@@ -165,16 +165,16 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private string modelVersion = StringTable.Fz();
     [ObservableProperty]
     private string claudeModel = StringTable.fA();
-    private string startLabel = StringTable.DK();
-    private string stepLabel = StringTable.DK();
-    private string fallbackText = StringTable.fa();
-    private string promptText = StringTable.DK();
-    private string noteLabel = StringTable.DK();
-    private string proposalLabel = StringTable.DK();
-    private string exportLabel = StringTable.DK();
-    private string hintText = StringTable.fB();
-    private string pathLabel = StringTable.DK();
-    private string statusLabel = StringTable.DK();
+    private string nextLevel = StringTable.DK();
+    private string composerText = StringTable.DK();
+    private string claudeLight = StringTable.fa();
+    private string claudeLevel = StringTable.DK();
+    private string jobText = StringTable.DK();
+    private string jobTitle = StringTable.DK();
+    private string jobStepText = StringTable.DK();
+    private string queueLight = StringTable.fB();
+    private string queueLevel = StringTable.DK();
+    private string qcLevel = StringTable.DK();
 
     public MainViewModel()
     {
@@ -191,7 +191,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         openFolderAfterRender = Settings.OpenFolderAfterRender;
         toastTimer.Tick += HideToast;
         debounceTimer.Tick += OnDebounceTick;
-        statusTimer.Tick += OnSaveTick;
+        thumbTimer.Tick += OnThumbTick;
         // These run after the timers are wired, so any toast or debounce triggered while loading
         // already has a handler.
         LoadEpisodes();
