@@ -224,7 +224,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The value is written to Settings.OpenFolderAfterRender and saved, before change
             // listeners run.
-            if (!Equals(openFolderAfterRender, value)) { OnPropertyChanging(); openFolderAfterRender = value; PurchaseLicense(value); OnPropertyChanged(); } }
+            if (!Equals(openFolderAfterRender, value)) { OnPropertyChanging(); openFolderAfterRender = value; SaveOpenFolderAfter(value); OnPropertyChanged(); } }
     }
 
     private void NotifyStatusPathChanged(string value)
@@ -325,7 +325,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     }
 
     /// <summary>OpenFolderAfter 설정 저장.</summary>
-    private void PurchaseLicense(bool value)
+    private void SaveOpenFolderAfter(bool value)
     {
         Settings.OpenFolderAfterRender = value;
         Settings.Save();
@@ -347,7 +347,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// The hand-written ones are created on first access and then cached in their backing field,
     /// so bindings always get the same instance.
     /// </summary>
-    public IAsyncRelayCommand SignOutCommand => signOutCommand ??= new AsyncRelayCommand(RunAsyncCheck);
+    public IAsyncRelayCommand SignOutCommand => signOutCommand ??= new AsyncRelayCommand(SignOutAsync);
 
     public IRelayCommand PickUserDirCommand => ChooseUserFolderCommand;
 
@@ -381,7 +381,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// Undo can run only when CanExecuteUndo allows it. The async command also stays disabled while
     /// a previous run is still executing.
     /// </summary>
-    public IAsyncRelayCommand UndoCommand => undoCommand ??= new AsyncRelayCommand(() => RunWithStore(ApplyPlanAsync), CanExecuteUndo);
+    public IAsyncRelayCommand UndoCommand => undoCommand ??= new AsyncRelayCommand(() => RunWithStore(UndoAsync), CanExecuteUndo);
 
-    public IAsyncRelayCommand RedoCommand => redoCommand ??= new AsyncRelayCommand(ShowOldestAsync, CanExecuteRedo);
+    public IAsyncRelayCommand RedoCommand => redoCommand ??= new AsyncRelayCommand(RunRedoAsync, CanExecuteRedo);
 }

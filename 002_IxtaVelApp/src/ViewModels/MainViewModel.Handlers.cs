@@ -39,7 +39,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         Start.UseWrittenCommand.Execute(null);
     }
 
-    private void OnEpisodeChanged(string previous, string current)
+    private void AfterClaudeStep(string step, string folder)
     {
         Steps.Refresh();
         Start.Recompute();
@@ -68,7 +68,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     // ----- правка плана -----
 
-    private async Task ApplyPlanAsync(PlanStore store)
+    private async Task UndoAsync(PlanStore store)
     {
         // The store call runs on the thread pool to keep the UI responsive; the await resumes on
         // the UI context before scenes reload.
@@ -77,7 +77,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         Say(global::Resources.StringTable.MN() + r.Text, false);
     }
 
-    private async Task ApplyPlanReportAsync(PlanStore store)
+    private async Task RedoAsync(PlanStore store)
     {
         var r = await Task.Run(() => store.Redo(global::Resources.StringTable.gc()));
         ReloadScenes();
@@ -94,7 +94,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     // ----- вспомогательные -----
 
-    private void ShowSceneTab()
+    private void ShowProposalsPanel()
     {
         TabIndex = 3;
         PanelOpen = true;

@@ -20,7 +20,7 @@ public sealed partial class MainViewModel
     public bool PendingRailVisible => PendingRegion is { W: > 0 };
 
     /// <summary>Signs the account out of the hub session and refreshes what depends on it.</summary>
-    private async Task RunAsyncCheck()
+    private async Task SignOutAsync()
     {
         try
         {

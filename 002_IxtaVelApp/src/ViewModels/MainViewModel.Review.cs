@@ -81,7 +81,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (Store is null) return;
         if (ProposalItems.Count > 0)
         {
-            SetNextStep(Strings.ProposalWaiting(ProposalItems.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowSceneTab);
+            SetNextStep(Strings.ProposalWaiting(ProposalItems.Count), Strings.CheckProposal, SelviVan.Text.NoticeLevels.Warn, ShowProposalsPanel);
             return;
         }
         if (OpenInboxCount > 0)
@@ -119,7 +119,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void ShowExportsTab() => TabIndex = 5;
 
     [RelayCommand]
-    private void ShowScenesTab() => TabIndex = 1;
+    private void ShowChannelsTab() => TabIndex = 1;
 
     public string SampleMascotNote => Strings.SampleMascot;
 

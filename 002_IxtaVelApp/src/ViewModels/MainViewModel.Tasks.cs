@@ -145,10 +145,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     }
 
     [RelayCommand]
-    private async Task ShowOldestAsync()
+    private async Task RunRedoAsync()
     {
         if (Store is null) return;
-        await RunWithStore(ApplyPlanReportAsync);
+        await RunWithStore(RedoAsync);
     }
 
     private async Task RefreshRendersAsync()

@@ -233,7 +233,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             DoneOf = ClaudeSteps.DoneOf,
             UseScript = OpenEpisode,
-            AfterStep = OnEpisodeChanged,
+            AfterStep = AfterClaudeStep,
         };
         claude.Ready += ClaudeBecameReady;
         return claude;
