@@ -158,7 +158,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The locked panel applies only to customers on tabs 3 and 5, and only when a license
             // is loaded without desk access.
-            if (EngineContext.Current.IsCustomer && (TabIndex == 3 || TabIndex == 5))
+            if (EngineContext.Current.IsCustomer && (TabIndex == AppTabs.Review || TabIndex == AppTabs.Export))
             {
                 LicenseInfo? license = LicenseSession.Current.Info;
                 return license != null && !license.HasDesk;
@@ -170,7 +170,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void StartTrial()
     {
-        TabIndex = 0;
+        TabIndex = AppTabs.Start;
         Start.TrialCommand.Execute(null);
     }
 
@@ -203,7 +203,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // purchase.
         if (tab == AppText.AccountTabKey())
         {
-            TabIndex = 7;
+            TabIndex = AppTabs.Settings;
             _ = CheckUpdateAsync();
             return;
         }
@@ -231,7 +231,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // instead.
         if (LicenseSession.Current.Info == null)
         {
-            TabIndex = 0;
+            TabIndex = AppTabs.Start;
             return;
         }
         AccountOpen = !AccountOpen;
@@ -371,7 +371,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void ShowRenderBlock()
     {
         LicenseSession session = LicenseSession.Current;
-        TabIndex    = 7;
+        TabIndex    = AppTabs.Settings;
         string? why = session.WhyNoRender();
         if (why != null)
         {
@@ -391,15 +391,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public ObservableCollection<InboxRow>    InboxRows      => inboxItems;
     public ObservableCollection<ExportRow>   Exports        => exportItems;
 
-    public bool IsReviewTab => TabIndex == 3;
+    public bool IsReviewTab => TabIndex == AppTabs.Review;
     public string Title => Episode?.Name ?? AppText.DefaultTitle();
     public bool HasEpisode => Episode != null;
     /// <summary>
     /// The no-episode message covers tabs 3 to 5, the tabs that need an open episode.
     /// </summary>
-    public bool ShowNoEpisode => !HasEpisode && TabIndex is >= 3 and <= 5;
+    public bool ShowNoEpisode => !HasEpisode && TabIndex is >= AppTabs.Review and <= AppTabs.Export;
 
-    public bool ShowNextStrip => HasEpisode && TabIndex != 0 && TabIndex != 6;
+    public bool ShowNextStrip => HasEpisode && TabIndex != AppTabs.Start && TabIndex != AppTabs.Referral;
 
     public string NoEpisodeText => IsCustomer
         ? AppText.NoEpisodeCustomer()
@@ -537,7 +537,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         else if (cmd == AppText.PanelMessage())
         {
             PanelOpen = true;
-            PanelTab = 1;
+            PanelTab = PanelTabs.Notes;
         }
         else if (cmd == AppText.ResultMessage())
         {

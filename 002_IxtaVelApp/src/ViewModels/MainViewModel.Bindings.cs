@@ -236,16 +236,16 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         // Playback may continue only in mode 3. Switching to any other mode pauses the player if
         // it is playing.
-        if (value != 3 && Playing)
+        if (value != AppTabs.Review && Playing)
             Pause();
         OnPropertyChanged(AppText.BJ());
         OnPropertyChanged(AppText.Bj());
         OnPropertyChanged(AppText.fn());
         // Start is recomputed only when entering mode 0. Modes 0 and 1 both need the voice catalog
         // loaded.
-        if (value == 0)
+        if (value == AppTabs.Start)
             Start.Recompute();
-        if (value is 0 or 1)
+        if (value is AppTabs.Start or AppTabs.Channels)
             Channels.Voice.EnsureCatalog();
     }
 
@@ -266,7 +266,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         if (!File.Exists(new PlanPaths(episode.Root).Plan))
         {
             Steps.UseEpisode(Path.GetFileName(episode.Root));
-            TabIndex = 0;
+            TabIndex = AppTabs.Start;
             return;
         }
         Open(episode.Root);

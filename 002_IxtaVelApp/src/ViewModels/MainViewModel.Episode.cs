@@ -117,7 +117,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (note == null) return;
         // The notes tab is selected before seeking.
-        TabIndex = 3;
+        TabIndex = AppTabs.Review;
         Seek(note.Frame);
     }
     private void SetToolMode() => SendToPlayer(StringTable.Gs(),
@@ -271,7 +271,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var store = Episodes.Import(planFile, planChecker, RenderDir, baseVideo);
             LoadEpisodes();
             Open(store.Paths.Root);
-            TabIndex = 3;
+            TabIndex = AppTabs.Review;
         }
         catch (Exception ex) when (ex is IOException or InvalidDataException or System.Text.Json.JsonException
             or InvalidOperationException)

@@ -96,9 +96,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     private void ShowProposalsPanel()
     {
-        TabIndex = 3;
+        TabIndex = AppTabs.Review;
         PanelOpen = true;
-        PanelTab = 3;
+        PanelTab = PanelTabs.Proposals;
     }
 
     private void RunRenderChanged() => RenderChanged();

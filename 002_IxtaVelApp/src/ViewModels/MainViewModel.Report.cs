@@ -10,7 +10,7 @@ public sealed partial class MainViewModel
     public bool CanSendReport => !ReportSending;
 
     /// <summary>The tabs that edit the open episode: review, agent and export.</summary>
-    public bool IsEditorTab => TabIndex is >= 3 and <= 5;
+    public bool IsEditorTab => TabIndex is >= AppTabs.Review and <= AppTabs.Export;
 
     public string EpisodeDuration => HasEpisode ? TimeOf(TotalFrames) : "";
 

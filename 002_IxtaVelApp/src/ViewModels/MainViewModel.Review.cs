@@ -116,10 +116,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [RelayCommand] private void RunNextStep() => nextAction?.Invoke();
 
     [RelayCommand]
-    private void ShowExportsTab() => TabIndex = 5;
+    private void ShowExportsTab() => TabIndex = AppTabs.Export;
 
     [RelayCommand]
-    private void ShowChannelsTab() => TabIndex = 1;
+    private void ShowChannelsTab() => TabIndex = AppTabs.Channels;
 
     public string SampleMascotNote => Strings.SampleMascot;
 
@@ -223,7 +223,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void OpenPanel()
     {
         PanelOpen = true;
-        PanelTab  = 1;
+        PanelTab  = PanelTabs.Notes;
     }
 
     [RelayCommand]

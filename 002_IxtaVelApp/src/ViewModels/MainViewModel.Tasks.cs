@@ -118,7 +118,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         PendingRegion = region;
         PanelOpen = true;
-        PanelTab = 1;
+        PanelTab = PanelTabs.Notes;
         PendingImage = null;
         // The panel is opened and the old image cleared even when capture is not possible.
         if (Store is null || CaptureCrop is null) return;

@@ -131,17 +131,17 @@ public sealed partial class StartViewModel : ObservableObject
         {
             case HubAction.NewCode or HubAction.SignIn:
                 LicenseSession.Current.ApplyHubError(ex);
-                main.TabIndex = 0;
+                main.TabIndex = AppTabs.Start;
                 break;
             case HubAction.TrialOrBuy:
-                main.TabIndex = 0;
+                main.TabIndex = AppTabs.Start;
                 // Renewal returns early so the plan step and title set here are kept and Recompute
                 // is skipped.
                 Started = true; Step = StartStep.Goi; PlanTitle = msg;
                 return;
             case HubAction.BuyBigger or HubAction.Support:
                 // Purchase errors and problem reports both lead to tab 7.
-                main.TabIndex = 7;
+                main.TabIndex = AppTabs.Settings;
                 break;
             case HubAction.UploadMp3:
                 VoiceQuotaOut = true;
@@ -162,7 +162,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void CustomMascot() => main.TabIndex = 1;
+    private void CustomMascot() => main.TabIndex = AppTabs.Channels;
 
     private string EpisodeFor(string title)
     {
@@ -565,7 +565,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void ReportProblem() => main.TabIndex = 7;
+    private void ReportProblem() => main.TabIndex = AppTabs.Settings;
 
     public bool HasScript
     {

@@ -205,7 +205,7 @@ public sealed partial class StartViewModel : ObservableObject
                 LoginCode = AppText.DK();
             ShowMessage(FriendlyErrors.Explain(ex), true);
             if (ex.Action == HubAction.SignIn)
-                main.TabIndex = 7;
+                main.TabIndex = AppTabs.Settings;
         }
     }
 

@@ -93,8 +93,8 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // The section is set before the tab so the channels page opens already on the voice
         // section when the tab switches.
-        main.Channels.Section = 1;
-        main.TabIndex = 1;
+        main.Channels.Section = ChannelsViewModel.VoiceSection;
+        main.TabIndex = AppTabs.Channels;
         main.Channels.Voice.SuggestTopic(Topic);
     }
 

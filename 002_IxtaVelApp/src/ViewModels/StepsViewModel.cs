@@ -272,7 +272,7 @@ public sealed partial class StepsViewModel : ObservableObject
         if (!_main.Start.ClaudeOk)
         {
             _main.Say(Strings.StepsClaudeFirst);
-            _main.TabIndex = 0;
+            _main.TabIndex = AppTabs.Start;
             return;
         }
 
@@ -573,7 +573,7 @@ public sealed partial class StepsViewModel : ObservableObject
         // The plan is opened only if its file exists. The plan tab is shown either way.
         if (root is not null && File.Exists(new PlanPaths(root).Plan))
             _main.Open(root);
-        _main.TabIndex = 3;
+        _main.TabIndex = AppTabs.Review;
     }
 
     [RelayCommand]
