@@ -85,8 +85,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         get => changedCount;
         set
         {
-            // The cached args 120 belong to a property that depends on this count, so both get
-            // notified. TotalCount must raise the same pair so the dependent value stays in step.
+            // RenderChangedText depends on this count, so both get notified. TotalCount must raise
+            // the same pair so the dependent value stays in step.
             if (!Equals(changedCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); changedCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
@@ -95,7 +95,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         get => totalCount;
         set
         {
-            // This mirrors ChangedCount. Both counts feed the property behind args 120.
+            // This mirrors ChangedCount. Both counts feed RenderChangedText.
             if (!Equals(totalCount, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(RenderChangedText)); totalCount = value; OnPropertyChanged(); OnPropertyChanged(nameof(RenderChangedText)); } }
     }
 
@@ -152,8 +152,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         get => isJobPaused;
         set
         {
-            // The pause flag also drives the property behind args 129, so that one is notified
-            // too.
+            // The pause flag also drives JobPauseText, so that one is notified too.
             if (!Equals(isJobPaused, value)) { OnPropertyChanging(); OnPropertyChanging(nameof(JobPauseText)); isJobPaused = value; OnPropertyChanged(); OnPropertyChanged(nameof(JobPauseText)); } }
     }
 
