@@ -40,17 +40,17 @@ public sealed partial class StartViewModel : ObservableObject
     /// </summary>
     public IAsyncRelayCommand SignInCommand => signInCommand ??= new AsyncRelayCommand(LoginLinkAsync);
 
-    public IAsyncRelayCommand AgreeCutCommand => agreeCutCommand ??= new AsyncRelayCommand(CutVoiceAsync);
+    public IAsyncRelayCommand AgreeCutCommand => agreeCutCommand ??= new AsyncRelayCommand(AgreeCutAsync);
 
-    public IAsyncRelayCommand SampleVoiceCommand => sampleVoiceCommand ??= new AsyncRelayCommand(ExportAsync);
+    public IAsyncRelayCommand SampleVoiceCommand => sampleVoiceCommand ??= new AsyncRelayCommand(RequestSampleVoiceAsync);
 
-    public IAsyncRelayCommand TakeCutCommand => takeCutCommand ??= new AsyncRelayCommand(PlayVoiceAsync);
+    public IAsyncRelayCommand TakeCutCommand => takeCutCommand ??= new AsyncRelayCommand(TakeCutAsync);
 
-    public IAsyncRelayCommand RunNextCommand => runNextCommand ??= new AsyncRelayCommand(ReadSampleAsync);
+    public IAsyncRelayCommand RunNextCommand => runNextCommand ??= new AsyncRelayCommand(RunNextAsync);
 
-    public IAsyncRelayCommand RetryBuildCommand => retryBuildCommand ??= new AsyncRelayCommand(ReloadAsync);
+    public IAsyncRelayCommand RetryBuildCommand => retryBuildCommand ??= new AsyncRelayCommand(RetryBuildAsync);
 
-    public IAsyncRelayCommand ReadAgainCommand => readAgainCommand ??= new AsyncRelayCommand(ApplyAsync);
+    public IAsyncRelayCommand ReadAgainCommand => readAgainCommand ??= new AsyncRelayCommand(ReadAgainAsync);
 
     private void ShowStatus(string text)
     {
@@ -134,7 +134,7 @@ public sealed partial class StartViewModel : ObservableObject
     /// Applies the kept part of the active script as the spoken part and saves it under the current
     /// step root. Without an active script or a current root it does nothing and shows no message.
     /// </summary>
-    private async Task CutVoiceAsync()
+    private async Task AgreeCutAsync()
     {
         if (activeScript == null || main.Steps.CurrentRoot is not { } root) return;
         try
@@ -147,7 +147,7 @@ public sealed partial class StartViewModel : ObservableObject
             Recompute();
             // Playback runs only after the cut is saved and the view recomputed, so it uses the
             // new spoken part.
-            if (isRefreshing) await ExportAsync();
+            if (readAfterCut) await RequestSampleVoiceAsync();
         }
         catch (Exception ex) when (ex is InvalidDataException or InvalidOperationException or IOException)
         {

@@ -85,19 +85,19 @@ public sealed partial class StartViewModel : ObservableObject
                 // handler below reports it.
                 VoiceCut cut = TrialCut.FindVoiceCut(words, clip.Duration, 180d) ?? throw new InvalidOperationException(StringTable.Nk());
                 activeCut = cut;
-                lastError = Path.Combine(root, StringTable.cZ(), StringTable.NL());
-                lastNote = Path.Combine(root, StringTable.cZ(), StringTable.Nl());
-                Directory.CreateDirectory(Path.GetDirectoryName(lastError)!);
+                cutAudio = Path.Combine(root, StringTable.cZ(), StringTable.NL());
+                cutPreviewFrame = Path.Combine(root, StringTable.cZ(), StringTable.Nl());
+                Directory.CreateDirectory(Path.GetDirectoryName(cutAudio)!);
                 // Renders the cut audio with a 0.3 second fade ending at the cut. For a cut at
                 // 172.4 the fade starts at 172.1. Math.Max keeps the start from going negative.
                 await RunToolAsync(tools.Ffmpeg,
                     [StringTable.NM(), StringTable.Nm(), StringTable.fC(), StringTable.NN(), finalVoice, StringTable.Nn(), Invariant(cut.At),
-                    StringTable.NO(), $"{StringTable.No()}{Invariant(Math.Max(0, cut.At - 0.3))}{StringTable.NP()}{Invariant(0.3)}", StringTable.Np(), StringTable.NQ(), StringTable.Nq(), StringTable.NR(), lastError],
+                    StringTable.NO(), $"{StringTable.No()}{Invariant(Math.Max(0, cut.At - 0.3))}{StringTable.NP()}{Invariant(0.3)}", StringTable.Np(), StringTable.NQ(), StringTable.Nq(), StringTable.NR(), cutAudio],
                     ctk);
                 // The preview frame comes from 15 seconds before the cut, clamped at zero for
                 // early cuts.
                 await RunToolAsync(tools.Ffmpeg,
-                    [StringTable.NM(), StringTable.Nm(), StringTable.fC(), StringTable.Nr(), Invariant(Math.Max(0, cut.At - 15)), StringTable.NN(), lastError, StringTable.NS(), StringTable.DJ(), lastNote],
+                    [StringTable.NM(), StringTable.Nm(), StringTable.fC(), StringTable.Nr(), Invariant(Math.Max(0, cut.At - 15)), StringTable.NN(), cutAudio, StringTable.NS(), StringTable.DJ(), cutPreviewFrame],
                     ctk);
                 VoiceCutText = $"{StringTable.Ns()}{clip.Duration.ToString(StringTable.Dx())}{StringTable.NT()}{cut.At.ToString(StringTable.Jw())}{(cut.OnSentence ? StringTable.Nt() : StringTable.DK())}{StringTable.NU()}";
                 VoiceCutOpen = true;
@@ -152,11 +152,11 @@ public sealed partial class StartViewModel : ObservableObject
         }
         try
         {
-            string prompt = EpisodeFor(Topic);
+            string root = EpisodeFor(Topic);
             ShowMessage(StringTable.DK(), false);
             // Trial scripts are always requested at three minutes.
-            await main.Steps.WriteAsync(prompt, Topic, IsTrial ? 3 : Minutes);
-            HasWritten = File.Exists(EpisodeSteps.WrittenScript(prompt));
+            await main.Steps.WriteAsync(root, Topic, IsTrial ? 3 : Minutes);
+            HasWritten = File.Exists(EpisodeSteps.WrittenScript(root));
         }
         catch (Exception e) when (e is InvalidOperationException or IOException)
         {

@@ -68,14 +68,14 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void ReopenPage()
     {
-        if (helpUrl.Length > 0) OpenWeb(helpUrl);
+        if (signInUrl.Length > 0) OpenWeb(signInUrl);
     }
 
     /// <summary>Huỷ lần đăng nhập đang chờ.</summary>
     [RelayCommand]
     private void CancelSignIn()
     {
-        beginCancel?.Cancel();
+        signInCancel?.Cancel();
         LoginCode = AppText.Blank();
         LoginWaiting = false;
     }
@@ -214,7 +214,7 @@ public sealed partial class StartViewModel : ObservableObject
         }
         try
         {
-            var root = EpisodeFor(PromptTitle(Pasted));
+            var root = EpisodeFor(TitleFromScript(Pasted));
             var canh = Pasted.Replace(AppText.StrippedText(), AppText.Blank())
                 .Split('\n', StringSplitOptions.None)
                 .Select(TrimText)
@@ -232,7 +232,7 @@ public sealed partial class StartViewModel : ObservableObject
     }
 
     /// <summary>Lấy tiêu đề: tối đa 6 từ của dòng đầu tiên phù hợp.</summary>
-    private static string PromptTitle(string yen)
+    private static string TitleFromScript(string yen)
     {
       var hg = yen.Replace(AppText.StrippedText(), AppText.Blank())
           .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -287,7 +287,7 @@ public sealed partial class StartViewModel : ObservableObject
                 // path.
                 activeScript = cuocmoi;
                 channelHint = lu;
-                isRefreshing = saut;
+                readAfterCut = saut;
                 string summary;
                 // When a per-script limit is given and the kept part falls more than 0.2 minutes
                 // short of MaxMinutes (for example 2.7 of 3), the summary names that limit;
@@ -339,8 +339,8 @@ public sealed partial class StartViewModel : ObservableObject
     [RelayCommand]
     private void PlayTail()
     {
-        if (lastError == null) return;
-        mediaPlayer.Open(new Uri(lastError));
+        if (cutAudio == null) return;
+        mediaPlayer.Open(new Uri(cutAudio));
         mediaPlayer.Play();
     }
 
@@ -457,7 +457,7 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // This flag is set while the player writes its own position values, and cleared in finally
         // even when an update throws.
-        isDirty = true;
+        updatingFromPlayer = true;
         try
         {
             if (mediaPlayer.NaturalDuration.HasTimeSpan)
@@ -476,7 +476,7 @@ public sealed partial class StartViewModel : ObservableObject
         }
         finally
         {
-            isDirty = false;
+            updatingFromPlayer = false;
         }
     }
 

@@ -161,7 +161,7 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // While the dirty flag is set, position updates are not pushed back into the media player,
         // so a position written by the player itself does not seek the player again.
-        if (isDirty)
+        if (updatingFromPlayer)
         {
             return;
         }

@@ -90,7 +90,7 @@ public sealed partial class StartViewModel : ObservableObject
         Recompute();
     }
 
-    private static async Task<bool> CheckLoginAsync(
+    private static async Task<bool> ConfirmAsync(
         string title, string body, string primaryText, string closeText)
     {
         var box = new Wpf.Ui.Controls.MessageBox
@@ -170,7 +170,7 @@ public sealed partial class StartViewModel : ObservableObject
         var root = main.Steps.CurrentRoot;
         if (root is null) return;
 
-        if (!await CheckLoginAsync(AppText.mX(), AppText.mx() + voice.Label + AppText.mY(),
+        if (!await ConfirmAsync(AppText.mX(), AppText.mx() + voice.Label + AppText.mY(),
                 AppText.my(), AppText.Mg()))
             return;
 
@@ -218,8 +218,8 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // Guards against loads running at the same time; the flag is cleared in the finally block,
         // including on the early return.
-        if (isWaiting) return;
-        isWaiting = true;
+        if (offersLoading) return;
+        offersLoading = true;
         try
         {
             var cachePath = Path.Combine(engineContext.MachineDir, AppText.Na());
@@ -245,7 +245,7 @@ public sealed partial class StartViewModel : ObservableObject
             Offers = prices.Goi.Select(row => ToOfferRow(row, culture)).ToList();
             OffersNote = prices.YeuCau;
         }
-        finally { isWaiting = false; }
+        finally { offersLoading = false; }
     }
 
     [RelayCommand]

@@ -14,19 +14,19 @@ namespace IxtaVel.App.ViewModels;
 
 public sealed partial class StartViewModel : ObservableObject
 {
-    private async Task ApplyAsync()
+    private async Task ReadAgainAsync()
     {
         // A run already in progress makes this a no-op, and so does a failed login check.
         if (Busy)
             return;
 
-        if (!await CheckLoginAsync(AppText.ev(), AppText.NC(), AppText.ev(), AppText.Mg()))
+        if (!await ConfirmAsync(AppText.ev(), AppText.NC(), AppText.ev(), AppText.Mg()))
             return;
 
-        await ExportAsync();
+        await RequestSampleVoiceAsync();
     }
 
-    private async Task ReloadAsync()
+    private async Task RetryBuildAsync()
     {
         string? root = main.Steps.CurrentRoot;
         // Nothing is reloaded without an open episode and an existing voice file, or while busy.
@@ -38,7 +38,7 @@ public sealed partial class StartViewModel : ObservableObject
         await BuildAsync(EpisodeSteps.VoiceFile(root), null, null);
     }
 
-    private async Task ReadSampleAsync()
+    private async Task RunNextAsync()
     {
         if (nextStepKey is not { } key)
             return;
@@ -62,7 +62,7 @@ public sealed partial class StartViewModel : ObservableObject
         }
     }
 
-    private async Task ExportAsync()
+    private async Task RequestSampleVoiceAsync()
     {
         string? root = main.Steps.CurrentRoot;
         if (root == null)
@@ -147,9 +147,9 @@ public sealed partial class StartViewModel : ObservableObject
     {
         // Starting a new sign-in cancels any earlier polling loop, so only the newest link is ever
         // checked.
-        beginCancel?.Cancel();
-        beginCancel = new CancellationTokenSource();
-        CancellationToken token = beginCancel.Token;
+        signInCancel?.Cancel();
+        signInCancel = new CancellationTokenSource();
+        CancellationToken token = signInCancel.Token;
         LoginExpired = false;
         ShowMessage(AppText.DK(), false);
 
@@ -157,7 +157,7 @@ public sealed partial class StartViewModel : ObservableObject
         {
             LinkStart link = await LicenseSession.Current.StartLinkAsync(token);
             LoginCode = link.Ma;
-            helpUrl = link.Url;
+            signInUrl = link.Url;
             LoginWaiting = true;
             OpenWeb(link.Url);
 
@@ -209,13 +209,13 @@ public sealed partial class StartViewModel : ObservableObject
         }
     }
 
-    private async Task PlayVoiceAsync()
+    private async Task TakeCutAsync()
     {
         // The player is closed before the chosen voice file overwrites the episode voice file.
         mediaPlayer.Stop();
         mediaPlayer.Close();
 
-        if (activeCut is null || lastError == null)
+        if (activeCut is null || cutAudio == null)
             return;
 
         string? root = main.Steps.CurrentRoot;
@@ -235,7 +235,7 @@ public sealed partial class StartViewModel : ObservableObject
             string name = Path.GetFileName(root);
             // The trial voice replaces the episode voice, and the cut point is saved, before the
             // script is trimmed to the kept words.
-            File.Copy(lastError, EpisodeSteps.VoiceFile(root), true);
+            File.Copy(cutAudio, EpisodeSteps.VoiceFile(root), true);
             SaveCutPoint(EpisodeDir(runtime, name), activeCut.At);
             BuildStages.Heard(root);
 

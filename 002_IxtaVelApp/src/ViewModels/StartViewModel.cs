@@ -65,7 +65,7 @@ public sealed partial class StartViewModel : ObservableObject
 
     [ObservableProperty] private string heroSubtitle = Resources.AppText.DK();
     [ObservableProperty] private string heroButtonText = Resources.AppText.DK();
-    private string helpUrl = Resources.AppText.DK();
+    private string signInUrl = Resources.AppText.DK();
     [ObservableProperty] private string roadTitle = Resources.AppText.DK();
     [ObservableProperty] private string roadSubtitle = Resources.AppText.DK();
     [ObservableProperty] private string roadNote = Resources.AppText.DK();
@@ -118,7 +118,7 @@ public sealed partial class StartViewModel : ObservableObject
     [NotifyPropertyChangedFor(nameof(ShowUseExisting))]
     private bool hasExistingVoice;
 
-    private bool isDirty;
+    private bool updatingFromPlayer;
     private VoiceRow? playingRow;
     [ObservableProperty] private bool isVoiceSelected;
     [ObservableProperty] private string statusHint = Resources.AppText.DK();
@@ -130,7 +130,7 @@ public sealed partial class StartViewModel : ObservableObject
     #region Bước làm
 
     private readonly IReadOnlyList<StepChip> stepChips;
-    private CancellationTokenSource? beginCancel, busyCancellation, licenseCancellation;
+    private CancellationTokenSource? signInCancel, busyCancellation, licenseCancellation;
 
     bool claudeReady;
     public bool ClaudeOk { get => claudeReady; private set => claudeReady = value; }
@@ -145,15 +145,15 @@ public sealed partial class StartViewModel : ObservableObject
     [ObservableProperty] private bool isSelected;
 
     private ScriptCut? activeScript;
-    private bool isRefreshing;
-    private string? lastError;
-    private string? lastNote;
+    private bool readAfterCut;
+    private string? cutAudio;
+    private string? cutPreviewFrame;
 
 
     private StepKey? nextStepKey;
     private static readonly IReadOnlyList<StepKey> analysisStepKeys = [StepKey.PhanTich, StepKey.Nguon, StepKey.Anh, StepKey.LapPlan];
     private const int sampleLimitSeconds = 30;
-    private bool isWaiting;
+    private bool offersLoading;
     [ObservableProperty] private bool isAuthorized;
     [ObservableProperty] private bool isSubmitted;
     [ObservableProperty] private bool isRunning;
@@ -325,8 +325,8 @@ public sealed partial class StartViewModel : ObservableObject
             }
         }
 
-        // Outside the plan step, any pending watch is cancelled unless the road has already been
-        // built.
+        // Outside the plan step, any pending watch is cancelled unless the wait began outside the
+        // plan step.
         if (Step != StartStep.Goi && !roadBuilt) CancelPurchase();
         if (Step == StartStep.Giong) RefreshVoices();
     }
