@@ -71,10 +71,10 @@ public sealed partial class ClaudeViewModel : ObservableObject
             {
                 // A resumed turn keeps the progress written so far; a new one starts clean.
                 ClaudeExchange.Begin(job.Folder, resumeSessionId is not null);
-                ssn = new ClaudeSessionInfo(job.Buoc, resumeSessionId ?? Guid.NewGuid().ToString(), DateTime.Now,
+                runSession = new ClaudeSessionInfo(job.Buoc, resumeSessionId ?? Guid.NewGuid().ToString(), DateTime.Now,
                     ClaudeSessionInfo.Running, job.Line, currentScene);
-                ClaudeExchange.WriteSession(job.Folder, ssn);
-                command = CommandLine(ssn.Uuid, resumeSessionId is not null, reason ?? job.Line);
+                ClaudeExchange.WriteSession(job.Folder, runSession);
+                command = CommandLine(runSession.Uuid, resumeSessionId is not null, reason ?? job.Line);
             }
             else
             {
@@ -92,19 +92,19 @@ public sealed partial class ClaudeViewModel : ObservableObject
             if (!TerminalBroken && SelviVan.Processes.PseudoConsole.Supported())
             {
                 InWindow = false;
-                con = SelviVan.Processes.PseudoConsole.Start(command, job.Folder, new Dictionary<string, string>(), StartColumns, StartRows);
-                con.Output += OnOutput;
-                con.Exited += OnConsoleExited;
+                pseudoConsole = SelviVan.Processes.PseudoConsole.Start(command, job.Folder, new Dictionary<string, string>(), StartColumns, StartRows);
+                pseudoConsole.Output += OnOutput;
+                pseudoConsole.Exited += OnConsoleExited;
             }
             else
             {
                 // Without a usable terminal the turn runs in a console window of its own; the
                 // exchange files still carry its progress and its questions.
                 InWindow = true;
-                et = ClaudeDesk.StartMinimized(job.Folder, command, new Dictionary<string, string?>());
-                et.EnableRaisingEvents = true;
-                et.Exited += OnProcessExited;
-                if (et.HasExited) OnProcessExited(et, EventArgs.Empty);
+                windowProcess = ClaudeDesk.StartMinimized(job.Folder, command, new Dictionary<string, string?>());
+                windowProcess.EnableRaisingEvents = true;
+                windowProcess.Exited += OnProcessExited;
+                if (windowProcess.HasExited) OnProcessExited(windowProcess, EventArgs.Empty);
             }
 
             ticker.Start();
@@ -182,7 +182,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     /// beside the render folder (where the desk opens). A session recorded for a scene that is not
     /// among <paramref name="sceneIds"/> any more is dropped as stale.
     /// </summary>
-    public ClaudeSessionInfo? Verify(List<string> sceneIds, string renderDir)
+    public ClaudeSessionInfo? LastSession(List<string> sceneIds, string renderDir)
     {
         var folder = current?.Folder ?? Path.GetFullPath(Path.Combine(renderDir, ".."));
         var session = ClaudeExchange.ReadSession(folder);
@@ -190,7 +190,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     }
 
     /// <summary>The state line of a session: its step while it runs, its step's title once done, and the stopped title otherwise.</summary>
-    public string Begin(ClaudeSessionInfo? session)
+    public string StateLine(ClaudeSessionInfo? session)
     {
         if (session is null)
         {

@@ -28,7 +28,7 @@ public enum ClaudeEnd
     Huy,
 }
 
-/// <summary>Panel tương tác với et — sống xuyên tab.
+/// <summary>Panel tương tác với Claude — sống xuyên tab.
 /// <list type="bullet">
 /// <item>Tự động: câu hỏi và trả lời đi qua file trong thư mục của lượt; màn hỏi của
 /// PTY hiện thành nút bấm.</item>
@@ -40,7 +40,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     {
         this.main = main;
 
-        ticker.Tick += TickOnTick;
+        ticker.Tick += OnTick;
     }
 
     private readonly MainViewModel main;
@@ -49,10 +49,10 @@ public sealed partial class ClaudeViewModel : ObservableObject
     private readonly StringBuilder replay = new();
     private readonly object replayLock = new();
     private const int ReplayLimit = 600_000;
-    private SelviVan.Processes.PseudoConsole? con;
-    private Process? et;
+    private SelviVan.Processes.PseudoConsole? pseudoConsole;
+    private Process? windowProcess;
     private ClaudeJob? current;
-    private ClaudeSessionInfo? ssn;
+    private ClaudeSessionInfo? runSession;
     private TaskCompletionSource<ClaudeEnd>? ending;
     private DateTime started;
     private int progressCount;
@@ -195,7 +195,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
         // The panel is the only view of a live process, so it stays open until the run ends.
         if (Running)
         {
-            return; // et còn chạy: giữ bảng
+            return; // Claude còn chạy: giữ bảng
         }
 
         Active = false;
@@ -402,7 +402,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
     /// <summary>Mỗi nhịp: cập nhật đồng hồ, quét màn hỏi của PTY, rồi đọc tiến độ và câu
     /// hỏi từ file của lượt đang chạy.</summary>
-    private void TickOnTick(object? _, EventArgs __)
+    private void OnTick(object? _, EventArgs __)
     {
         var elapsed = DateTime.Now - started;
         // Elapsed time is shown with hours only once it reaches one hour.
@@ -414,31 +414,31 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
         // The job is copied to a local once, because a finishing turn can replace `current` during
         // this tick.
-        var folder = current;
+        var job = current;
         // Raw jobs have no progress or ask files.
-        if (folder?.Raw is not null)
+        if (job?.Raw is not null)
         {
             return;
         }
 
-        if (folder is not null)
+        if (job is not null)
         {
-            ReadProgressFile(folder.Folder);
+            ReadProgressFile(job.Folder);
 
-            if (ClaudeExchange.IsDone(folder.Folder))
+            if (ClaudeExchange.IsDone(job.Folder))
             {
                 ending?.TrySetResult(ClaudeEnd.Xong);
             }
             else
             {
                 // Câu hỏi giữa turn: hiện một lần cho mỗi id chưa có trả lời.
-                var ask = ClaudeExchange.PendingAsk(folder.Folder);
+                var ask = ClaudeExchange.PendingAsk(job.Folder);
                 // lastAskId stops the same ask from reopening on every 500 ms tick after the user
                 // closes it. An already answered id is never shown.
-                if (ask is not null && ask.Id != lastAskId && !ClaudeExchange.HasAnswer(folder.Folder, ask.Id))
+                if (ask is not null && ask.Id != lastAskId && !ClaudeExchange.HasAnswer(job.Folder, ask.Id))
                 {
                     lastAskId = ask.Id;
-                    ShowAsk(folder, ask);
+                    ShowAsk(job, ask);
                 }
             }
         }
@@ -449,7 +449,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     private void CheckWindow()
     {
         // Screen scanning is paused while the terminal is in its own window or no PTY is attached.
-        if (!Running || InWindow || con is null || watch is null)
+        if (!Running || InWindow || pseudoConsole is null || watch is null)
         {
             return;
         }
@@ -613,11 +613,11 @@ public sealed partial class ClaudeViewModel : ObservableObject
         var job = current!;
 
         // Chỉ đường Xong ghi trạng thái xong vào phiên; mọi đường khác ghi là đã dừng.
-        if (job.Raw is null && ssn is not null)
+        if (job.Raw is null && runSession is not null)
         {
-            ssn = ssn with { TrangThai = end == ClaudeEnd.Xong ? AppText.ey() : AppText.eY() };
+            runSession = runSession with { TrangThai = end == ClaudeEnd.Xong ? AppText.ey() : AppText.eY() };
 
-            ClaudeExchange.WriteSession(job.Folder, ssn);
+            ClaudeExchange.WriteSession(job.Folder, runSession);
         }
 
         // Giữ bảng báo xong thêm một nhịp trước khi gỡ tiến trình.
@@ -650,7 +650,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
             if (job.Buoc == AppText.cZ())
             {
-                ReadOne(job.Folder);
+                ShowWrittenScript(job.Folder);
             }
 
             Attention?.Invoke();
@@ -677,7 +677,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
         {
             // Output is unsubscribed before the kill so that late output cannot reach a disposed
             // console or the view.
-            var pty = con;
+            var pty = pseudoConsole;
             if (pty is not null)
             {
                 pty.Output -= OnOutput;
@@ -689,14 +689,14 @@ public sealed partial class ClaudeViewModel : ObservableObject
                 pty.Dispose();
             }
 
-            var process = et;
+            var process = windowProcess;
             if (process is not null && !process.HasExited)
             {
                 // Kill(true) also ends child processes of the agent.
                 process.Kill(true);
             }
 
-            et?.Dispose();
+            windowProcess?.Dispose();
         }
         catch (Exception error) when (error is InvalidOperationException or System.ComponentModel.Win32Exception)
         {
@@ -705,8 +705,8 @@ public sealed partial class ClaudeViewModel : ObservableObject
 
         // Fields are cleared even if the kill threw, so later calls never act on a disposed PTY or
         // process.
-        con = null;
-        et = null;
+        pseudoConsole = null;
+        windowProcess = null;
     }
 
     public void Shutdown()
@@ -714,9 +714,9 @@ public sealed partial class ClaudeViewModel : ObservableObject
         var job = current;
         // Only a running non-raw turn gets "stopped" written on app exit; a finished session keeps
         // its status.
-        if (job is not null && job.Raw is null && ssn is not null && Running)
+        if (job is not null && job.Raw is null && runSession is not null && Running)
         {
-            ClaudeExchange.WriteSession(job.Folder, ssn with { TrangThai = AppText.eY() });
+            ClaudeExchange.WriteSession(job.Folder, runSession with { TrangThai = AppText.eY() });
         }
 
         Terminate();
@@ -822,14 +822,14 @@ public sealed partial class ClaudeViewModel : ObservableObject
         Overlay = ClaudeOverlay.Xem;
     }
 
-    private void ShowAsk(ClaudeJob folder, ClaudeAsk a)
+    private void ShowAsk(ClaudeJob job, ClaudeAsk ask)
     {
-        askFolder = folder.Folder;
-        askId = a.Id;
+        askFolder = job.Folder;
+        askId = ask.Id;
 
-        if (a.Loai == AppText.ep())
+        if (ask.Loai == AppText.ep())
         {
-            var file = Path.Combine(folder.Folder, AppText.cZ(), AppText.FA());
+            var file = Path.Combine(job.Folder, AppText.cZ(), AppText.FA());
 
             OverlayTitle = AppText.Fa();
             OverlayHtml = MarkdownHtml.Page(File.Exists(file) ? File.ReadAllText(file) : AppText.FB(), AppText.eU());
@@ -842,9 +842,9 @@ public sealed partial class ClaudeViewModel : ObservableObject
         {
             OverlayTitle = AppText.FC();
 
-            Question = a.Question ?? AppText.DK();
+            Question = ask.Question ?? AppText.DK();
 
-            Choices = a.LuaChon;
+            Choices = ask.LuaChon;
             AnswerText = AppText.DK();
             Overlay = ClaudeOverlay.Hoi;
             Latest = AppText.Fc();
@@ -854,7 +854,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
         Expanded = false;
 
         // Switches back to the tab that started the job, so the ask is shown where it belongs.
-        main.TabIndex = folder.OriginTab;
+        main.TabIndex = job.OriginTab;
 
         Attention?.Invoke();
     }
@@ -913,7 +913,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     }
 
     /// <summary>Mở kịch bản vừa viết trong khung xem; chưa có file thì thôi.</summary>
-    private void ReadOne(string folder)
+    private void ShowWrittenScript(string folder)
     {
         var file = EpisodeSteps.WrittenScript(folder);
         if (!File.Exists(file))
@@ -1061,7 +1061,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     /// <summary>Gửi phím/văn bản vào PTY — ô nhập và Dán đều gọi vào đây.</summary>
     public void Input(string text)
     {
-        var pty = con;
+        var pty = pseudoConsole;
         if (pty is not null && !pty.HasExited)
         {
             pty.Write(text);
@@ -1073,7 +1073,7 @@ public sealed partial class ClaudeViewModel : ObservableObject
     /// overflowing.
     /// </summary>
     public void Resize(int cols, int rows) =>
-        con?.Resize((short)Math.Clamp(cols, 20, 500), (short)Math.Clamp(rows, 5, 200));
+        pseudoConsole?.Resize((short)Math.Clamp(cols, 20, 500), (short)Math.Clamp(rows, 5, 200));
 
     /// <summary>
     /// Exit events can fire on another thread; OnExited touches bindable state, so it is sent to

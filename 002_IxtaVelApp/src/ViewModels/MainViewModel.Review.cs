@@ -239,7 +239,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // Any failure other than out-of-memory or cancellation becomes null. The continuation
             // shows null as the fallback text.
-            try { return Claude.Begin(Claude.Verify(Scenes.Select(s => s.Id).ToList(), dir)); }
+            try { return Claude.StateLine(Claude.LastSession(Scenes.Select(s => s.Id).ToList(), dir)); }
             catch (Exception e) when (e is not (OutOfMemoryException or OperationCanceledException)) { return null; }
         }).ContinueWith(t => Claude.State = t.Result ?? Strings.CannotReadAgentState, TaskScheduler.FromCurrentSynchronizationContext());
     }
