@@ -75,9 +75,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         SendToPlayer(StringTable.Gq(), new JsonObject { [StringTable.fz()] = Math.Clamp(frame, 0, Math.Max(0, TotalFrames - 1)) });
     }
     [RelayCommand]
-    private void StopPlayback() => SendToPlayer(StringTable.GR(), (JsonObject?)null);
-    public void PlayAt() => SendToPlayer(StringTable.Gr(), (JsonObject?)null);
-    public void Pause() => SendToPlayer(StringTable.GS(), (JsonObject?)null);
+    private void StopPlayback() => SendToPlayer(StringTable.GR(), null);
+    public void PlayAt() => SendToPlayer(StringTable.Gr(), null);
+    public void Pause() => SendToPlayer(StringTable.GS(), null);
     [RelayCommand]
     private void StepBack() => Seek(CurrentFrame - 1);
     [RelayCommand]

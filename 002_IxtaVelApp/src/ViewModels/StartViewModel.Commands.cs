@@ -490,7 +490,7 @@ public sealed partial class StartViewModel : ObservableObject
         HasVoice = root != null && File.Exists(EpisodeSteps.VoiceFile(root));
         if (root != null)
         {
-            foreach (var entry in VoiceLibrary.List(root, (Func<string, double>?)null))
+            foreach (var entry in VoiceLibrary.List(root, null))
             {
                 Voices.Add(new VoiceRow(entry, VoiceLibrary.InUse(root, entry))
                 {
