@@ -112,8 +112,8 @@ public sealed partial class ChannelsViewModel : ObservableObject
         // A palette name that is missing or unknown falls back to the first palette, so Palette is
         // never null once a channel is shown. The same applies to the fonts below.
         Palette = ChannelLook.Palettes.FirstOrDefault(p => p.Name == ma) ?? ChannelLook.Palettes[0];
-        TitleFont = TitleFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.EJ()], AppText.lV()) ?? string.Empty)) ?? TitleFonts[0];
-        BodyFont = BodyFonts.FirstOrDefault(f2 => f2.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.Ej()], AppText.lV()) ?? string.Empty)) ?? BodyFonts[0];
+        TitleFont = TitleFonts.FirstOrDefault(f => f.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.EJ()], AppText.lV()) ?? string.Empty)) ?? TitleFonts[0];
+        BodyFont = BodyFonts.FirstOrDefault(f => f.File == (PlanDoc.Str(value.Data[RenderValues.MetaFontRoot]?[AppText.Ej()], AppText.lV()) ?? string.Empty)) ?? BodyFonts[0];
 
         ShowPoses(value);
 
@@ -291,20 +291,20 @@ public sealed partial class ChannelsViewModel : ObservableObject
 
             // The add runs on a worker thread. Its returned task is awaited through Task.Run, so
             // failures inside AddAsync reach the catch below.
-            var done = await Task.Run(() =>
+            var added = await Task.Run(() =>
                 ChannelMascot.AddAsync(_engine, c, pick.FileName, kind, null, _main.AppClosing));
             // Kept only in memory for Save and TakeColors. These colours are cleared whenever
             // another channel is selected.
-            _lastColors = done.Colors.ToList();
+            _lastColors = added.Colors.ToList();
 
             ShowPoses(c);
             // Set after ShowPoses, which would otherwise reset the preview to the first pose.
-            Picture = done.File;
-            Status = done.RigGood ? AppText.lx() : AppText.lX();
+            Picture = added.File;
+            Status = added.RigGood ? AppText.lx() : AppText.lX();
 
             // A picture without a usable rig opens in the rig editor.
-            if (!done.RigGood)
-                _main.OpenRigEditor(c, done.File, done.Sha1, done.Src);
+            if (!added.RigGood)
+                _main.OpenRigEditor(c, added.File, added.Sha1, added.Src);
         }
         catch (Exception e) when (e is InvalidOperationException or IOException or InvalidDataException)
         {

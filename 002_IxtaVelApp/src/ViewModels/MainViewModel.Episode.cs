@@ -442,10 +442,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 string.Join(StringTable.en(), b.Scenes), b.Actor == StringTable.Fk() ? StringTable.Fk() : null));
         CanUndo = Store.CanUndo;
         CanRedo = Store.CanRedo;
-        var u = Store.NextUndo;
-        UndoText = u != null ? StringTable.gB() + u.Text : StringTable.ga();
-        var red = Store.NextRedo;
-        RedoText = red != null ? StringTable.gC() + red.Text : StringTable.gb();
+        var undo = Store.NextUndo;
+        UndoText = undo != null ? StringTable.gB() + undo.Text : StringTable.ga();
+        var redo = Store.NextRedo;
+        RedoText = redo != null ? StringTable.gC() + redo.Text : StringTable.gb();
     }
     private void ReloadNotes()
     {

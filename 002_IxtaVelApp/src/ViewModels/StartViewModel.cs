@@ -255,12 +255,12 @@ public sealed partial class StartViewModel : ObservableObject
         // Swapping away from the default channel is allowed only with a plan; without one the
         // default channel stays in place.
         if (LicenseSession.Current.Info is not { CoGoi: true }) return;
-        var k = ChannelStore.List(engineContext).FirstOrDefault(ch => ch.HoaHong == HuyHieuDep.TrongHoa);
-        if (k is null) return;
+        var channel = ChannelStore.List(engineContext).FirstOrDefault(ch => ch.HoaHong == HuyHieuDep.TrongHoa);
+        if (channel is null) return;
         // The active channel is set first so the reloads below read the new channel, not the old
         // one.
-        ActiveChannel.Set(engineContext, k);
-        main.UseChannel(k);
+        ActiveChannel.Set(engineContext, channel);
+        main.UseChannel(channel);
         main.Channels.Reload();
         main.Steps.Reload();
     }

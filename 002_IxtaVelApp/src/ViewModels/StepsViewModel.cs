@@ -479,7 +479,7 @@ public sealed partial class StepsViewModel : ObservableObject
         _cancel = new CancellationTokenSource();
         try
         {
-            var engine = ChannelRuntime.Ensure(_engine, channel);
+            var runtimeDir = ChannelRuntime.Ensure(_engine, channel);
             WriteLog(Strings.MessageVoicePrefix + Path.GetFileName(dialog.FileName) + Strings.MessageVoiceMeasuringSuffix);
             var info = await FfprobeReader.ProbeAsync(FfmpegLocator.FindOrThrow().Ffprobe, dialog.FileName,
                 _cancel.Token);
@@ -496,8 +496,8 @@ public sealed partial class StepsViewModel : ObservableObject
             var replacing = File.Exists(before) && BuildStages.Hash(before) != BuildStages.Hash(dialog.FileName);
             // Built stages belong to the old voice, so they are forgotten before the new voice is
             // brought in.
-            if (replacing) BuildStages.Forget(engine, root);
-            await SelviVan.Store.NewEpisode.FromVoiceAsync(engine, root, dialog.FileName, WriteLog, _cancel.Token, replacing);
+            if (replacing) BuildStages.Forget(runtimeDir, root);
+            await SelviVan.Store.NewEpisode.FromVoiceAsync(runtimeDir, root, dialog.FileName, WriteLog, _cancel.Token, replacing);
             _main.LoadEpisodes();
             WriteLog(Strings.MessageVoiceDone);
         }
@@ -521,11 +521,11 @@ public sealed partial class StepsViewModel : ObservableObject
         _cancel = new CancellationTokenSource();
         try
         {
-            var engine = ChannelRuntime.Ensure(_engine, channel);
+            var runtimeDir = ChannelRuntime.Ensure(_engine, channel);
             // The episode's folder name is what identifies it to the plan client.
-            var script = await PlanClient.SuKienAsync(engine, channel, Path.GetFileName(root), WriteLog, _cancel.Token);
+            var script = await PlanClient.SuKienAsync(runtimeDir, channel, Path.GetFileName(root), WriteLog, _cancel.Token);
 
-            using (var store = PlanStore.Open(root, null, engine))
+            using (var store = PlanStore.Open(root, null, runtimeDir))
             {
                 // An existing plan is replaced with a reason attached. A new one is created
                 // without a reason.
@@ -545,8 +545,8 @@ public sealed partial class StepsViewModel : ObservableObject
             WriteLog(FriendlyErrors.Explain(ex));
             // Hub errors get their own action panel. Every other error is shown as a plain
             // message.
-            if (ex is HubException panel)
-                _main.ShowHubAction(panel);
+            if (ex is HubException hubError)
+                _main.ShowHubAction(hubError);
             else
                 _main.Say(FriendlyErrors.Explain(ex));
         }
@@ -600,7 +600,7 @@ public sealed partial class StepsViewModel : ObservableObject
             // The plain log can rewrite the row it is tracking in place instead of adding a new
             // row. That is how a progress line updates on the page rather than piling up one row
             // per tick.
-            if (taken.CurrentRow is { } student && _liveRow is not null) _liveRow.Text = student;
+            if (taken.CurrentRow is { } currentText && _liveRow is not null) _liveRow.Text = currentText;
             if (taken.NewRow is { } fresh)
             {
                 var row = new LogRow(fresh);
@@ -616,8 +616,8 @@ public sealed partial class StepsViewModel : ObservableObject
             // When no task is running and the plain line ends in an ellipsis, that line becomes
             // the progress title without the ellipsis. This happens only while work is already
             // shown, so a stray line never opens the progress bar.
-            if (taken.Task is null && _work.Running && taken.NewRow is { } tidy && tidy.EndsWith('…'))
-                _work.Title = tidy.TrimEnd('…');
+            if (taken.Task is null && _work.Running && taken.NewRow is { } plainLine && plainLine.EndsWith('…'))
+                _work.Title = plainLine.TrimEnd('…');
             if (taken.Task is { } title)
             {
                 // A task line can arrive before any work was begun, so it opens the progress

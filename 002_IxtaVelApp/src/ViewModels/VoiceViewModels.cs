@@ -24,7 +24,7 @@ public sealed record KnobOption(string Code, string Nhan);
 public sealed partial class KnobItem : ObservableObject
 {
     private readonly Action<KnobItem> changed;
-    private bool settingFromUi;
+    private bool settingInCode;
 
     public VoiceKnob Knob { get; }
     public string Nhan => Knob.Nhan;
@@ -52,13 +52,13 @@ public sealed partial class KnobItem : ObservableObject
     {
         // While this flag is set, the change handlers update LevelText but skip the callback, so
         // programmatic resets are never reported as user edits.
-        settingFromUi = true;
+        settingInCode = true;
         if (IsNumber)
             Level = int.TryParse(value, out int v) ? v : Min;
         else
             Option = Options.FirstOrDefault(o => o.Code == value) ?? Options.FirstOrDefault();
         LevelText = Knob.LabelOf(Value);
-        settingFromUi = false;
+        settingInCode = false;
     }
 
     [ObservableProperty] private double level;
@@ -66,19 +66,19 @@ public sealed partial class KnobItem : ObservableObject
     [ObservableProperty] private string levelText = "";
     [ObservableProperty] private bool differs;
 
-    partial void OnLevelChanged(double b)
+    partial void OnLevelChanged(double value)
     {
-        double r = Math.Round(b);
+        double rounded = Math.Round(value);
         // A fractional Level (e.g. 2.6 from a slider) is snapped to 3 by reassigning it; that
         // nested change runs this handler again with the whole number, so the label and the
         // callback happen once, on the rounded value.
-        if (Math.Abs(r - b) > 0.001) { Level = r; return; }
+        if (Math.Abs(rounded - value) > 0.001) { Level = rounded; return; }
         LevelText = Knob.LabelOf(Value);
-        if (!settingFromUi) changed(this);
+        if (!settingInCode) changed(this);
     }
-    partial void OnOptionChanged(KnobOption b)
+    partial void OnOptionChanged(KnobOption value)
     {
         LevelText = Knob.LabelOf(Value);
-        if (!settingFromUi) changed(this);
+        if (!settingInCode) changed(this);
     }
 }
