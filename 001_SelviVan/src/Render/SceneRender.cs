@@ -219,7 +219,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
             // With 3 missing, only those three render. A full render rewrites every clip, cached
             // or not.
             if (full || miss.Count > PartialThreshold * segments.Count)
-                await FullRenderAsync(store, voiceFile, temp, segments, totalFrames, progress, ct);
+                await FullRenderAsync(store, voiceFile, temp, segments, totalFrames, plan.Fps, progress, ct);
             else
                 await PartialRenderAsync(voiceFile, temp, miss, progress, ct);
         }
@@ -287,7 +287,7 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
     /// Renders the whole episode once, splits it at the scene cuts and moves every piece into its cache file.
     /// </summary>
     private async Task FullRenderAsync(PlanStore store, string voiceFile, string propsFile,
-        IReadOnlyList<Segment> segments, int totalFrames, IProgress<RenderProgress>? progress, CancellationToken ct)
+        IReadOnlyList<Segment> segments, int totalFrames, int fps, IProgress<RenderProgress>? progress, CancellationToken ct)
     {
         var dir = store.Paths.Segments;
         var video = Path.Combine(dir,
@@ -300,10 +300,10 @@ public sealed partial class SceneRender(FfmpegTools tools, string renderDir)
         try
         {
             // Each start is the scene's first frame less a quarter frame, in seconds. For example,
-            // frame 90 gives 89.75 / 30 ≈ 2.9917 s, which lands just before the cut rather than on
-            // its edge.
+            // at 30 fps frame 90 gives 89.75 / 30 ≈ 2.9917 s, which lands just before the cut rather
+            // than on its edge.
             var starts = segments.Skip(1).Select(s =>
-                ((s.FromFrame - 0.25) / 30d).ToString(StringTable.CachedText2102(), CultureInfo.InvariantCulture));
+                ((s.FromFrame - 0.25) / fps).ToString(StringTable.CachedText2102(), CultureInfo.InvariantCulture));
             await File.WriteAllTextAsync(startsFile, string.Join(StringTable.CachedText875(), starts), ct);
 
             var args = new List<string>
